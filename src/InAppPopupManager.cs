@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class InAppPopupManager : StorePopupManager
+{
+	public override void BackButtonOnClick()
+	{
+		panelParentRoot.SetActiveRecursively(false);
+	}
+}

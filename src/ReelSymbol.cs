@@ -1,0 +1,19 @@
+using System;
+using UnityEngine;
+
+public class ReelSymbol : MonoBehaviour, IComparable<ReelSymbol>
+{
+	public bool isFiller = false;
+    public UISprite sprite
+    {
+        get
+        {
+            return GetComponent<UISprite>();
+        }
+    }
+	
+	public int CompareTo(ReelSymbol obj)
+	{
+		return this.name.CompareTo(obj.name);
+	}
+}

@@ -1,0 +1,63 @@
+using UnityEngine;   // Vector3, Renderer, Texture2D, Transform, MonoBehaviour, Random, Time, WaitForSeconds, Color
+using System.Collections;  // IEnumerator
+
+public class TruckAds : MonoBehaviour {
+	
+	public Renderer[] ads;
+	private bool countedThisTruck = false;
+	
+    public void HandleTruckAds(bool enabled)
+    {
+    }
+	private IEnumerator HandleTruckAdsRoutine(bool enabled)
+	{
+		TruckAdControl truckAdControl = TruckAdControl.instance;
+		
+		if(enabled) {
+			
+			if (truckAdControl != null) {
+				Texture2D nextAd = truckAdControl.PickAd();
+				
+				if (nextAd != null)
+				{
+					foreach(Renderer ad in ads)
+					{
+						ad.material.mainTexture = nextAd;
+					}
+					
+					countedThisTruck = false;
+					
+					InvokeRepeating("AdsFadeWithTruck", 0.0f, 0.05f);
+				}
+				else
+				{
+					foreach(Renderer ad in ads)
+					{
+						ad.enabled = false;
+					}
+				}
+			}
+		}
+		else
+		{
+			// Don't show any ads
+			CancelInvoke("AdsFadeWithTruck");
+			Color temp = new Color(1f, 1f, 1f, 1f);
+			foreach(Renderer ad in ads)
+			{
+				ad.material.color = temp;
+			}
+		}
+
+		yield break;
+	}
+	
+	private void AdsFadeWithTruck()
+	{
+		if (!countedThisTruck)
+		{
+			countedThisTruck = true;
+			TruckAdControl.instance.trucksActuallySeen++;
+		}
+	}
+}
