@@ -958,7 +958,7 @@ public class GameHud : MonoBehaviour
 		UpdateRings();
 	}
 
-	public IEnumerator ShowMessage(string subText, ChaseFaceType type, float waitTime) {
+	public IEnumerator ShowMessage(string subText, ChaseFaceType type, float waitTime = 2) {
 		subtitleText.gameObject.SetActive(true);
 		subtitleText.text = subText;
 
@@ -1420,7 +1420,7 @@ public class GameHud : MonoBehaviour
 	public void EquipmentMayHaveChanged(StoreItem newItem) {
 	}
 
-	public void ShowInAppStore(string origin, bool fromMainMenu) {
+	public void ShowInAppStore(string origin, bool fromMainMenu = false) {
 		if(inAppStorePopup != null) {
 			inAppStorePopup.ActivateWithSubCategory("Store More Gems", new string[]{"Gems", "No Ads", "Special Offers", "Starter Bundles"}, 1.5f, fromMainMenu);
         }
@@ -1429,7 +1429,7 @@ public class GameHud : MonoBehaviour
 		}
 	}
 	
-	public void ShowInAppStoreBucks(string origin, bool fromMainMenu) {
+	public void ShowInAppStoreBucks(string origin, bool fromMainMenu = false) {
 		if(inAppStorePopup != null) {
 			inAppStorePopup.ActivateWithSubCategory("Store More Bucks", new string[]{"Bucks", "No Ads", "Special Offers", "Starter Bundles"}, 1.5f, fromMainMenu);
 		}
@@ -1438,7 +1438,7 @@ public class GameHud : MonoBehaviour
 		}
 	}
 
-	public void ShowStore(string origin, bool fromMainMenu) {
+	public void ShowStore(string origin, bool fromMainMenu = false) {
 		if(storePopup != null) {
 			PlayButtonSound();
 			storePopup.Activate(origin, fromMainMenu);

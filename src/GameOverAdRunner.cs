@@ -118,13 +118,13 @@ public class GameOverAdRunner : MonoBehaviour
                 continue;
             }
             var status = provider.GetAdStatus();
-            while(status == AdStatus.Running)
+            while(status == AdStatus.Running || status == AdStatus.Playing)
             {
                 yield return null;
                 status = provider.GetAdStatus();
             }
 
-            if(status == AdStatus.Success)
+            if(status == AdStatus.Success || status == AdStatus.Dismissed)
             {
                 lastResult = AdStatus.Success;
                 break;

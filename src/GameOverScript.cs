@@ -669,7 +669,7 @@ public class GameOverScript : MonoBehaviour
             KeychainPrefs.SetFloat("bestScore", roundScore);
             PlayerPrefs.SetInt(LAST_WAS_HS_KEY, 1);
             // TRACK USER BEST SCORE
-            StatsTracking.logEvent("New High Score",new string[]{ "Distance", StatsTracking.ToRange((int)distance, StatsTracking.rangesInFiveHun)});
+            StatsTracking.logEvent("New High Score", "Distance", StatsTracking.ToRange((int)distance, StatsTracking.rangesInFiveHun));
 			StatsTracking.CommitLogTransaction();
             newHSTextHelper.ControlVisible = true;
             scoreTitleTextHelper.ControlVisible = false;

@@ -65,7 +65,7 @@ public class GenericDialog : MonoBehaviour {
         okButton.gameObject.SetActiveRecursively(false);
     }
     
-    public void ShowOk(string title, string body, string yes, OnYesClicked yesDelegate)
+    public void ShowOk(string title, string body, string yes, OnYesClicked yesDelegate = null)
     {
         yesLabel.text = yes;
         titleText.text = title;

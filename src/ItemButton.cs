@@ -91,7 +91,7 @@ public class ItemButton : MonoBehaviour
 	}
 	
 	/// use this to set up an item button to represent an item we're selling
-	public void InitWith(StoreItem storeItem, AbstractItemsList list, StorePopupManager parentStorePopup)
+	public void InitWith(StoreItem storeItem, AbstractItemsList list, StorePopupManager parentStorePopup = null)
 	{
 		itemsList = list;
 		this.storeItem = storeItem;
@@ -221,7 +221,7 @@ public class ItemButton : MonoBehaviour
 	                }
 	                else if (currentPrice > 0)
 	                {
-	                    if (storeItem.GetCurrencyUsed() == InventoryManager.ConsumableTypes.HardCurrency)
+	                    if (storeItem.GetCurrencyUsed() == InventoryManager.ComsumableType.Bucks)
 	                    {
 	                        UpdatePriceText(">[ffff00]  " + currentPrice);
 	                    }

@@ -58,14 +58,14 @@ public class ItemsList : AbstractItemsList
 			// message to this object.
 			UIButtonMessage buttonMessage = prevPageButton.gameObject.AddComponent<UIButtonMessage>();
 			buttonMessage.target = gameObject;
-		    buttonMessage.functionName = "PrevPageButtonOnClick";
+		    buttonMessage.functionName = "PrevPageButtonDelegate";
 			buttonMessage.trigger =UIButtonMessage.Trigger.OnClick;
 		}
 		if (nextPageButton)
 		{
 			UIButtonMessage buttonMessage = nextPageButton.gameObject.AddComponent<UIButtonMessage>();
 			buttonMessage.target = gameObject;
-		    buttonMessage.functionName = "NextPageButtonOnClick";
+		    buttonMessage.functionName = "NextPageButtonDelegate";
 			buttonMessage.trigger =UIButtonMessage.Trigger.OnClick;
 		}
 

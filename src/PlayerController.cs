@@ -2184,7 +2184,7 @@ public class PlayerController : Singleton<PlayerController>
     /// it plays and turns it to face opposite the player, then parks it back under parent, zeroed
     /// and inactive. followJump uses the body root height instead of the model's.
     /// </summary>
-    public IEnumerator PlayParticlesFollowingStreaker(ParticleSystem particles, Transform parent, Vector3 offset, bool followJump)
+    public IEnumerator PlayParticlesFollowingStreaker(ParticleSystem particles, Transform parent, Vector3 offset, bool followJump = false)
     {
         if(particles != null)
         {
@@ -2691,7 +2691,7 @@ public class PlayerController : Singleton<PlayerController>
                 else
                     currPowerup = p;
                 
-                if(p.powerupType == PowerupManager.PowerupType.Pelican)
+                if(p.powerupType == PowerupManager.PowerupType.Invulnerable)
                 {
                     StartCoroutine(PelicanManager.selfRef.DoEffect(runSpeed, Distance, p));
                 }

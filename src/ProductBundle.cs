@@ -26,7 +26,7 @@ public class ProductBundle : StoreItem
 			if(productKey is MountItem)
 			{	
 				MountItem mount = (MountItem)productKey;
-				InventoryManager.instance.AddItemCount( mount.productKey, productCounts[index]);
+				InventoryManager.instance.AddItemCount( mount.productKey, productCounts[index], false);
 			}
 			//dont show that the item was purchased, because as far as
 			//the customer is concerned, it wasnt 

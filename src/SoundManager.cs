@@ -584,7 +584,7 @@ public sealed class SoundManager : MonoBehaviour {
 		return false;
 	}
 	
-	public float PlaySoundFromResources(string path, SoundType type, float volumeMultiplier, float pitch = 1, float pan = 0)
+	public float PlaySoundFromResources(string path, SoundType type, float volumeMultiplier = 1, float pitch = 1, float pan = 0)
 	{
 		AudioClip temp = Resources.Load(path, typeof(AudioClip)) as AudioClip;
 		if (temp == null)

@@ -207,7 +207,7 @@ public class StoreAchievementItemList : AbstractItemsList
 			itemsAdded.Add(item.productName);
 
 			// Remove the Offers option if offers are unavailable.
-			if (item.actionType == StoreItem.ActionType.Offers && OfferwallManager.GetAvailability() == OfferwallManager.OfferwallAvailability.NotAvailable)
+			if (item.actionType == StoreItem.ActionType.Offers && OfferwallManager.GetAvailability() == OfferwallManager.Availability.None)
 				continue;
 			// Remove the Facebook Connect option if it isn't available.
 			if (item.actionType == StoreItem.ActionType.FacebookConnect)

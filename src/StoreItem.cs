@@ -51,6 +51,7 @@ public class StoreItem : MonoBehaviour, IComparable
 	
 	public enum ActionType {
 		None,
+		Store = None,
 		Offers,
 		FacebookConnect
 	}

@@ -135,7 +135,7 @@ public class StorePopupManager : SlideUpPanelScript
 		{
 			UIButtonMessage msg = buySelectedItemButton.gameObject.AddComponent<UIButtonMessage>();
 			msg.target = this.gameObject;
-			msg.functionName = "BuySelectedItemButtonOnClick";
+			msg.functionName = "BuySelectedDelegate";
 			msg.trigger = UIButtonMessage.Trigger.OnClick;
 		}
 	}

@@ -891,7 +891,7 @@ public class TileGenerator : Singleton<TileGenerator> {
         }
 
         if (theguy.Distance < 40f &&
-            GameModeItem.GameModeType.Normal != gameMode.myGameMode) {
+            GameModeItem.GameMode.Normal != gameMode.myGameMode) {
             createdTile = GetTileFromPool(TileFormat.straight, string.Empty, false, true, false); //simple road tile
             createdTileEntranceYawAngle = GetNormalEntranceOrientation(createdTile);
         } else if (TileSet.Yard == prevTile.myTileSet || TileSet.Yard == currentTileSet) {

@@ -1,0 +1,2 @@
+// Where an ad provider's request stands.
+public enum AdStatus { Running, Success, Failed, Expired, Playing, Dismissed }

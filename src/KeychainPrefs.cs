@@ -1,0 +1,21 @@
+/*
+ * The prefs kept in the device keychain on iOS. Here they are the same store as PlayerPrefs: some
+ * keys are written through one and read through the other.
+ */
+using UnityEngine;
+
+public static class KeychainPrefs
+{
+	public static int GetInt(string key) { return PlayerPrefs.GetInt(key); }
+	public static int GetInt(string key, int defaultValue) { return PlayerPrefs.GetInt(key, defaultValue); }
+	public static float GetFloat(string key) { return PlayerPrefs.GetFloat(key); }
+	public static float GetFloat(string key, float defaultValue) { return PlayerPrefs.GetFloat(key, defaultValue); }
+	public static string GetString(string key) { return PlayerPrefs.GetString(key); }
+	public static void SetInt(string key, int value) { PlayerPrefs.SetInt(key, value); }
+	public static void SetFloat(string key, float value) { PlayerPrefs.SetFloat(key, value); }
+	public static void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
+	public static bool HasKey(string key) { return PlayerPrefs.HasKey(key); }
+	public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
+	public static void DeleteAll() { PlayerPrefs.DeleteAll(); }
+	public static void Save() { PlayerPrefs.Save(); }
+}

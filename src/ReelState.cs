@@ -1,0 +1,2 @@
+// A spinner reel's state.
+public enum ReelState { IDLE, SPINNING, FINISHED }

@@ -1,0 +1,6 @@
+// Marks a panel that its UIWidgetHelpers belong to.
+using UnityEngine;
+
+public class UIPanelHelper : MonoBehaviour
+{
+}
