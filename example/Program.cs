@@ -1,6 +1,6 @@
 // The start: the host's part. Registers the scene builders, loads the boot scene, runs frames
 // and reads host events from standard input, one a line:
-//   wait SECONDS | click NAME | swipe left|right|up|down | tilt X | key NAME | screen | quit
+//   wait SECONDS | click NAME | swipe left|right|up|down | tilt X | key NAME | back | screen | quit
 using System;
 using UnityEngine;
 
@@ -10,6 +10,8 @@ public static class Program
 
 	public static void Main()
 	{
+		// No run reaches the internet: the storage host is a folder on this machine unless GAME_URL_REWRITE says otherwise.
+		EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "storage"));
 		Scenes.Register();
 		Application.LoadLevel(Scenes.Boot);
 		EngineHost.Step(Frame);
@@ -26,6 +28,7 @@ public static class Program
 				case "swipe": EngineHost.Swipe(arg); EngineHost.Run(0.3f, Frame); break;
 				case "tilt": EngineHost.Tilt(new Vector3(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture), 0, 0)); EngineHost.Step(Frame); break;
 				case "key": EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), true); EngineHost.Step(Frame); EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), false); EngineHost.Step(Frame); break;
+				case "back": FLIPCallbacks.PressBackButton(); EngineHost.Step(Frame); break;
 				case "screen": Console.Write(Screen()); break;
 				case "quit": return;
 				default: Console.WriteLine("? " + line); break;

@@ -1,12 +1,28 @@
 // The host's part of the game's scenes: scenes are engine assets and are not written, so each
 // builder makes the GameObjects of a scene with the game's own components and wires only the
 // fields that the start and the jobs touch. Shared by the start (Program) and the tests.
+// The Game scene's core is built here; each area adds its part in its own file (Scenes.<Area>.cs)
+// through the partial hooks, called while the scene's root is still inactive.
 using UnityEngine;
 
-public static class Scenes
+public static partial class Scenes
 {
 	public const string Boot = "InitialLoad";
 	public const string Game = "Game";
+
+	// What BuildGame made, for the area hooks and the tests.
+	public static GameObject Root;
+	public static GameHud Hud;
+	public static GameObject Menu;
+	public static GameOverScript GameOver;
+	public static PlayerController Player;
+	public static TileGenerator Tiles;
+	public static CameraArm CameraArm;
+	public static Camera GameCamera;
+	public static OpeningAnimation Opening;
+	public static GameOverAdRunner AdRunner;
+	public static AchievementsManager Achievements;
+	public static CollectionManager Collection;
 
 	public static void Register()
 	{
@@ -28,16 +44,182 @@ public static class Scenes
 		load.loadImageRenderer = background.renderer;
 	}
 
-	// The game scene: filled in as the game's managers join the build.
+	static partial void BuildRun();
+	static partial void BuildStore();
+	static partial void BuildSpinner();
+	static partial void BuildProgress();
+	static partial void BuildServices();
+	static partial void BuildMenus();
+
+	// The game scene: its core under an inactive root, then each area's part, then the root wakes.
 	static void BuildGame()
 	{
-		System.Console.WriteLine("[scene] " + Game);
+		Root = new GameObject("Game");
+		Root.SetActive(false);
+		BuildManagers();
+		BuildHud();
+		BuildRun();
+		BuildStore();
+		BuildSpinner();
+		BuildProgress();
+		BuildServices();
+		BuildMenus();
+		// The options panel is made first and wakes last and active, as in the scene: its Start sets the
+		// tutorial flag (OptionsPanelScript.SetTutorialFlags) before GameHud.Start reads it and hides the panel.
+		Hud.optionsPanel.transform.parent = null;
+		Hud.optionsPanel.transform.parent = Root.transform;
+		Hud.optionsPanel.gameObject.SetActive(true);
+		GameOver.adPanel = Hud.adPanel != null ? Hud.adPanel : Panel(Root, "AdPanel");
+		Root.SetActive(true);
 	}
 
-	static GameObject Child(GameObject parent, string name)
+	// The managers and singletons the start reaches, each on its own object.
+	static void BuildManagers()
+	{
+		Add<FetchSettings>(Root, "FetchSettings");
+		Add<FetchPrices>(Root, "FetchPrices");
+		Add<FetchTileWeights>(Root, "FetchTileWeights");
+		Add<FetchLocalizations>(Root, "FetchLocalizations");
+		Add<FetchPrizes>(Root, "FetchPrizes");
+		Add<StatsTracking>(Root, "StatsTracking");
+		Add<TruckAdControl>(Root, "TruckAdControl");
+		AdRunner = Add<GameOverAdRunner>(Root, "GameOverAds");
+		Add<BatchAssetUnloader>(Root, "BatchAssetUnloader");
+		SoundManager sound = Add<SoundManager>(Root, "SoundManager");
+		sound.gameVolume = sound.musicSoundVolume = sound.guiVolume = sound.voVolume = sound.environmentVolume = 1f;
+		Add<PowerupManager>(Root, "PowerupManager");
+		Add<PauseHandler>(Root, "PauseHandler");
+		Add<InputHandler>(Root, "InputHandler");
+		Add<TileWeightManager>(Root, "TileWeightManager");
+		Add<TilePool>(Root, "TilePool");
+		Tiles = Add<TileGenerator>(Root, "TileGenerator");
+		CameraArm = Add<CameraArm>(Root, "CameraArm");
+		GameCamera = Add<Camera>(CameraArm.gameObject, "GameCamera");
+		Player = Add<PlayerController>(Root, "Player");
+		Player.gameObject.AddComponent<RingCollect>();
+		Player.gameObject.AddComponent<BoxCollider>();
+		Opening = Add<OpeningAnimation>(Root, "OpeningAnimation");
+		Opening.cameraArm = CameraArm;
+	}
+
+	// The HUD: GameHud on the GUI camera with the panels and buttons it shows and wires.
+	static void BuildHud()
+	{
+		UIPanel options = Panel(Root, "OptionsPanel");
+		GameObject gui = Child(Root, "GUI");
+		gui.AddComponent<Camera>();
+		Hud = gui.AddComponent<GameHud>();
+		Hud.GameCamera = GameCamera;
+		Hud.openingAnimation = Opening;
+		Hud.adRunner = AdRunner;
+		Opening.gameHud = Hud;
+		Hud.adLoadingOverlay = Child(gui, "AdLoadingOverlay");
+		Hud.blackBackground = Child(gui, "BlackBackground").AddComponent<UISprite>();
+		Hud.fadeToScenePanel = Panel(gui, "FadeToScenePanel");
+		Hud.subtitleText = Label(gui, "SubtitleText");
+
+		UIPanel menu = Panel(gui, "MainMenuPanel");
+		Menu = menu.gameObject;
+		Hud.mainMenuPanel = menu;
+		Hud.mainMenuPlayButton = Button(Menu, "PlayButton").GetComponent<UIButton>();
+		Hud.mainMenuPlayButtonTV = Button(Menu, "PlayButtonTV");
+		Hud.mainMenuStatsButton = Button(Menu, "StatsButton").GetComponent<UIButton>();
+		Hud.mainMenuOptionsButton = Button(Menu, "OptionsButton").GetComponent<UIButton>();
+		Hud.mainMenuStoreButton = Button(Menu, "StoreButton").GetComponent<UIButton>();
+		Hud.mainMenuSpinnerButton = Button(Menu, "SpinnerButton").GetComponent<UIButton>();
+		Hud.collectionButton = Button(Menu, "CollectionButton").GetComponent<UIButton>();
+		Hud.achievementsButton = Button(Menu, "AchievementsButton").GetComponent<UIButton>();
+		Label(Menu, "VersionText").gameObject.AddComponent<VersionNo>();
+		Hud.menuBringIn = (AudioClip)Resources.Load("Sounds/Music/MenuIntro", typeof(AudioClip));
+		Hud.menuLoop = (AudioClip)Resources.Load("Sounds/Music/MenuLoop", typeof(AudioClip));
+		Hud.musicIntro = (AudioClip)Resources.Load("Sounds/Music/GameIntro", typeof(AudioClip));
+		Hud.musicLoop = (AudioClip)Resources.Load("Sounds/Music/GameLoop", typeof(AudioClip));
+		BuildLastRun();
+
+		Hud.pausePanel = Panel(gui, "PausePanel");
+		Hud.pauseMainMenuButton = Button(Hud.pausePanel.gameObject, "PauseMainMenuButton").GetComponent<UIButton>();
+		Hud.pauseResumeButton = Button(Hud.pausePanel.gameObject, "ResumeButton").GetComponent<UIButton>();
+		Hud.pauseRetryButton = Button(Hud.pausePanel.gameObject, "RetryButton").GetComponent<UIButton>();
+		Hud.hideGuiButton = Button(gui, "HideGuiButton").GetComponent<UIButton>();
+		Hud.hideGuiText = Label(gui, "HideGuiText");
+		Hud.statsPanel = Panel(gui, "StatsPanel");
+		Hud.statsMainMenuButton = Button(Hud.statsPanel.gameObject, "StatsBackButton").GetComponent<UIButton>();
+		Hud.optionsPanel = options;
+		Hud.optionsMainMenuButton = Button(Hud.optionsPanel.gameObject, "OptionsBackButton").GetComponent<UIButton>();
+		Hud.resurrectPanel = Panel(gui, "ResurrectPanel");
+		Hud.chooseMountPanel = Panel(gui, "ChooseMountPanel");
+		Hud.dialog = Dialog(gui);
+
+		Achievements = Child(gui, "Achievements").AddComponent<AchievementsManager>();
+		Achievements.panelParent = Child(Achievements.gameObject, "AchievementsPanel");
+		Collection = Child(gui, "Collection").AddComponent<CollectionManager>();
+		Collection.panelParent = Child(Collection.gameObject, "CollectionPanel");
+
+		GameObject loading = Child(gui, "LoadingScene");
+		loading.AddComponent<LoadingScene>().gameHud = Hud;
+	}
+
+	// The last run's results shown on the menu (GameOverScript), with the balances and upsell buttons.
+	static void BuildLastRun()
+	{
+		GameObject panel = Child(Menu, "LastRun");
+		GameOverScript g = GameOver = panel.AddComponent<GameOverScript>();
+		Menu.AddComponent<MainMenuScript>().gameOverPanel = g;
+		Hud.gameOverScript = g;
+		g.scoreText = Label(panel, "Score");
+		g.distanceText = Label(panel, "Distance");
+		g.ringText = Label(panel, "Gems");
+		g.bonusRingText = Label(panel, "BonusGems");
+		g.bucksText = Label(panel, "Bucks");
+		g.multiplierText = Label(panel, "Multiplier");
+		g.avgFpsText = Label(panel, "AverageFps");
+		g.scoreTitleText = Label(panel, "ScoreTitle");
+		g.scoreTitleText.gameObject.AddComponent<UIWidgetHelper>();
+		g.newHSText = Label(panel, "NewHighScore");
+		g.newHSText.gameObject.AddComponent<UIWidgetHelper>();
+		g.moreGemsButton = Button(panel, "MoreGemsButton").GetComponent<UIButton>();
+		g.moreGemsButtonText = Label(g.moreGemsButton.gameObject, "GemsBalance");
+		g.moreBucksButton = Button(panel, "MoreBucksButton").GetComponent<UIButton>();
+		g.moreBucksButtonText = Label(g.moreBucksButton.gameObject, "BucksBalance");
+		g.noAdsButtonGroup = Button(panel, "NoAdsButton").GetComponent<UIButton>();
+		g.noAdsButtonGroup.gameObject.AddComponent<UIWidgetHelper>();
+		g.buySomethingButtonGroup = Button(panel, "BuySomethingButton").GetComponent<UIButton>();
+		g.buySomethingButtonGroup.gameObject.AddComponent<UIWidgetHelper>();
+		g.buySomethingProdImg = Child(g.buySomethingButtonGroup.gameObject, "ProductImage").AddComponent<UISprite>();
+		g.buySomethingText = Label(g.buySomethingButtonGroup.gameObject, "ProductName");
+		g.buySomethingPriceText = Label(g.buySomethingButtonGroup.gameObject, "ProductPrice");
+		g.nowUnlockedHeaderText = Label(g.buySomethingButtonGroup.gameObject, "NowUnlocked");
+		g.buySomethingHeaderText = Label(g.buySomethingButtonGroup.gameObject, "ProductHeader");
+	}
+
+	internal static T Add<T>(GameObject parent, string name) where T : Component
+	{
+		return Child(parent, name).AddComponent<T>();
+	}
+
+	internal static GameObject Child(GameObject parent, string name)
 	{
 		GameObject child = new GameObject(name);
 		child.transform.parent = parent.transform;
 		return child;
+	}
+
+	internal static UILabel Label(GameObject parent, string name)
+	{
+		return Child(parent, name).AddComponent<UILabel>();
+	}
+
+	internal static UIPanel Panel(GameObject parent, string name)
+	{
+		return Child(parent, name).AddComponent<UIPanel>();
+	}
+
+	// A button as NGUI has it: a collider to be hit and a UIButton.
+	internal static GameObject Button(GameObject parent, string name)
+	{
+		GameObject button = Child(parent, name);
+		button.AddComponent<BoxCollider>();
+		button.AddComponent<UIButton>();
+		return button;
 	}
 }

@@ -106,6 +106,7 @@ public class AchievementItemList : AbstractItemsList
 		}
 		
         UnloadListItems();
+        poolParent.SetActiveRecursively(false);
         
         List<Achievement> achievements = new List<Achievement>();
 		

@@ -317,7 +317,9 @@ public class AchievementsManager : MonoBehaviour {
 
 		GameHud.GetInstance.PlayButtonSound();	
 		panelParent.SetActiveRecursively(false);
-		GameHud.GetInstance.GoToMainMenu(false);
+		if(backClickDelegate == null)
+			GameHud.GetInstance.GoToMainMenu(false);
+		StartCoroutine(FlagAchievementsInactive(0f));
 		backButton.gameObject.SetActiveRecursively(false);
 	}
 

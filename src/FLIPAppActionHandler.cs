@@ -95,7 +95,7 @@ public class FLIPAppActionHandler : MonoBehaviour
     // (meaning the message will send the result when it is done with any required processing).
     if (!handlersThatReportActionResult.Contains(actionKey))
     {
-      FLIPUnityBinding.ReportMessageActionOutcome(true);
+      FLIPUnityBinding.ReportMessageActionOutcome(handlers.ContainsKey(actionKey));
     }
 
     HandleActionDelegate handler = null;
@@ -187,7 +187,7 @@ public class FLIPAppActionHandler : MonoBehaviour
   private void HandleMount(string val)
   {
     int numMounts = 0;
-    string[] args = val.Split(',');
+    string[] args = (val ?? "").Split(',');
     if (args.Length > 1 && int.TryParse(args[1], out numMounts))
     {
       InventoryManager.instance.AddItemCount(args[0], numMounts, false);

@@ -152,7 +152,7 @@ public abstract class FetchService : MonoBehaviour
 
     void SettingsChanged()
     {
-        StartDownloadIfNeeded(false);
+        if (this != FetchSettings.GetInstance) StartDownloadIfNeeded(false);
     }
 
     #region Download Checking

@@ -195,6 +195,7 @@ public class FetchTileWeights : FetchService
 		if (error)
 		{
 			UtilScript.LogError("Error while trying to apply weights");
+			ApplyDefaultWeights();
 		}
 	}
 	

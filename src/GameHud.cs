@@ -1246,7 +1246,7 @@ public class GameHud : MonoBehaviour
                 });
 
                 PlayerPrefs.SetInt("RunsSinceSpun", 0);
-                KeychainPrefs.GetInt("hasSeenDailyForceToSpin", 1);
+                KeychainPrefs.SetInt("hasSeenDailyForceToSpin", 1);
 
                 return true;
             }

@@ -556,12 +556,14 @@ public class GameOverScript : MonoBehaviour
         bestScore = KeychainPrefs.GetFloat("bestScore");
 		
         GameHud.GetInstance.SaveGameQuitData(true);
+        bool collectableShown = ShowCollectable();
 
 		if (newAchievement != null){
 
 			if (this.achievementsCompleted == null) this.achievementsCompleted = new List<int>();
 			this.achievementsCompleted.Add(newAchievement.displayOrder);
 		}
+        if(!collectableShown) OnCollectionWonClosed();
     }
 
 	void OnCloseAchievements(){

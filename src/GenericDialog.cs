@@ -23,9 +23,6 @@ public class GenericDialog : MonoBehaviour {
 
     void Start()
     {
-        // clear out default text
-        noLabel.text = "";
-        yesLabel.text = "";
         // tie button clicks to functions
         UIButtonMessage msg;
         if (yesButton)

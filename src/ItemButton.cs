@@ -223,11 +223,11 @@ public class ItemButton : MonoBehaviour
 	                {
 	                    if (storeItem.GetCurrencyUsed() == InventoryManager.ComsumableType.Bucks)
 	                    {
-	                        UpdatePriceText(">[ffff00]  " + currentPrice);
+	                        UpdatePriceText("[[ffff00]  " + currentPrice);
 	                    }
 	                    else
 	                    {
-	                        UpdatePriceText("[[7cfc00]" + currentPrice);
+	                        UpdatePriceText(">[7cfc00]" + currentPrice);
 	                    }
 	                }
 					else if(currentPrice == 0 && !storeItem.subCategory.Contains("Offers"))

@@ -50,7 +50,9 @@ public class MessagingAdProvider : GameOverAdProvider
 
     public override bool RunAd()
     {
-        return false;
+        currentStatus = AdStatus.Running;
+        StartCoroutine("RunMessaging");
+        return true;
     }
 
     private void SettingsChanged()

@@ -1,7 +1,7 @@
 /*
  * Singleton that collects the offerwall and video providers under its object and decides from
  * remote settings and provider state which offer types can be shown. For each type it opens the
- * first provider that is ready. Providers are registered in Start only when they support the
+ * first provider that is ready. Providers are registered in Awake only when they support the
  * running platform. Availability is recomputed on relaunch and on settings changes, then broadcast
  * through a static event. Currency is polled from offerwall providers at start, on relaunch and on
  * resume after a wall was shown, and providers report earned amounts through GotCurrency.
@@ -94,9 +94,7 @@ public class OfferwallManager : MonoBehaviour {
 
     sharedInstance = this;
     DontDestroyOnLoad(gameObject);
-  }
 
-  private void Start() {
     offerwallProviders = new List<OfferwallProvider>();
     OfferwallProvider[] tmpOfferwallProviders = GetComponentsInChildren<OfferwallProvider>();
     foreach (OfferwallProvider provider in tmpOfferwallProviders) {

@@ -275,6 +275,7 @@ public class SocialManager : MonoBehaviour {
 	public void DoFacebookLogout(FbLogoutSuccess logoutDel = null) {
 		onFbLogout = logoutDel;
 		FacebookAndroid.logout();
+		loggedOutEvent();
 	}
 	
 	public void PromptFbConnect(FbConnectSuccess del) {

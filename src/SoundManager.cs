@@ -458,7 +458,6 @@ public sealed class SoundManager : MonoBehaviour {
 			currentMusicSource = returnedSourced = PlaySoundNoSource(intro, musicVolume, SoundType.Music);
 		}
 		
-		musicPool.Add(returnedSourced);
 		musicLoopClip = loop;
 		
 		yield return new WaitForSeconds(intro.length * Time.timeScale*.98f);

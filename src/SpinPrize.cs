@@ -79,6 +79,7 @@ internal class SpinPrizeConsumable : SpinPrize
         }
         else if (consumableCount != 0)
         {
+            InventoryManager.instance.AddItemCount(this.comsumableType, consumableCount, InventoryManager.TransactionType.Earned);
             spinner.ringer.RingUpConsumable(consumableCount, this.comsumableType, null);
         }
     }

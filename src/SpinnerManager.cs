@@ -109,6 +109,7 @@ public class SpinnerManager : MonoBehaviour {
 			totalSpins+=KeychainPrefs.GetInt(spinp.PrefsKey());
 		}
 		InvokeRepeating("UpdateSpinCountDown",1,1);
+		Connect();
 	}
 
 	void OnEnable()
@@ -331,7 +332,7 @@ string lang=Application.systemLanguage.ToString();
 
 //extract the meta data
 Dictionary<string,object> metaData=dict["meta"]as Dictionary<string,object>;
-this.trialProb=(double)metaData["trialProb"];
+this.trialProb=Convert.ToDouble(metaData["trialProb"]);
 this.freeSpinRate=Convert.ToInt32(metaData["freeSpinRate"]);
 this.freeSpinAwarded=Convert.ToInt32(metaData["freeSpinAwarded"]);
 freeSpinRate2=Convert.ToInt32(metaData["freeSpinRate2"]);
@@ -460,6 +461,7 @@ spinlessPlays=Convert.ToInt32(metaData["spinlessPlays"]);
 		if(InventoryManager.GetConsumableCount(spinCurrency)<spinPrice)
 		{
 			GameHud.GetInstance.ShowInAppStoreBucks("No Spins",false);
+			spinClickCounter=0;
 		}
 		else
 		{

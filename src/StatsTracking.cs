@@ -201,11 +201,11 @@ public class StatsTracking : MonoBehaviour {
 			if (i < rangeDelimits[t] && t == 0) {
 				return "0-" + rangeDelimits[t];
 			}
-			if (t == rangeDelimits.Length - 1) {
-				return ">" + rangeDelimits[rangeDelimits.Length - 1];
-			}
 			if (i < rangeDelimits[t]) {
 				return rangeDelimits[t - 1] + "-" + rangeDelimits[t];
+			}
+			if (t == rangeDelimits.Length - 1) {
+				return ">" + rangeDelimits[rangeDelimits.Length - 1];
 			}
 		}
 		return string.Empty;
@@ -216,11 +216,11 @@ public class StatsTracking : MonoBehaviour {
 			if (i < rangeDelimits[t] && t == 0) {
 				return 0;
 			}
-			if (t == rangeDelimits.Length - 1) {
-				return rangeDelimits[rangeDelimits.Length - 1];
-			}
 			if (i < rangeDelimits[t]) {
 				return rangeDelimits[t - 1];
+			}
+			if (t == rangeDelimits.Length - 1) {
+				return rangeDelimits[rangeDelimits.Length - 1];
 			}
 		}
 		return 0;
@@ -231,11 +231,11 @@ public class StatsTracking : MonoBehaviour {
 			if (i < rangeDelimits[t] && t == 0) {
 				return "0-" + rangeDelimits[t];
 			}
-			if (t == rangeDelimits.Length - 1) {
-				return ">" + rangeDelimits[rangeDelimits.Length - 1];
-			}
 			if (i < rangeDelimits[t]) {
 				return rangeDelimits[t - 1] + "-" + rangeDelimits[t];
+			}
+			if (t == rangeDelimits.Length - 1) {
+				return ">" + rangeDelimits[rangeDelimits.Length - 1];
 			}
 		}
 		return string.Empty;

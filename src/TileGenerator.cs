@@ -202,8 +202,6 @@ public class TileGenerator : Singleton<TileGenerator> {
         InitializeTileMap(); //re-add initial tiles for a start of run state
         //Tile Generation Logic here ^^
 
-        tutorialActive = false;
-
         if(!tutorialActive) {
             // Only do this if just finished the tutorial
             tutorialState = 0;

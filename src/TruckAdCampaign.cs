@@ -183,7 +183,7 @@ public class TruckAdCampaign
 				// Are all the ads done?
 				// NOTE: changed this to just not show
 				int showCount = GetInt(InterstitialShowCountKey, 0);
-				if(showCount > interstitialMaxShows)
+				if(showCount >= interstitialMaxShows)
 					return false;
 			}
 		}

@@ -43,7 +43,7 @@ public class TruckAdControl : MonoBehaviour
 	
 	void Start()
 	{
-		
+		LoadAds();
 	}
 	
 	public void LoadAds(bool forceReload = false)

@@ -8,6 +8,7 @@ public class TruckAds : MonoBehaviour {
 	
     public void HandleTruckAds(bool enabled)
     {
+        StartCoroutine(HandleTruckAdsRoutine(enabled));
     }
 	private IEnumerator HandleTruckAdsRoutine(bool enabled)
 	{

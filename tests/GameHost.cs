@@ -7,11 +7,17 @@ public static class GameHost
 {
 	public const float Frame = 1f / 30f;
 
-	// A fresh world with an empty prefs folder; the scenes registered.
+	// A fresh world with an empty prefs folder; the scenes registered. Unless a test points it
+	// elsewhere, the storage host is an empty folder, so no download reaches the internet.
 	public static void NewWorld()
 	{
+		EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
 		EngineHost.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
 		EngineHost.Reset();
+		// The game's Singleton<T> registry outlives the destroyed world (Unity never reloads the Game scene).
+		foreach (System.Type t in typeof(Singleton<>).Assembly.GetTypes())
+			if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+				((System.Collections.IDictionary)t.BaseType.GetField("instances", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 		Scenes.Register();
 	}
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Application: level loads run the scene builders the host registered with
-// EngineHost.RegisterScene (at the end of the frame); platform, language, reachability and paths come
-// from EngineHost; Quit and OpenURL are only recorded there.
+// EngineHost.RegisterScene (at the end of the frame); platform, language, reachability, the debug-build
+// flag and paths come from EngineHost; Quit and OpenURL are only recorded there.
 using System;
 
 namespace UnityEngine
@@ -13,7 +13,7 @@ namespace UnityEngine
 		public static NetworkReachability internetReachability { get { return EngineHost.Reachability; } }
 		public static string persistentDataPath { get { return EngineHost.PersistentDataPath; } }
 		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-		public static bool isDebugBuild { get { return true; } }
+		public static bool isDebugBuild { get { return EngineHost.DebugBuild; } }
 		public static bool isEditor { get { return true; } }
 		public static bool isPlaying { get { return true; } }
 

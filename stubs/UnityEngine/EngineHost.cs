@@ -39,6 +39,7 @@ namespace UnityEngine
 		public static bool RethrowExceptions;
 		public static RuntimePlatform Platform = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsEditor : RuntimePlatform.OSXEditor;
 		public static SystemLanguage Language = SystemLanguage.English;
+		public static bool DebugBuild = true;	// as in the editor; false plays a release build
 		public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static string ResourcesPath
