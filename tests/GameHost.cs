@@ -14,6 +14,7 @@ public static class GameHost
 		EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
 		EngineHost.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
 		EngineHost.Reset();
+		Random.seed = 1; // the same generated track on every run of the tests
 		// The game's Singleton<T> registry outlives the destroyed world (Unity never reloads the Game scene).
 		foreach (System.Type t in typeof(Singleton<>).Assembly.GetTypes())
 			if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))

@@ -71,7 +71,7 @@ public class RunTests
 		NoRunExceptions();
 	}
 
-	[Fact(Skip = "flaky: the runner sometimes dies at the first road turn after a slide (seen 4 in 9 runs); to be looked into")]
+	[Fact]
 	public void SwipesJumpSlideAndTurn()
 	{
 		StartRun();
