@@ -50,6 +50,9 @@ public static partial class Scenes
 	static partial void BuildProgress();
 	static partial void BuildServices();
 	static partial void BuildMenus();
+	static partial void BuildTutorial();
+	static partial void BuildEnds();
+	static partial void BuildPickups();
 
 	// The game scene: its core under an inactive root, then each area's part, then the root wakes.
 	static void BuildGame()
@@ -64,6 +67,9 @@ public static partial class Scenes
 		BuildProgress();
 		BuildServices();
 		BuildMenus();
+		BuildTutorial();
+		BuildEnds();
+		BuildPickups();
 		// The options panel is made first and wakes last and active, as in the scene: its Start sets the
 		// tutorial flag (OptionsPanelScript.SetTutorialFlags) before GameHud.Start reads it and hides the panel.
 		Hud.optionsPanel.transform.parent = null;

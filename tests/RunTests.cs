@@ -7,7 +7,7 @@ public class RunTests
 	static PlayerController Player { get { return PlayerController.GetInstance; } }
 
 	// A returning player at the main menu presses Play and waits out the intro.
-	static void StartRun()
+	internal static void StartRun()
 	{
 		GameHost.NewWorld();
 		KeychainPrefs.SetInt("StartupCount", 1);
@@ -20,7 +20,7 @@ public class RunTests
 	}
 
 	// Runs until the runner is that close to the centre of the next tile matching the test.
-	static Tile RunUpTo(System.Predicate<Tile> wanted, float closeness, float maxSeconds = 60f)
+	internal static Tile RunUpTo(System.Predicate<Tile> wanted, float closeness, float maxSeconds = 60f)
 	{
 		for (int i = 0; i < maxSeconds * 30; i++)
 		{
@@ -33,7 +33,7 @@ public class RunTests
 
 	// Plays on as a player would: turns where the track turns, jumps pits and centre obstacles, slides under trucks.
 	static Tile handled;
-	static void Drive(float seconds)
+	internal static void Drive(float seconds)
 	{
 		for (int i = 0; i < seconds * 30; i++)
 		{
@@ -50,7 +50,7 @@ public class RunTests
 		}
 	}
 
-	static void NoRunExceptions()
+	internal static void NoRunExceptions()
 	{
 		foreach (System.Exception e in EngineHost.Exceptions)
 			foreach (string part in new[] { "PlayerController", "TileGenerator", "TilePool", "TileWeightManager", "RingCollect", "RingGroup", "Tile.", "Chaser", "OpeningAnimation" })
