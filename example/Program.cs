@@ -1,6 +1,7 @@
 // The start: the host's part. Registers the scene builders, loads the boot scene, runs frames
 // and reads host events from standard input, one a line:
 //   wait SECONDS | click NAME | swipe left|right|up|down | tilt X | key NAME | back | screen | quit
+//   pause | resume (the app goes to the background / comes back) | message PLACEMENT ACTION | close yes|no | abtag TAG (FLIP's part)
 using System;
 using UnityEngine;
 
@@ -10,8 +11,12 @@ public static class Program
 
 	public static void Main()
 	{
-		// No run reaches the internet: the storage host is a folder on this machine unless GAME_URL_REWRITE says otherwise.
-		EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "storage"));
+		// No run reaches the internet: the storage and stats hosts are folders on this machine unless GAME_URL_REWRITE says otherwise.
+		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_URL_REWRITE")))
+		{
+			EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "storage"));
+			EngineHost.UrlRewrites.TryAdd("http://services.example/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "services"));
+		}
 		Scenes.Register();
 		Application.LoadLevel(Scenes.Boot);
 		EngineHost.Step(Frame);
@@ -23,17 +28,32 @@ public static class Program
 			string arg = words.Length > 1 ? words[1].Trim() : "";
 			switch (words[0])
 			{
-				case "wait": EngineHost.Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture), Frame); break;
+				case "wait": Wait(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture)); break;
 				case "click": Click(arg); break;
 				case "swipe": EngineHost.Swipe(arg); EngineHost.Run(0.3f, Frame); break;
 				case "tilt": EngineHost.Tilt(new Vector3(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture), 0, 0)); EngineHost.Step(Frame); break;
 				case "key": EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), true); EngineHost.Step(Frame); EngineHost.Key((KeyCode)Enum.Parse(typeof(KeyCode), arg, true), false); EngineHost.Step(Frame); break;
 				case "back": FLIPCallbacks.PressBackButton(); EngineHost.Step(Frame); break;
 				case "screen": Console.Write(Screen()); break;
+				case "pause": EngineHost.SendPause(true); EngineHost.Step(Frame); break;
+				case "resume": EngineHost.SendPause(false); FLIPCallbacks.RaiseResumeLaunchDetected(); EngineHost.Step(Frame); break;
+				case "message": FLIPUnityBinding.AddMessage(arg.Split(' ')[0], arg.Substring(arg.Split(' ')[0].Length).Trim()); break;
+				case "close": Console.WriteLine(FLIPUnityBinding.CloseMessage(arg != "no") ? "closed" : "no message shown"); EngineHost.Step(Frame); break;
+				case "abtag": FLIPUnityBinding.ABTag = arg; FLIPCallbacks.RaiseABTagUpdated(true, arg); EngineHost.Step(Frame); break;
 				case "quit": return;
 				default: Console.WriteLine("? " + line); break;
 			}
 			if (EngineHost.QuitRequested) return;
+		}
+	}
+
+	// Runs frames for that long, letting each request under way end first (as on a quick network).
+	static void Wait(float seconds)
+	{
+		for (int i = 0, n = Math.Max(1, (int)Math.Ceiling(seconds / Frame - 1e-3)); i < n; i++)
+		{
+			EngineHost.AwaitDownloads(5f);
+			EngineHost.Step(Frame);
 		}
 	}
 

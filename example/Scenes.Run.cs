@@ -21,6 +21,9 @@ public static partial class Scenes
 		Player.highScoreText.gameObject.AddComponent<SpriteTextLocalizer>();
 		Player.headJoint = Child(Player.playerModel.gameObject, "Head").transform;
 		Art(Player);
+		// The props a hazard leaves on the runner fall off under gravity when it shakes them off.
+		foreach (Transform prop in new[] { Player.paintBucketPrefab, Player.braPrefab, Player.beehivePrefab })
+			prop.gameObject.AddComponent<Rigidbody>().useGravity = false;
 		// The runner's input sits on the runner (OpeningAnimation asks the player object for it).
 		Object.DestroyImmediate(Root.transform.Find("InputHandler").gameObject);
 		player.AddComponent<InputHandler>().player = Player;
@@ -57,6 +60,11 @@ public static partial class Scenes
 		Tiles.tombstone.friendText = Label(Tiles.tombstone.gameObject, "FriendText");
 		Tiles.tombstone.bestRunText = Child(Tiles.tombstone.gameObject, "BestRunText");
 		Art(Tiles.tombstone);
+		// Passing the stone sets off its effect: a trigger across the track.
+		BoxCollider stone = Tiles.tombstone.gameObject.AddComponent<BoxCollider>();
+		stone.isTrigger = true;
+		stone.size = new Vector3(4, 4, 1);
+		Tiles.tombstone.particles.playOnAwake = Tiles.tombstone.particles.loop = false;
 
 		// The intro's subtitle box and its speakers' faces.
 		Hud.subtitleBackground = Child(Hud.subtitleText.gameObject, "SubtitleBackground");

@@ -127,6 +127,8 @@ public class FLIPHandler : MonoBehaviour
 
   private void OnApplicationPause(bool paused)
   {
+    if (paused) Stats.CountExit();
+    else { Stats.CountLaunch(); Stats.Report(new GameObject("LaunchService"), null); }
   }
 
   private void CheckABTag()

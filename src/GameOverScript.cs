@@ -363,7 +363,7 @@ public class GameOverScript : MonoBehaviour
                         buySomethingPriceText.text = ">  "+tItem.GetCurrentPrice(StoreManager.instance);
                     }
                     buySomethingHeaderText.text = "Now Able to buy!";
-                    buySomethingButtonGroup.gameObject.SetActiveRecursively(true);
+                    buySomethingButtonGroup.GetComponent<UIWidgetHelper>().ControlVisible = true;
                     nowUnlockedHeaderText.gameObject.active = false;
                     
                     if(tItem.isOnSale)
@@ -554,6 +554,7 @@ public class GameOverScript : MonoBehaviour
         
         roundScore = KeychainPrefs.GetFloat("currentScore");
         bestScore = KeychainPrefs.GetFloat("bestScore");
+        multiplierText.text = KeychainPrefs.GetInt("multiplier").ToString() + "*";
 		
         GameHud.GetInstance.SaveGameQuitData(true);
         bool collectableShown = ShowCollectable();
@@ -563,7 +564,14 @@ public class GameOverScript : MonoBehaviour
 			if (this.achievementsCompleted == null) this.achievementsCompleted = new List<int>();
 			this.achievementsCompleted.Add(newAchievement.displayOrder);
 		}
-        if(!collectableShown) OnCollectionWonClosed();
+        if(!collectableShown) StartCoroutine(ShowResultsOnMenu());
+    }
+
+    // GameHud.GameOver goes back to the menu; its restart would hide a panel opened before it is back.
+    IEnumerator ShowResultsOnMenu()
+    {
+        while(GameHud.GetInstance.loadScreenIsUp) yield return null;
+        OnCollectionWonClosed();
     }
 
 	void OnCloseAchievements(){
@@ -578,6 +586,7 @@ public class GameOverScript : MonoBehaviour
 
 	void DoThisRightAsGameOverDisplays(){
 		TextUpdate();
+		StampNewHSIfNecessary();
 		// Now dependent on a Facebook Leaderboard Request it was not successful, go to main meny
 		bool reportedToServer = SocialManager.instance.scoreManager.ReportScore((long)roundScore);
 		bool doFBLeaderboard = FetchSettings.GetInstance.GetSetting<bool>( false, "forceFBLeaderboard");
@@ -600,7 +609,7 @@ public class GameOverScript : MonoBehaviour
 		if(GameHud.GetInstance.ShouldShowGameOverAdBeforeGameOver())
         {
             UtilScript.Log(" SHOW AD");
-            
+            GameHud.GetInstance.RunAnAd();
         } else if(!showedFBLeaderboard && GameHud.GetInstance.CheckAndShowSpinAwardedDialog()){
 			UtilScript.Log("showed spinner dialog");
 		} else if (!showedFBLeaderboard) {
@@ -683,7 +692,6 @@ public class GameOverScript : MonoBehaviour
             PlayerPrefs.SetInt(LAST_WAS_HS_KEY, 0);
         }
         
-        multiplierText.text = KeychainPrefs.GetInt("multiplier").ToString() + "*";
         bucksText.text =  "[" + buckTextColor + player.bucksCollected.ToString();
         player.bucksCollected = 0;
 

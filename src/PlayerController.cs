@@ -1156,16 +1156,16 @@ public class PlayerController : Singleton<PlayerController>
     }
 
     /// <summary>
-    /// Assigning a tile also settles the floor height: entering a yard from a raised floor clears
+    /// Assigning a tile also settles the floor height: leaving the roofs from a raised floor clears
     /// grounded so gravity brings the body down, the starting scene forces road height, and going
-    /// from yard to roof raises the floor. The third test reads the previous tile, so currTile has
+    /// onto a roof raises the floor. The third test reads the previous tile, so currTile has
     /// to hold one by then.
     /// </summary>
     public Tile currentTile
     {
         get { return currTile; }
         set {
-                if ((GameValues.roadYardFloor != floor) && (TileSet.Yard == value.myTileSet))
+                if ((GameValues.roadYardFloor != floor) && (TileSet.Roof != value.myTileSet))
                 {
                     grounded = false;
                     floor = GameValues.roadYardFloor;
@@ -1174,7 +1174,7 @@ public class PlayerController : Singleton<PlayerController>
                 {
                     floor = GameValues.roadYardFloor;
                 }
-                else if (currTile.myTileSet == TileSet.Yard && value.myTileSet == TileSet.Roof)
+                else if (currTile.myTileSet != TileSet.Roof && value.myTileSet == TileSet.Roof)
                 {
                     floor = GameValues.roofFloor;
                 }

@@ -344,10 +344,6 @@ public class PowerupManager : MonoBehaviour
 				powerupInstances.Remove(powerupInstances[i]);
 			}
 		}
-		
-
-		
-		powerupInstances.AddRange(powerupInstances);
 	}
 	
 	/// <summary>

@@ -602,6 +602,9 @@ public class TileGenerator : Singleton<TileGenerator> {
             preventTruck = false;
         }
 
+        // Move the tile queue (this places the new tile, where its tombstone goes)
+        ActivateTile(createdTile);
+
         if (null != createdTile && null != tombstoneName && 0 < tombstoneName.Length)
         {
             if (null == createdTile.blockingObject && !createdTile.obstacle && (0 >= createdTile.tCounter || createdTile.turn))
@@ -612,9 +615,6 @@ public class TileGenerator : Singleton<TileGenerator> {
                 tombstoneName = null;
             }
         }
-
-        // Move the tile queue
-        ActivateTile(createdTile);
 
         if (TileSet.Roof == currentTileSet) {
             if (roofCounter++ > roofTilesBeforeExit && null != createdTile && 0 >= createdTile.tCounter && !createdTile.pit) {

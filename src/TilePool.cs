@@ -235,6 +235,7 @@ public class TilePool : Singleton<TilePool> {
     public Tile RemoveTileWithQualities(TileSet tileSet, TileFormat tileFormat = TileFormat.any, string tileName = "", bool allowTurns = true, bool prevTileWasObstacle = false, bool prevTileStumble = false)
 	{
 		int giveUpCount = 0;
+		needsAccessoryAdded = false; // set anew by the tile drawn below
 		Tile newTile = null;
 		while (newTile == null) {
 			//prevent endless loops

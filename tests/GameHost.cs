@@ -8,10 +8,11 @@ public static class GameHost
 	public const float Frame = 1f / 30f;
 
 	// A fresh world with an empty prefs folder; the scenes registered. Unless a test points it
-	// elsewhere, the storage host is an empty folder, so no download reaches the internet.
+	// elsewhere, the storage and launch-report hosts are an empty folder, so no download reaches the internet.
 	public static void NewWorld()
 	{
 		EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
+		EngineHost.UrlRewrites.TryAdd("http://services.example/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
 		EngineHost.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
 		EngineHost.Reset();
 		Random.seed = 1; // the same generated track on every run of the tests

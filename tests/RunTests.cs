@@ -31,18 +31,20 @@ public class RunTests
 		throw new Xunit.Sdk.XunitException("no such tile came");
 	}
 
-	// Plays on as a player would: turns where the track turns, jumps pits and centre obstacles, slides under trucks.
+	// Plays on as a player would: turns where the track turns, jumps pits and centre obstacles, slides under
+	// trucks, and leans to the side of a trench while one is near.
 	static Tile handled;
 	internal static void Drive(float seconds)
 	{
 		for (int i = 0; i < seconds * 30; i++)
 		{
 			Tile next = Player.currentTile.nextTile;
+			EngineHost.Tilt(new Vector3(Player.currentTile.trench || (next != null && next.trench) ? 0.3f : 0f, 0, 0));
 			if (next != null && next != handled && Vector3.Distance(Player.transform.position, next.transform.position) < 9f)
 			{
 				handled = next;
 				if (next.turn) EngineHost.Swipe(next.ExitIsOriented() == TurnOrLaneOrientation.LEFT ? "left" : "right");
-				else if (next.pit || next.currentType == TileType.StumbleCenter) EngineHost.Swipe("up");
+				else if ((next.pit && !next.trench) || next.currentType == TileType.StumbleCenter) EngineHost.Swipe("up");
 				else if (next.slide) EngineHost.Swipe("down");
 			}
 			EngineHost.Step(GameHost.Frame);
@@ -128,6 +130,58 @@ public class RunTests
 		for (int i = 0; i < 300; i++) drawn.Add(weights.GetTileType(TileSet.Road));
 		Assert.Contains(TileType.SlideAvoidDeath, drawn);
 		Assert.Equal(1, weights.minStraight);
+		// Past the first band the road may turn into a yard, onto the roofs or into a run of turns.
+		Assert.True(TileGenerator.GetInstance.roadCounter < 0);
+		Assert.Subset(drawn, new HashSet<TileType> { TileType.ToYard, TileType.ToRoof, TileType.FastTurn });
+	}
+
+	// A returning player whose last downloaded weights send the road into a yard first and onto the
+	// roofs past 250 m: the bundled weights rarely bring both in one short run.
+	[Fact]
+	public void TheRunGoesIntoAYardAndOntoTheRoofsAndBack()
+	{
+		GameHost.NewWorld();
+		string weights = "{0}\n*Straight* *4*\n*ToYard* *1*\n*MinStraight* *1*\n{250}\n*Straight* *4*\n*ToRoof* *1*\n*MinStraight* *1*\n{Yard}\n*Straight* *1*\n{Roof}\n*Straight* *8*\n*Turn* *1*\n";
+		System.IO.Directory.CreateDirectory(EngineHost.PersistentDataPath); // a download kept from an earlier session: the file and its signature
+		System.IO.File.WriteAllText(System.IO.Path.Combine(EngineHost.PersistentDataPath, "weights.txt"), weights);
+		PlayerPrefs.SetString("FetchTileWeightsSignature", string.Concat(System.Array.ConvertAll(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(weights)), b => b.ToString("x2"))));
+		KeychainPrefs.SetInt("StartupCount", 1);
+		KeychainPrefs.SetInt("ShowTutorial", 0);
+		GameHost.Boot();
+		EngineHost.Run(2f, GameHost.Frame);
+		GameHost.Click("PlayButton");
+		for (int i = 0; i < 900 && !GameHud.GetInstance.startGame; i++) EngineHost.Step(GameHost.Frame);
+		handled = null;
+		List<TileSet> sets = new List<TileSet>();
+		float roofY = 0;
+		for (int i = 0; i < 90 * 30 && sets.Count < 5; i++)
+		{
+			Drive(GameHost.Frame);
+			TileSet set = Player.currentTile.myTileSet;
+			if (set == TileSet.Roof) roofY = Player.transform.position.y;
+			if (set != TileSet.StartingScene && (sets.Count == 0 || sets[sets.Count - 1] != set)) sets.Add(set);
+		}
+		Assert.Equal(new[] { TileSet.Road, TileSet.Yard, TileSet.Road, TileSet.Roof, TileSet.Road }, sets);
+		Assert.Equal(GameValues.roofFloor - 1.5f, roofY, 2); // ran on the roofs
+		Drive(2f);
+		Assert.Equal(-1.5f, Player.transform.position.y, 2); // and came down to the road
+		NoRunExceptions();
+	}
+
+	[Fact]
+	public void AFullRingMeterAddsItsBonusToTheScore()
+	{
+		StartRun();
+		GameHud hud = GameHud.GetInstance;
+		for (int i = 0; i < 90 * 30 && RingCollect.GetInstance.currRings < 100; i++) Drive(GameHost.Frame);
+		int rings = (int)RingCollect.GetInstance.currRings;
+		Assert.True(rings >= 100, "rings " + rings);
+		EngineHost.Step(GameHost.Frame);
+		float withoutBonus = ((int)Player.Distance + 5f * rings) * hud.multiplier;
+		Assert.InRange(hud.currScore - withoutBonus, 600 * hud.multiplier - 20, 600 * hud.multiplier + 20);
+		Assert.Equal((rings - 100) / 100f, hud.inGameHud.scoreProgBar.fillAmount, 3); // the meter starts again
+		Assert.True(hud.inGameHud.x2.gameObject.activeSelf && !hud.inGameHud.x1.gameObject.activeSelf, "the multiplier icon did not move to x2");
+		NoRunExceptions();
 	}
 
 	[Fact]

@@ -247,6 +247,46 @@ public class ServiceTests : IDisposable
 		NoExceptionsIn("GameOverAdRunner", "TapjoyAndroidAdProvider", "TruckAdProvider", "TruckAdControl");
 	}
 
+	// Plays a run from the menu, playing on for that long first, and ends it as a player would: dies, declines
+	// the resurrect offer and closes the trophies and achievements shown, for 10 s or until the game-over ad runs.
+	static void PlayAndEndARun(float seconds)
+	{
+		for (int i = 0; i < 300 && (EngineHost.Find("PlayButton") == null || !Scenes.Hud.mainMenuPlayButton.isEnabled); i++) EngineHost.Step(GameHost.Frame);
+		GameHost.Click("PlayButton");
+		for (int i = 0; i < 900 && !GameHud.GetInstance.startGame; i++) EngineHost.Step(GameHost.Frame);
+		if (seconds > 0) RunTests.Drive(seconds);
+		for (int i = 0; i < 3000 && !Scenes.Player.dead; i++) EngineHost.Step(GameHost.Frame);
+		for (int i = 0; i < 300 && !Scenes.AdRunner.Running; i++)
+		{
+			EngineHost.Step(GameHost.Frame);
+			foreach (string b in new[] { "NoThanksButton", "CloseTrophyButton", "AchievementsCloseButton" })
+				if (EngineHost.Find(b) != null) GameHost.Click(b);
+		}
+	}
+
+	[Fact]
+	public void TheRunsEndRunsTheGameOverAdAfterEnoughLaunchesRunsAndPlay()
+	{
+		Put(Default + "settings.txt", "{\"GameOverAdOrder\": [\"Messaging\", \"TruckAds\"]}");
+		PutCampaign(5);
+		KeychainPrefs.SetInt("StartupCount", 1);
+		KeychainPrefs.SetInt("ShowTutorial", 0);
+		KeychainPrefs.SetInt("LaunchCountForAds", 3); // this launch is the fourth
+		Launch();
+		PlayAndEndARun(0); // the session's first run: no ad
+		Assert.False(Scenes.AdRunner.Running);
+		Assert.Null(EngineHost.Find("AdPanel"));
+		PlayAndEndARun(30f); // the second, 30 s long: no FLIP message, so the truck campaign's ad shows
+		Assert.True(Scenes.AdRunner.Running);
+		Wait(1f);
+		Assert.Equal("bigA", Scenes.Hud.adImage.material.mainTexture.name);
+		GameHost.Click("AdDoneButton");
+		Wait(1f);
+		Assert.Equal(AdStatus.Success, Scenes.AdRunner.LastResult);
+		Assert.Null(EngineHost.Find("AdPanel"));
+		NoExceptionsIn("GameOverScript", "GameHud", "GameOverAdRunner", "MessagingAdProvider", "TruckAdProvider");
+	}
+
 	[Fact]
 	public void TheLaunchMessageShowsBehindTheBootOverlayAndItsActionIsGrantedAndReported()
 	{
@@ -416,29 +456,51 @@ public class ServiceTests : IDisposable
 		Assert.Equal(1000, StatsTracking.ToNumericRangeBottom(5000, StatsTracking.rangesInTens));
 	}
 
-	[Fact]
-	public void TheLaunchReportIsSentWithItsCountsAndSignedKeyAndTheTokenSaved()
+	// The query of the last launch report the stats host got.
+	Dictionary<string, string> LastReport()
 	{
-		FLU.Stats.CountLaunch();
-		FLU.Stats.CountExit();
-		FLU.Stats.CountLaunch();
-		Assert.Equal(2, FLU.Stats.GetLaunchCount());
-		Put("stats/launch.php", "ok");
-		FLU.Stats.Report(new GameObject("Launch"), "tok");
-		Wait(0.2f);
 		string sent;
-		lock (files) sent = requests.Find(r => r.StartsWith("stats/launch.php?"));
+		lock (files) sent = requests.FindLast(r => r.StartsWith("stats/launch.php?"));
 		Assert.NotNull(sent);
 		var query = new Dictionary<string, string>();
 		foreach (string pair in sent.Substring(sent.IndexOf('?') + 1).Split('&'))
 			query[WebUtility.UrlDecode(pair.Split('=')[0])] = WebUtility.UrlDecode(pair.Split('=')[1]);
+		return query;
+	}
+
+	[Fact]
+	public void EachComingToTheForegroundReportsTheLaunchWithItsCountsAndSignedKey()
+	{
+		FLU.Stats.CountExit(); // the last session went to the background (the counters alternate, across tests too)
+		Put("stats/launch.php", "ok");
+		Launch();
+		Assert.Equal("0", LastReport()["launches"]); // the launch under way is not counted
+		EngineHost.SendPause(true);
+		EngineHost.SendPause(false);
+		Wait(0.2f);
+		Dictionary<string, string> query = LastReport();
+		lock (files) Assert.Equal(2, requests.FindAll(r => r.StartsWith("stats/launch.php?")).Count);
 		Assert.Equal("1", query["launches"]);
 		Assert.Equal("0", query["crashes"]);
-		Assert.Equal("tok", query["token"]);
 		Assert.Equal(PlayerPrefs.GetString("FLUGUID"), query["guid"]);
 		string signed = "HASH_IV_PLACEHOLDERHASH_SALT_PLACEHOLDER" + SystemInfo.deviceUniqueIdentifier + "01";
 		byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(signed));
 		Assert.Equal(Convert.ToHexString(hash).ToLowerInvariant(), query["key"]);
+		Assert.Equal(2, FLU.Stats.GetLaunchCount());
+		Assert.Equal(1, FLU.Stats.GetExitCount());
+		Assert.Null(EngineHost.Find("LaunchService"));
+		NoExceptionsIn("FLIPHandler", "LaunchService");
+	}
+
+	[Fact]
+	public void TheLaunchReportCarriesTheTokenAndSavesItWhenSent()
+	{
+		FLU.Stats.CountExit();
+		FLU.Stats.CountLaunch();
+		Put("stats/launch.php", "ok");
+		FLU.Stats.Report(new GameObject("Launch"), "tok");
+		Wait(0.2f);
+		Assert.Equal("tok", LastReport()["token"]);
 		Assert.Equal("tok", PlayerPrefs.GetString("iOSPushTokenReported"));
 		Assert.Null(EngineHost.Find("Launch"));
 	}
