@@ -83,7 +83,7 @@ public class HazardTests
 		float lean = 0f;
 		for (int i = 0; i < 150 * 30 && !Player.dead; i++)
 		{
-			// Turns, jumps pits, keeps beside trenches and slides under trucks, but runs into every stumble:
+			// Turns, jumps pits, keeps beside trenches and car rows and slides under trucks, but runs into every stumble:
 			// the centre ones and, tilting toward it, the side ones.
 			Tile next = Player.currentTile.nextTile;
 			if (next != null && next != handled && Vector3.Distance(Player.transform.position, next.transform.position) < 9f)
@@ -95,7 +95,7 @@ public class HazardTests
 				else if (next.pit && !next.trench) EngineHost.Swipe("up");
 				else if (next.slide) EngineHost.Swipe("down");
 			}
-			EngineHost.Tilt(new Vector3(Player.currentTile.trench || (next != null && next.trench) ? 0.3f : lean, 0, 0));
+			EngineHost.Tilt(new Vector3(RunTests.LeanBy(Player.currentTile) || RunTests.LeanBy(next) ? 0.3f : lean, 0, 0));
 			EngineHost.Step(GameHost.Frame);
 		}
 		Assert.True(Chaser.instance.tackle, "no tackle; died of " + Player.currentDeathType);
@@ -186,5 +186,31 @@ public class HazardTests
 		Assert.True(tracker.CheckTombstone(1000, out name));
 		Assert.Equal("Cy", name);
 		Assert.False(tracker.CheckTombstone(2000, out name));
+	}
+
+	// A downloaded weights file that brings rows of parked cars early: leaning to the side runs past them,
+	// running on into them ends the run as Car.
+	[Fact]
+	public void LeaningAsidePassesARowOfCarsAndRunningIntoThemEndsTheRunAsCar()
+	{
+		GameHost.NewWorld();
+		string weights = "{0}\n*Straight* *3*\n*CarRow* *1*\n*MinStraight* *1*\n";
+		System.IO.Directory.CreateDirectory(EngineHost.PersistentDataPath);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(EngineHost.PersistentDataPath, "weights.txt"), weights);
+		PlayerPrefs.SetString("FetchTileWeightsSignature", string.Concat(System.Array.ConvertAll(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(weights)), b => b.ToString("x2"))));
+		StartRun(0, 0, false);
+		RunTests.RunUpTo(t => t.currentType == TileType.CarRow, 25f);
+		bool passed = false;
+		for (int i = 0; i < 6 * 30 && !(passed && Player.currentTile.currentType != TileType.CarRow); i++)
+		{
+			RunTests.Drive(GameHost.Frame); // leans aside
+			passed |= Player.currentTile.currentType == TileType.CarRow;
+		}
+		Assert.True(passed && Player.currentTile.currentType != TileType.CarRow, "no row of cars passed");
+		RunTests.RunUpTo(t => t.currentType == TileType.CarRow, 25f);
+		EngineHost.Tilt(Vector3.zero);
+		Assert.Equal(GameOverScript.DeathType.Car, RunInto());
+		Assert.Equal(TileType.CarRow, Player.currentTile.currentType);
+		RunTests.NoRunExceptions();
 	}
 }

@@ -72,20 +72,20 @@ public class PickupTests
 		return passed;
 	}
 
-	// What a runner must jump or slide: a pit, a truck, an obstacle in the middle.
+	// What a runner must jump, slide or lean past: a pit, a trench, a truck, a row of cars, an obstacle in the middle.
 	static bool Hazard(Tile t)
 	{
-		return t.pit || t.slide || t.currentType == TileType.StumbleCenter || t.currentType == TileType.SlideAvoidDeath || t.currentType == TileType.JumpSlideAvoidDeath;
+		return t.pit || t.trench || t.slide || t.currentType == TileType.StumbleCenter || t.currentType == TileType.CarRow || t.currentType == TileType.SlideAvoidDeath || t.currentType == TileType.JumpSlideAvoidDeath;
 	}
 
 	[Fact]
 	public void TheGhostTakenOnTheTrackLetsTheRunnerPassThroughHazardsForItsTime()
 	{
-		StartRun(() => KeychainPrefs.SetInt("ShadowMode", 1));
+		StartRun(() => { KeychainPrefs.SetInt("ShadowMode", 1); KeychainPrefs.SetFloat("ShadowModeValue", 30f); });
 		PowerupControl ghost = RunToPickup(PowerupManager.PowerupType.Shadow);
 		Assert.True(Player.shadowing);
 		Assert.Same(Scenes.Root.GetComponentInChildren<ShadowManager>().alphaMaterial, Player.playerRenderer.material);
-		List<Tile> passed = RunWithout(true, () => !Player.shadowing, 20f);
+		List<Tile> passed = RunWithout(true, () => !Player.shadowing, 40f);
 		Assert.Contains(passed, Hazard);
 		Assert.Same(Player.origMaterial, Player.playerRenderer.material);
 		Assert.Null(Player.currPowerup);

@@ -32,15 +32,16 @@ public class RunTests
 	}
 
 	// Plays on as a player would: turns where the track turns, jumps pits and centre obstacles, slides under
-	// trucks, and leans to the side of a trench while one is near.
+	// trucks (sooner the faster it runs), and leans to the side of a trench or a row of cars while one is near.
 	static Tile handled;
+	internal static bool LeanBy(Tile t) { return t != null && (t.trench || t.currentType == TileType.CarRow); }
 	internal static void Drive(float seconds)
 	{
 		for (int i = 0; i < seconds * 30; i++)
 		{
 			Tile next = Player.currentTile.nextTile;
-			EngineHost.Tilt(new Vector3(Player.currentTile.trench || (next != null && next.trench) ? 0.3f : 0f, 0, 0));
-			if (next != null && next != handled && Vector3.Distance(Player.transform.position, next.transform.position) < 9f)
+			EngineHost.Tilt(new Vector3(LeanBy(Player.currentTile) || LeanBy(next) ? 0.3f : 0f, 0, 0));
+			if (next != null && next != handled && Vector3.Distance(Player.transform.position, next.transform.position) < (next.turn ? 9f : Mathf.Max(9f, Player.runSpeed * 0.7f)))
 			{
 				handled = next;
 				if (next.turn) EngineHost.Swipe(next.ExitIsOriented() == TurnOrLaneOrientation.LEFT ? "left" : "right");
