@@ -1,4 +1,7 @@
 // Shared set-up for the tests: a fresh engine world with the example's scene builders.
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -37,4 +40,39 @@ public static class GameHost
 		EngineHost.Click(go);
 		EngineHost.Step(Frame);
 	}
+}
+
+// A loopback SNTP server: each request gets 48 bytes with Now as the transmit time (seconds since 1900).
+// Shared by the spinner and pickup tests.
+public sealed class NtpServer : System.IDisposable
+{
+	readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+	public readonly System.DateTime Now;
+	public string Address { get { return "127.0.0.1:" + ((IPEndPoint)udp.Client.LocalEndPoint).Port; } }
+
+	public NtpServer(System.DateTime now)
+	{
+		Now = now;
+		new Thread(Serve) { IsBackground = true }.Start();
+	}
+
+	void Serve()
+	{
+		try
+		{
+			while (true)
+			{
+				IPEndPoint from = null;
+				udp.Receive(ref from);
+				byte[] reply = new byte[48];
+				ulong s = (ulong)(Now.ToUniversalTime() - new System.DateTime(1900, 1, 1, 0, 0, 0, System.DateTimeKind.Utc)).TotalSeconds;
+				for (int i = 0; i < 4; i++) reply[40 + i] = (byte)(s >> (24 - 8 * i));
+				udp.Send(reply, reply.Length, from);
+			}
+		}
+		catch (SocketException) { }
+		catch (System.ObjectDisposedException) { }
+	}
+
+	public void Dispose() { udp.Close(); }
 }

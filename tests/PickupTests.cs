@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -153,7 +150,7 @@ public class PickupTests
 	public void CashAndAFreeSpinComeAtTheDailyMilestonesAndAddTheirBucksAndSpin()
 	{
 		string server = FetchTime.ntpServer;
-		using (NtpServer ntp = new NtpServer())
+		using (NtpServer ntp = new NtpServer(DateTime.Now))
 		{
 			FetchTime.ntpServer = ntp.Address;
 			try
@@ -246,34 +243,5 @@ public class PickupTests
 		Assert.Null(board.audioLoop);
 		Assert.True(Player.usedSkateboard);
 		RunTests.NoRunExceptions();
-	}
-
-	// A loopback SNTP server: each request gets the time now (seconds since 1900 at byte 40).
-	sealed class NtpServer : IDisposable
-	{
-		readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-		public string Address { get { return "127.0.0.1:" + ((IPEndPoint)udp.Client.LocalEndPoint).Port; } }
-
-		public NtpServer() { new Thread(Serve) { IsBackground = true }.Start(); }
-
-		void Serve()
-		{
-			try
-			{
-				while (true)
-				{
-					IPEndPoint from = null;
-					udp.Receive(ref from);
-					byte[] reply = new byte[48];
-					ulong s = (ulong)(DateTime.UtcNow - new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-					for (int i = 0; i < 4; i++) reply[40 + i] = (byte)(s >> (24 - 8 * i));
-					udp.Send(reply, reply.Length, from);
-				}
-			}
-			catch (SocketException) { }
-			catch (ObjectDisposedException) { }
-		}
-
-		public void Dispose() { udp.Close(); }
 	}
 }

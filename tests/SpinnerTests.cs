@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -243,39 +240,5 @@ public class SpinnerTests : IDisposable
 	{
 		byte[] hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(text));
 		return Convert.ToHexString(hash).ToLowerInvariant();
-	}
-
-	// A loopback SNTP server: each request gets 48 bytes with Now as the transmit time (seconds since 1900).
-	sealed class NtpServer : IDisposable
-	{
-		readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-		public readonly DateTime Now;
-		public string Address { get { return "127.0.0.1:" + ((IPEndPoint)udp.Client.LocalEndPoint).Port; } }
-
-		public NtpServer(DateTime now)
-		{
-			Now = now;
-			new Thread(Serve) { IsBackground = true }.Start();
-		}
-
-		void Serve()
-		{
-			try
-			{
-				while (true)
-				{
-					IPEndPoint from = null;
-					udp.Receive(ref from);
-					byte[] reply = new byte[48];
-					ulong s = (ulong)(Now.ToUniversalTime() - new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
-					for (int i = 0; i < 4; i++) reply[40 + i] = (byte)(s >> (24 - 8 * i));
-					udp.Send(reply, reply.Length, from);
-				}
-			}
-			catch (SocketException) { }
-			catch (ObjectDisposedException) { }
-		}
-
-		public void Dispose() { udp.Close(); }
 	}
 }
