@@ -1,5 +1,6 @@
 // The Game scene's menu part: what the options panel (music and sound sliders, subtitles, tutorial and
-// notifications checkboxes, Facebook logout) and the stats panel (saved totals) hold, the menu's reset
+// notifications checkboxes, Facebook logout) and the stats panel (saved totals; more-gems, Facebook
+// leaderboard, Game Center and GameCircle buttons) hold, the menu's reset
 // button, and the yes/no/ok dialog that the core places as GameHud's. The core makes both panels with
 // their back buttons and the menu's options and stats buttons (and wakes the options panel last).
 using UnityEngine;
@@ -32,6 +33,13 @@ public static partial class Scenes
 		stats.totalCoinsText = Label(panel, "TotalCollected");
 		stats.earnedRingsText = Label(panel, "MostCollected");
 		stats.multiplierText = Label(panel, "StatsMultiplier");
+		// StatsScript.Start adds the UIButtonMessages of the more-gems, Facebook and GameCircle buttons itself;
+		// the Game Center button, which it hides, has its own to GC as in the scene.
+		stats.moreGemsButton = Button(panel, "StatsMoreGemsButton").GetComponent<UIButton>();
+		stats.inAppStore = InAppStore;
+		stats.fbLeaderboardButton = Button(panel, "StatsFbLeaderboardButton").GetComponent<UIButton>();
+		stats.gcButton = Message(Button(panel, "StatsGameCenterButton"), panel, "GC").GetComponent<UIButton>();
+		stats.agcButton = Button(panel, "StatsGameCircleButton").GetComponent<UIButton>();
 	}
 
 	static UICheckbox Checkbox(GameObject parent, string name)

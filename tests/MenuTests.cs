@@ -115,6 +115,33 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void StatsButtonsOpenTheGemsStoreTheFacebookConnectOrFriendsBoardAndOnAmazonGameCircle()
+	{
+		GameConstants.app_platform = "Amazon";
+		try
+		{
+			Launch();
+			GameHost.Click("StatsButton");
+			Assert.Null(EngineHost.Find("StatsGameCenterButton"));
+			GameHost.Click("StatsGameCircleButton");
+			Assert.Equal(new[] { "leaderboards" }, GameCircle.OverlaysShown.ToArray());
+			GameHost.Click("StatsMoreGemsButton");
+			Assert.NotNull(EngineHost.Find("InAppStorePanel"));
+			GameHost.Click("InAppStoreBackButton");
+			GameHost.Click("StatsFbLeaderboardButton");
+			Assert.Equal("CONNECT TO", Text("FBConnectTitle"));
+			GameHost.Click("FBConnectButton");
+			EngineHost.Run(0.5f, GameHost.Frame);
+			GameHost.Click("StatsFbLeaderboardButton");
+			EngineHost.Run(1f, GameHost.Frame);
+			Assert.NotNull(EngineHost.Find("FBLeaderboardPanel"));
+			Assert.Null(EngineHost.Find("StatsPanel"));
+			Assert.Empty(EngineHost.Exceptions);
+		}
+		finally { GameConstants.app_platform = "Google"; }
+	}
+
+	[Fact]
 	public void ResetClearsProgressAndSeedsTheStartingBalances()
 	{
 		Launch(() =>

@@ -135,7 +135,8 @@ public class ProgressTests
 		SocialManager social = SocialManager.instance;
 		FBConnectScreen screen = social.fbConnectScreen;
 		int bucks = Bucks();
-		social.PromptFbConnect(delegate { });
+		GameHost.Click("StatsButton");
+		GameHost.Click("StatsFbLeaderboardButton");
 		Assert.Equal("CONNECT TO", screen.titleText.text);
 		Press(screen.connectButton);
 		Assert.True(social.IsConnectedToFB());
@@ -152,7 +153,7 @@ public class ProgressTests
 		bool loggedOut = false;
 		social.DoFacebookLogout(delegate { loggedOut = true; });
 		Assert.True(loggedOut);
-		social.PromptFbConnect(delegate { });
+		GameHost.Click("StatsFbLeaderboardButton");
 		Press(screen.connectButton);
 		Assert.True(social.IsConnectedToFB());
 		Assert.Equal(bucks + social.GetFbReward(), Bucks());
