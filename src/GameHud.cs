@@ -1476,7 +1476,9 @@ public class GameHud : MonoBehaviour
 		KeychainPrefs.DeleteAll();
 		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Coins, GameConstants.START_COINS_AMOUNT, InventoryManager.TransactionType.Earned);
 		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Spins, GameConstants.START_SPINS_AMOUNT, InventoryManager.TransactionType.Earned);
+		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Bucks, GameConstants.START_BUCKS_AMOUNT, InventoryManager.TransactionType.Earned);
 		InventoryManager.instance.InitializeEquipped();
+		gameCount = gamesPlayed = 0;
 	}
 	
 	private void OptionsButtonOnClick()	{

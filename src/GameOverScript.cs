@@ -563,6 +563,7 @@ public class GameOverScript : MonoBehaviour
 
 			if (this.achievementsCompleted == null) this.achievementsCompleted = new List<int>();
 			this.achievementsCompleted.Add(newAchievement.displayOrder);
+			newAchievement = null;
 		}
         if(!collectableShown) StartCoroutine(ShowResultsOnMenu());
     }

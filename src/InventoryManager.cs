@@ -89,8 +89,6 @@ public class InventoryManager : MonoBehaviour
         return instance.GetItemCount(key.ToString());
     }
 
-    Boolean initialized;
-
     void Awake()
     {
         // Double Check for Singleton
@@ -128,9 +126,7 @@ public class InventoryManager : MonoBehaviour
     {
         if (StoreManager.instance)
         {
-            if (initialized)
-                return;
-            initialized = true;
+            equipTypeToEquipped.Clear();
             foreach (KeyValuePair<string, StoreItem> toCheck in StoreManager.instance.GetProductList())
             {
                 StoreItem storeItem = toCheck.Value;

@@ -130,13 +130,13 @@ public class OptionsPanelScript : MonoBehaviour
 
 	void TutorialToggleButtonToggled(bool newValue)
 	{
-		TriggerTutorialButton();
+		TriggerTutorialButton(newValue);
 		GameHud.GetInstance.PlayButtonSound();
 	}
 
 	void SubtitleToggleButtonToggled(bool newValue)
 	{
-		SubtitleButton();
+		SubtitleButton(newValue);
 		GameHud.GetInstance.PlayButtonSound();
 	}
 
@@ -144,7 +144,7 @@ public class OptionsPanelScript : MonoBehaviour
 	{
 		GameHud.GetInstance.PlayButtonSound();
 		FLIPHandler.SetUserToggledLocalNotifications();
-		LocalNotificationsManager.Instance.ToggleLocalNotificationsEnabled();
+		LocalNotificationsManager.Instance.SetLocalNotificationsEnabled(newValue);
 
 		if(notificationsButton.isChecked)
 		{
@@ -206,9 +206,9 @@ public class OptionsPanelScript : MonoBehaviour
 		SetTutorialFlags();
 	}
 
-	void SubtitleButton()
+	void SubtitleButton(bool newValue)
 	{
-		IsSubtitlesActive = !IsSubtitlesActive;
+		IsSubtitlesActive = newValue;
 	}
 	void FbButtonOnClick()
 	{

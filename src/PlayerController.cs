@@ -963,6 +963,7 @@ public class PlayerController : Singleton<PlayerController>
         spinsCollected = 0;
         lastRunDist = KeychainPrefs.GetInt("lastrundistance");
         bestRunDist = KeychainPrefs.GetInt("bestDistance");
+        lastRunShown = bestRunShown = false;
         highScore = (int)KeychainPrefs.GetFloat("bestScore");
 
         BoxCollider box = myTransform.GetComponent<BoxCollider>();

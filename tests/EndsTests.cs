@@ -217,6 +217,30 @@ public class EndsTests
 		NoEndsExceptions();
 	}
 
+	// Leaving a run from the pause keeps the saved best, so the next run raises its Best Run stone again.
+	[Fact]
+	public void EveryRunOfALaunchRaisesTheBestRunTombstone()
+	{
+		GameHost.NewWorld();
+		KeychainPrefs.SetInt("StartupCount", 1);
+		KeychainPrefs.SetInt("ShowTutorial", 0);
+		KeychainPrefs.SetInt("bestDistance", 60);
+		GameHost.Boot();
+		EngineHost.Run(2f, GameHost.Frame);
+		for (int run = 1; run <= 2; run++)
+		{
+			GameHost.Click("PlayButton");
+			for (int i = 0; i < 900 && !Hud.startGame; i++) EngineHost.Step(GameHost.Frame);
+			for (int i = 0; i < 10 * 30 && !TileGenerator.GetInstance.TombstonePending(); i++) RunTests.Drive(GameHost.Frame);
+			Assert.True(TileGenerator.GetInstance.TombstonePending(), "no tombstone in run " + run);
+			Assert.InRange(Player.Distance, 60f, 80f);
+			GameHost.Click("PauseButton");
+			GameHost.Click("PauseMainMenuButton");
+			GameHost.Click("DialogYesButton");
+			EngineHost.Run(2f, GameHost.Frame);
+		}
+	}
+
 	// A death past the resurrect distance (the prices' Resurrects initialDistance) offers to resurrect.
 	static void DieFarOut(int resurrects = 0)
 	{

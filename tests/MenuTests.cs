@@ -135,6 +135,35 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void ResetLeavesNoOldBucksStreakerOrRunCountBehind()
+	{
+		Launch(() =>
+		{
+			PlayerPrefs.SetInt("Bucks", 37);
+			PlayerPrefs.SetInt("Girl", 1);
+			PlayerPrefs.SetString("EQUIPPED.Streaker", "Girl");
+			PlayerPrefs.SetInt("gameCount", 7);
+		});
+		GameHost.Click("ResetButton");
+		Assert.Equal("[ [000000]0[-]", Text("BucksBalance"));
+		Assert.Equal("SkinnyGuy", InventoryManager.instance.GetCurrentlyEquipped(StoreManager.EquipType.Streaker).productKey);
+		GameHost.Click("PlayButton");
+		EngineHost.Run(2f, GameHost.Frame);
+		Assert.Equal(1, PlayerPrefs.GetInt("gameCount"));
+	}
+
+	[Fact]
+	public void OptionsOpenedAfterAResetKeepTheToggles()
+	{
+		Launch(() => { PlayerPrefs.SetInt("ShowSubtitles", 0); PlayerPrefs.SetInt("ShowTutorial", 0); PlayerPrefs.SetInt("LocalNotify", 0); });
+		GameHost.Click("OptionsButton");
+		BackToMenu("OptionsBackButton");
+		GameHost.Click("ResetButton");
+		GameHost.Click("OptionsButton");
+		Assert.Equal(new[] { 1, 1, 1 }, new[] { PlayerPrefs.GetInt("ShowSubtitles"), PlayerPrefs.GetInt("ShowTutorial"), PlayerPrefs.GetInt("LocalNotify") });
+	}
+
+	[Fact]
 	public void BackButtonLeavesOptionsAndStatsAndAsksBeforeQuittingFromTheMenu()
 	{
 		Launch();

@@ -58,6 +58,21 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void TheNextRunDoesNotShowTheAchievementEarnedBeforeAgain()
+	{
+		BootToMenu();
+		KeychainPrefs.SetInt("col_Any_Pit_unlocked", 1);
+		KeychainPrefs.SetInt("col_SkinnyGuy_Car_unlocked", 1);
+		PlayAndGetCaught();
+		Press(CollectionWonScript.instance.closeTrophyButton);
+		Press(AchievementsManager.instance.closeButton);
+		EngineHost.Run(1f, GameHost.Frame);
+		PlayAndGetCaught(); // the photo is unlocked already: nothing completes
+		EngineHost.Run(1f, GameHost.Frame);
+		Assert.False(AchievementsManager.achievementsIsActive);
+	}
+
+	[Fact]
 	public void IncrementalAchievementsAddUpAcrossRunsToTheirTarget()
 	{
 		BootToMenu();
