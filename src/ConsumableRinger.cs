@@ -23,12 +23,12 @@ public class ConsumableRinger : MonoBehaviour
 		UILabel label = Label(type);
 		if (label != null && amount != 0 && enabled && gameObject.active)
 		{
-			StartCoroutine(RingUp(label, balance - amount, balance, callback));
+			StartCoroutine(RingUp(label, type, balance - amount, balance, callback));
 			return;
 		}
 		if (label != null)
 		{
-			label.text = balance.ToString();
+			InventoryManager.instance.SetLabelString(label, type, balance);
 		}
 		if (callback != null)
 		{
@@ -36,7 +36,7 @@ public class ConsumableRinger : MonoBehaviour
 		}
 	}
 
-	IEnumerator RingUp(UILabel label, int from, int to, System.Action callback)
+	IEnumerator RingUp(UILabel label, InventoryManager.ComsumableType type, int from, int to, System.Action callback)
 	{
 		int steps = Mathf.Clamp(Mathf.Abs(to - from), 1, maxSteps);
 		float pitch = 1f;
@@ -51,7 +51,7 @@ public class ConsumableRinger : MonoBehaviour
 			pitch = Mathf.Clamp(pitch + 0.01f, 1f, 1.3f);
 			yield return new WaitForSeconds(ringSeconds / steps);
 		}
-		label.text = to.ToString();
+		InventoryManager.instance.SetLabelString(label, type, to);
 		if (callback != null)
 		{
 			callback();

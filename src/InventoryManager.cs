@@ -460,7 +460,7 @@ public class InventoryManager : MonoBehaviour
         }
     }
 
-    private void SetLabelString(UILabel label, ComsumableType cType, int curTotal)
+    public void SetLabelString(UILabel label, ComsumableType cType, int curTotal)
     {
         string strValue = "[" + NGUITools.EncodeColor(Color.black) + "]" + curTotal.ToString() + "[-]";
         

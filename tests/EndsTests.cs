@@ -187,7 +187,7 @@ public class EndsTests
 		Assert.Null(EngineHost.Find("ScoreTitle"));
 		Assert.Equal(coins + runRings, Count(InventoryManager.ComsumableType.Coins));
 		Assert.Equal(runRings, KeychainPrefs.GetFloat("totalCollected"));
-		Assert.Equal((coins + runRings).ToString(), Text("GemsBalance"));
+		Assert.Equal(">  [000000]" + (coins + runRings) + "[-]", Text("GemsBalance"));
 		Assert.Equal(1, KeychainPrefs.GetInt("GamesPlayed"));
 		Assert.Equal("Now Able to buy!", Text("ProductHeader"));
 		Assert.NotEqual("", Text("ProductName"));
@@ -283,5 +283,18 @@ public class EndsTests
 		Assert.True(KeychainPrefs.GetInt("runDistance") > FetchPrices.GetInstance.resurrectInitDist);
 		Assert.Equal(5, Count(InventoryManager.ComsumableType.Bucks));
 		NoEndsExceptions();
+	}
+
+	// The runner stopped at a turn's wall still stands in its turn zone, so the resurrect pelican takes the turn.
+	[Fact]
+	public void ResurrectingAfterRunningIntoATurnsWallTakesTheTurn()
+	{
+		RunTests.StartRun();
+		Give(InventoryManager.ComsumableType.Resurrects, 1);
+		while (Player.Distance < FetchPrices.GetInstance.resurrectInitDist) RunTests.Drive(1f);
+		RunTests.RunUpTo(t => t.turn, 12f);
+		RunIntoTheNextHazard(false);
+		GameHost.Click("ResurrectButton");
+		PlayGoesOn();
 	}
 }

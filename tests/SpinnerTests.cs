@@ -68,6 +68,8 @@ public class SpinnerTests : IDisposable
 		Assert.Equal(1000, KeychainPrefs.GetInt("Coins"));
 		Assert.Equal(0, KeychainPrefs.GetInt("Spins"));
 		Assert.Equal(1, KeychainPrefs.GetInt("SpinPrize.Coins"));
+		EngineHost.Run(1f, GameHost.Frame);
+		Assert.Equal(">  [000000]1000[-]", Text("SpinnerCoins")); // rung up, it shows as the inventory shows it
 		foreach (Reel reel in new[] { Scenes.Spinner.reelSet.leftReel, Scenes.Spinner.reelSet.midReel, Scenes.Spinner.reelSet.rightReel })
 			Assert.Equal(0f, reel.transform.Find("Coins").localPosition.y, 3);
 		GameHost.Click("WinOkButton");
