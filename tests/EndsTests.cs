@@ -247,6 +247,7 @@ public class EndsTests
 		Assert.Equal("You have 1\nresurrects remaining", Text("ResurrectText"));
 		GameHost.Click("ResurrectButton");
 		Assert.Equal(0, Count(InventoryManager.ComsumableType.Resurrects));
+		Assert.True(PowerupManager.instance.GetPelican().particleOnFollow.isPlaying);
 		PlayGoesOn();
 	}
 

@@ -100,6 +100,7 @@ public class PickupTests
 		float from = Player.Distance;
 		Assert.True(Player.boosting);
 		Assert.Same(Player.handBoneForPelican, pelican.powerUpAccessory1Instance.transform.parent);
+		Assert.True(pelican.particleOnFollow.isPlaying);
 		List<Tile> passed = RunWithout(false, () => !Player.boosting, 60f);
 		Assert.True(Player.Distance >= from + GameValues.PELICAN_DISTANCE, "carried " + (Player.Distance - from) + " m");
 		Assert.Contains(passed, t => t.turn);

@@ -127,6 +127,8 @@ public class ServiceTests : IDisposable
 	{
 		Launch(); // nothing on the server: 404
 		int bundled = Timeout();
+		foreach (string key in new[] { "BucksValues", "BucksMilestones", "SpinsMilestones" }) // the run's values ship bundled
+			Assert.NotEmpty(FetchSettings.GetInstance.GetListSetting(new List<int>(), key));
 		Assert.Equal(1, Requests(Default + "settings.txt"));
 
 		GameHost.NewWorld();
@@ -181,7 +183,7 @@ public class ServiceTests : IDisposable
 	{
 		Put(Default + "ads/truckAds.txt", "[{\"isPriority\": true, \"uniqueId\": \"promo\", \"truckAds\": [\"truckA\", \"truckB\"]," +
 			" \"interstitialAds\": [\"bigA\"], \"interstitialURL\": \"http://ads.example/{{{UDID}}}\", \"interstitialMaxShows\": " + maxShows +
-			", \"interstitialInterval\": 0}, {\"uniqueId\": \"broken\"}]");
+			", \"interstitialInterval\": 0}, {\"uniqueId\": \"fill\", \"truckAds\": [\"fillA\"]}, {\"uniqueId\": \"broken\"}]");
 		lock (files)
 		{
 			files[Default + "ads/promo/truck_ads/truckA"] = Bundle("truckA");
@@ -197,14 +199,14 @@ public class ServiceTests : IDisposable
 		Launch();
 		Assert.Equal(1, Requests(Default + "ads/truckAds.txt"));
 
-		GameObject truck = new GameObject("Truck");
-		TruckAds ads = truck.AddComponent<TruckAds>();
-		ads.ads = new Renderer[] { truck.AddComponent<MeshRenderer>() };
-		ads.ads[0].material = new Material(Shader.Find("Unlit/Texture"));
-		ads.HandleTruckAds(true);
+		// A truck tile taken from the pool onto the track, as the generator does.
+		GameObject truck = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Tiles/AlleyTiles/SingleTruck"));
+		truck.BroadcastMessage("OnPoolRemoval");
 		Wait(0.1f);
-		Assert.Equal("truckA", ads.ads[0].material.mainTexture.name);
+		Assert.Equal("truckA", truck.GetComponent<TruckAds>().ads[0].material.mainTexture.name);
 		Assert.Equal(1, TruckAdControl.instance.trucksActuallySeen);
+		TruckAdControl.instance.GameOverHappened();
+		Assert.Equal(1, PlayerPrefs.GetInt("TruckAdCampaign_promo_TrucksPassed"));
 
 		UIPanel panel = new GameObject("AdPanelProbe").AddComponent<UIPanel>();
 		Renderer image = panel.gameObject.AddComponent<MeshRenderer>();
@@ -313,14 +315,15 @@ public class ServiceTests : IDisposable
 		Wait(0.5f);
 		int spins = InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Spins);
 		int gems = InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Coins);
-		foreach (string action in new[] { "spins:2", "gems:100", "resurrects:1", "mount:Pogo,3", "mount", "nosuch:1", "spins:x" })
+		foreach (string action in new[] { "spins:2", "gems:100", "resurrects:1", "mount:Pogo,3", "mount", "nosuch:1", "spins:x", "inapp:gems_5000" })
 			FLIPCallbacks.RaiseMessageAction(action);
 		Wait(0.1f);
 		Assert.Equal(spins + 2, InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Spins));
 		Assert.Equal(gems + 100, InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Coins));
 		Assert.Equal(1, InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Resurrects));
 		Assert.Equal(3, InventoryManager.instance.GetItemCount("Pogo"));
-		Assert.Equal(new[] { true, true, true, true, true, false, true }, FLIPUnityBinding.ActionOutcomes);
+		Assert.Equal(new[] { true, true, true, true, true, false, true, false }, FLIPUnityBinding.ActionOutcomes); // the purchase cancelled
+		Assert.Equal(new[] { "gems_5000" }, GoogleIAB.PurchaseRequests);
 		NoExceptionsIn("FLIPAppActionHandler");
 	}
 
