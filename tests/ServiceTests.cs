@@ -381,6 +381,22 @@ public class ServiceTests : IDisposable
 		NoExceptionsIn("OfferwallManager", "OfferwallButton", "OfferwallDialog", "MultiWallAndroid", "AdColonyIOS");
 	}
 
+	[Fact]
+	public void CurrencyEarnedOnTheOfferwallIsCreditedAsBucksOnceAtTheNextBalanceCheck()
+	{
+		Put(Default + "settings.txt", "{\"Offers\": {\"OfferwallEnabled\": true, \"OfferwallOrder\": [\"MultiWallAndroid\"]}}");
+		Launch();
+		int bucks = Bucks();
+		com.brinerex.currency.CurrencyManager.Balance = 12.6f; // offers completed on the wall
+		FLIPCallbacks.RaiseResumeLaunchDetected(); // the app comes back: the game checks the balance
+		Wait(0.2f);
+		Assert.Equal(bucks + 13, Bucks());
+		FLIPCallbacks.RaiseResumeLaunchDetected();
+		Wait(0.2f);
+		Assert.Equal(bucks + 13, Bucks());
+		NoExceptionsIn("OfferwallManager", "MultiWallAndroid");
+	}
+
 	// ---- content download ----
 
 	static string Sha1(string text)

@@ -36,6 +36,7 @@ public static class AdColony
 		if (zone == null) return false;
 		KeyValuePair<string, int> reward = rewards[zone];
 		VideosShown.Add(zone);
+		UnityEngine.Debug.Log("AdColony: video shown in zone " + zone);
 		SdkHost.Later(() => { if (OnV4VCResult != null) OnV4VCResult(true, reward.Key, reward.Value); });
 		return true;
 	}

@@ -52,7 +52,7 @@ public static class FLIPUnityBinding
 	{
 		FLIPCallbacks.MessageShowFailureReason reason = showing != null ? FLIPCallbacks.MessageShowFailureReason.AlreadyShowing : FLIPCallbacks.MessageShowFailureReason.NoMessage;
 		bool ok = showing == null && HasMessage(placement);
-		if (ok) { showing = placement; ShownMessages.Add(placement); }
+		if (ok) { showing = placement; ShownMessages.Add(placement); UnityEngine.Debug.Log("FLIP: message shown for " + placement + " (" + GetMessageAppAction() + ")"); }
 		SdkHost.Later(() => {
 			if (ok) FLIPCallbacks.RaiseMessageShown(placement);
 			else FLIPCallbacks.RaiseMessageShowFailure(reason);
@@ -82,7 +82,11 @@ public static class FLIPUnityBinding
 		return true;
 	}
 
-	public static void ReportMessageActionOutcome(bool success) { ActionOutcomes.Add(success); }
+	public static void ReportMessageActionOutcome(bool success)
+	{
+		ActionOutcomes.Add(success);
+		UnityEngine.Debug.Log("FLIP: app action " + (success ? "done" : "failed"));
+	}
 
 	public static void TriggerCrossAppEvent(string eventName) { CrossAppEvents.Add(eventName); }
 

@@ -30,6 +30,7 @@ namespace GoogleMobileAds.Api
 			if (!loaded) return;
 			loaded = false;
 			Shown.Add(AdUnitId);
+			UnityEngine.Debug.Log("Interstitial shown: ad unit " + AdUnitId);
 		}
 	}
 }

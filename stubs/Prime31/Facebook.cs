@@ -7,6 +7,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Prime31;
 
 namespace Prime31
@@ -80,6 +81,7 @@ public class Facebook
 			if (p.ContainsKey("score") && p["score"] != null && long.TryParse(p["score"].ToString(), out score))
 			{
 				Scores[UserId] = score;
+				UnityEngine.Debug.Log("Facebook: score " + score + " reported");
 				return true;
 			}
 			error = "(#100) score must be an integer";
@@ -186,6 +188,7 @@ public static class FacebookAndroid
 		SdkHost.Later(() => {
 			if (!session) { FacebookManager.Dialog(null, "no open session"); return; }
 			Facebook.Posts.Add(new KeyValuePair<string, Dictionary<string, string>>(dialogType, p));
+			UnityEngine.Debug.Log("Facebook " + dialogType + ": " + string.Join(", ", p.Select(kv => kv.Key + "=" + kv.Value)));
 			string id = Facebook.UserId + "_" + Facebook.Posts.Count;
 			FacebookManager.Dialog((dialogType == "apprequests" ? "fbconnect://success?request=" : "fbconnect://success?post_id=") + id, null);
 		});

@@ -50,6 +50,7 @@ public static class TwitterAndroid
 		SdkHost.Later(() => {
 			if (!loggedIn) return;
 			Tweets.Add(status);
+			UnityEngine.Debug.Log("Twitter: tweeted " + status);
 			TwitterAndroidManager.Request(new Hashtable { { "id", (long)Tweets.Count }, { "text", status }, { "user", new Hashtable { { "screen_name", UserName } } } });
 		});
 	}

@@ -55,6 +55,7 @@ public static class SdkHost
 		FLIPAppSettings.Instance = new FLIPAppSettings();
 		AndroidNotificationBinding.PurgeNotifications();
 		AndroidSwipeBinding.ResetState();
+		com.brinerex.currency.CurrencyManager.Balance = 0f;
 	}
 }
 

@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
 		{
 			bool ok = Local.User.authenticated && !string.IsNullOrEmpty(achievementID);
-			if (ok) Local.Progress[achievementID] = progress;
+			if (ok) { Local.Progress[achievementID] = progress; Debug.Log("Game Center: achievement " + achievementID + " at " + progress + "% reported"); }
 			if (callback != null) callback(ok);
 		}
 

@@ -26,7 +26,12 @@ public static class TapjoyPlugin
 		});
 	}
 
-	public static void ShowOffers() { if (connected) OfferwallShows++; }
+	public static void ShowOffers()
+	{
+		if (!connected) return;
+		OfferwallShows++;
+		UnityEngine.Debug.Log("Tapjoy: offerwall opened");
+	}
 
 	public static void GetTapPoints()
 	{

@@ -146,6 +146,9 @@ namespace UnityEngine
 
 		public static GameObject Find(string name) { return FindActive(name); }
 
+		// The n-th (from 1) active object of that name, in the order the objects were made.
+		public static GameObject Find(string name, int n) { return n < 1 ? null : FindActive(name, n - 1); }
+
 		public static void SendPause(bool paused)
 		{
 			foreach (MonoBehaviour mb in Behaviours(false)) Messages.Call(mb, "OnApplicationPause", paused);
@@ -160,7 +163,7 @@ namespace UnityEngine
 			foreach (GameObject g in objects.ToArray()) if (!g.IsDestroyed) yield return g;
 		}
 
-		internal static GameObject FindActive(string name)
+		internal static GameObject FindActive(string name, int skip = 0)
 		{
 			if (name == null) return null;
 			string[] parts = name.Trim('/').Split('/');
@@ -170,7 +173,7 @@ namespace UnityEngine
 				Transform t = g.transform;
 				int i = parts.Length - 2;
 				for (; i >= 0; i--) { t = t.parentT; if (t == null || t.go.name != parts[i]) break; }
-				if (i < 0 && (!name.StartsWith("/") || t.parentT == null)) return g;
+				if (i < 0 && (!name.StartsWith("/") || t.parentT == null) && skip-- == 0) return g;
 			}
 			return null;
 		}
