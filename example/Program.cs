@@ -17,6 +17,11 @@ public static class Program
 			EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "storage"));
 			EngineHost.UrlRewrites.TryAdd("http://services.example/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "services"));
 		}
+		// The device: its language and platform, and the build's store (README, "Settings").
+		string language = Environment.GetEnvironmentVariable("GAME_LANGUAGE"), platform = Environment.GetEnvironmentVariable("GAME_PLATFORM"), store = Environment.GetEnvironmentVariable("GAME_STORE");
+		if (!string.IsNullOrEmpty(language)) EngineHost.Language = Enum.Parse<SystemLanguage>(language, true);
+		if (!string.IsNullOrEmpty(platform)) EngineHost.Platform = Enum.Parse<RuntimePlatform>(platform, true);
+		GameConstants.app_platform = store == "Amazon" ? "Amazon" : "Google";
 		Scenes.Register();
 		Application.LoadLevel(Scenes.Boot);
 		EngineHost.Step(Frame);

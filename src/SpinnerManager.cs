@@ -110,6 +110,7 @@ public class SpinnerManager : MonoBehaviour {
 		}
 		InvokeRepeating("UpdateSpinCountDown",1,1);
 		Connect();
+		LocalNotificationsManager.ScheduleNotificationEvent+=ScheduleNotifications;
 	}
 
 	void OnEnable()
@@ -120,8 +121,6 @@ public class SpinnerManager : MonoBehaviour {
 	void Start()
 	{
 		Back();
-
-		LocalNotificationsManager.ScheduleNotificationEvent+=ScheduleNotifications;
 
 		UIButtonMessage message=spinButton.gameObject.AddComponent<UIButtonMessage>();
 		message.target=gameObject;

@@ -103,8 +103,8 @@ public class HazardTests
 		RunTests.NoRunExceptions();
 	}
 
-	// RunTests.StartRun with the saved runs and the sign-in given.
-	static void StartRun(int lastRun, int bestRun, bool signIn)
+	// RunTests.StartRun with the saved runs given.
+	static void StartRun(int lastRun, int bestRun)
 	{
 		KeychainPrefs.SetInt("StartupCount", 1);
 		KeychainPrefs.SetInt("ShowTutorial", 0);
@@ -112,7 +112,6 @@ public class HazardTests
 		KeychainPrefs.SetInt("bestDistance", bestRun);
 		GameHost.Boot();
 		EngineHost.Run(2f, GameHost.Frame);
-		if (signIn) EngineHost.SendPause(false); // the app comes back: the player signs in
 		GameHost.Click("PlayButton");
 		for (int i = 0; i < 900 && !GameHud.GetInstance.startGame; i++) EngineHost.Step(GameHost.Frame);
 		Assert.True(GameHud.GetInstance.startGame, "the run never started");
@@ -146,7 +145,7 @@ public class HazardTests
 	public void TombstonesStandAtTheLastAndBestRunsAndGoOffWhenPassed()
 	{
 		GameHost.NewWorld();
-		StartRun(150, 300, false);
+		StartRun(150, 300);
 		Tombstone stone = TileGenerator.GetInstance.tombstone;
 		Assert.InRange(RunUpToTombstone(stone), 150f, 165f);
 		Assert.Equal("Last Run", stone.friendText.text);
@@ -164,7 +163,7 @@ public class HazardTests
 		GameHost.NewWorld();
 		Local.Friends["f1"] = "Ann";
 		Local.AddScore(LeaderboardManager.distanceLeaderboardID, "f1", 120, System.DateTime.Now);
-		StartRun(40, 40, true); // too short a run for a stone of its own
+		StartRun(40, 40); // too short a run for a stone of its own
 		Tombstone stone = TileGenerator.GetInstance.tombstone;
 		Assert.InRange(RunUpToTombstone(stone), 120f, 135f);
 		Assert.Equal("Ann's", stone.friendText.text);
@@ -198,7 +197,7 @@ public class HazardTests
 		System.IO.Directory.CreateDirectory(EngineHost.PersistentDataPath);
 		System.IO.File.WriteAllText(System.IO.Path.Combine(EngineHost.PersistentDataPath, "weights.txt"), weights);
 		PlayerPrefs.SetString("FetchTileWeightsSignature", string.Concat(System.Array.ConvertAll(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(weights)), b => b.ToString("x2"))));
-		StartRun(0, 0, false);
+		StartRun(0, 0);
 		RunTests.RunUpTo(t => t.currentType == TileType.CarRow, 25f);
 		bool passed = false;
 		for (int i = 0; i < 6 * 30 && !(passed && Player.currentTile.currentType != TileType.CarRow); i++)

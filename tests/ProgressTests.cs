@@ -245,7 +245,7 @@ public class ProgressTests
 			Assert.False(achievements.ReportAchievementComplete("streaker.2500m"));
 			achievements.ReportLeaderboard("lead_distance", 2600);
 			achievements.CommitReporting();
-			string call = EngineHost.JavaCalls.Find(c => c.Contains("batchGameCircle"));
+			string call = EngineHost.JavaCalls.FindLast(c => c.Contains("batchGameCircle")); // after the connect's own batch
 			Assert.Contains("\"achievementId\":\"streaker_2500m\",\"progress\":100", call);
 			Assert.Contains("\"leaderboardId\":\"lead_distance\",\"score\":2600", call);
 		}

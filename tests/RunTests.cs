@@ -199,7 +199,6 @@ public class RunTests
 			KeychainPrefs.SetInt("StartupCount", 1);
 			GameHost.Boot();
 			EngineHost.Run(2f, GameHost.Frame);
-			EngineHost.SendPause(false);
 			EngineHost.AwaitDownloads();
 			EngineHost.Run(0.5f, GameHost.Frame);
 			Assert.Equal(10, FetchTileWeights.GetInstance.weights0[TileType.Straight]);

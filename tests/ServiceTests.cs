@@ -80,13 +80,11 @@ public class ServiceTests : IDisposable
 		}
 	}
 
-	// The app is started (boot scene, then the game scene) and comes to the foreground.
+	// The app is started (boot scene, then the game scene) in the foreground.
 	static void Launch()
 	{
 		GameHost.Boot();
-		Wait(0.5f);
-		EngineHost.SendPause(false);
-		Wait(0.5f);
+		Wait(1f);
 	}
 
 	// A new start of the app on the same device: the world goes, the saved files and prefs stay.
@@ -120,6 +118,16 @@ public class ServiceTests : IDisposable
 		Assert.Equal(9, Timeout());
 		Assert.Equal(1, Requests(Default + "settings.txt"));
 		NoExceptionsIn("FetchService", "FetchSettings");
+	}
+
+	[Fact]
+	public void AStartInTheForegroundFetchesTheRemoteFilesAndReportsTheLaunch()
+	{
+		GameHost.Boot();
+		Wait(0.5f);
+		foreach (string file in new[] { "settings.txt", "prices.txt", "weights.txt", "Localizations.txt", "prizes.txt" })
+			Assert.True(Requests(Default + file) > 0, file);
+		Assert.NotNull(LastReport());
 	}
 
 	[Fact]

@@ -175,6 +175,17 @@ public class SpinnerTests : IDisposable
 	}
 
 	[Fact]
+	public void GoingToTheBackgroundSchedulesRemindersWithoutTheSpinnerEverOpened()
+	{
+		ntp = new NtpServer(DateTime.Now);
+		FetchTime.ntpServer = ntp.Address;
+		Start();
+		EngineHost.SendPause(true);
+		Assert.Equal(3, AndroidNotificationBinding.Scheduled.Count);
+		NoExceptions();
+	}
+
+	[Fact]
 	public void EachKindOfPrizeIsAwarded()
 	{
 		Start(new Dictionary<string, int> { { "Spins", 4 }, { "SpinPrize.Nothing", 25 } });

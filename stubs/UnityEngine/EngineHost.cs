@@ -208,7 +208,8 @@ namespace UnityEngine
 		}
 
 		// Brings the components of g (and its subtree) in line with their state: Awake once when first active
-		// in the scene, OnEnable/OnDisable as enabled-and-active changes; deactivation stops coroutines.
+		// in the scene, then OnEnable and OnApplicationPause(false) (the app is in the foreground);
+		// OnEnable/OnDisable as enabled-and-active changes; deactivation stops coroutines.
 		internal static void Refresh(GameObject g, bool subtree)
 		{
 			if (g.isAsset || g.IsDestroyed) return;
@@ -225,7 +226,8 @@ namespace UnityEngine
 					}
 					continue;
 				}
-				if (!c.awoken)
+				bool woke = !c.awoken;
+				if (woke)
 				{
 					c.awoken = true;
 					if (c is MonoBehaviour a) Messages.Call(a, "Awake"); else c.EngineAwake();
@@ -235,6 +237,7 @@ namespace UnityEngine
 					bool want = mb.enabled;
 					if (want && !mb.live) { mb.live = true; Messages.Call(mb, "OnEnable"); }
 					else if (!want && mb.live) { mb.live = false; Messages.Call(mb, "OnDisable"); }
+					if (woke) Messages.Call(mb, "OnApplicationPause", false);	// as Unity does when a script starts, after Awake
 				}
 			}
 			if (subtree) foreach (Transform t in g.transform.children.ToArray()) Refresh(t.go, true);
