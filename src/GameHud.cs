@@ -1477,7 +1477,7 @@ public class GameHud : MonoBehaviour
 		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Coins, GameConstants.START_COINS_AMOUNT, InventoryManager.TransactionType.Earned);
 		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Spins, GameConstants.START_SPINS_AMOUNT, InventoryManager.TransactionType.Earned);
 		InventoryManager.instance.AddItemCount(InventoryManager.ComsumableType.Bucks, GameConstants.START_BUCKS_AMOUNT, InventoryManager.TransactionType.Earned);
-		InventoryManager.instance.InitializeEquipped();
+		InventoryManager.instance.InitializeEquipped(true);
 		gameCount = gamesPlayed = 0;
 	}
 	

@@ -89,6 +89,8 @@ public class InventoryManager : MonoBehaviour
         return instance.GetItemCount(key.ToString());
     }
 
+    Boolean initialized;
+
     void Awake()
     {
         // Double Check for Singleton
@@ -122,11 +124,15 @@ public class InventoryManager : MonoBehaviour
         AddItemCount(ComsumableType.Coins, 0, TransactionType.Earned); 
     }
 
-    public void InitializeEquipped()
+    public void InitializeEquipped(bool reload = false)
     {
         if (StoreManager.instance)
         {
-            equipTypeToEquipped.Clear();
+            if (initialized && !reload)
+                return;
+            initialized = true;
+            if (reload)
+                equipTypeToEquipped.Clear();
             foreach (KeyValuePair<string, StoreItem> toCheck in StoreManager.instance.GetProductList())
             {
                 StoreItem storeItem = toCheck.Value;
