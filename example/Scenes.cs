@@ -132,6 +132,7 @@ public static partial class Scenes
 		Hud.mainMenuStatsButton = Button(Menu, "StatsButton").GetComponent<UIButton>();
 		Hud.mainMenuOptionsButton = Button(Menu, "OptionsButton").GetComponent<UIButton>();
 		Hud.mainMenuStoreButton = Button(Menu, "StoreButton").GetComponent<UIButton>();
+		Hud.storeBadge = Badge(Hud.mainMenuStoreButton.gameObject, "StoreBadge");
 		Hud.mainMenuSpinnerButton = Button(Menu, "SpinnerButton").GetComponent<UIButton>();
 		Hud.collectionButton = Button(Menu, "CollectionButton").GetComponent<UIButton>();
 		Hud.achievementsButton = Button(Menu, "AchievementsButton").GetComponent<UIButton>();
@@ -172,6 +173,7 @@ public static partial class Scenes
 		GameOverScript g = GameOver = panel.AddComponent<GameOverScript>();
 		Menu.AddComponent<MainMenuScript>().gameOverPanel = g;
 		Hud.gameOverScript = g;
+		g.storeBadge = Hud.storeBadge; // the last run's results share the menu's store button
 		g.scoreText = Label(panel, "Score");
 		g.distanceText = Label(panel, "Distance");
 		g.ringText = Label(panel, "Gems");
@@ -218,6 +220,15 @@ public static partial class Scenes
 	internal static UIPanel Panel(GameObject parent, string name)
 	{
 		return Child(parent, name).AddComponent<UIPanel>();
+	}
+
+	// A number badge as the mount button prefab has it: a background and a count, shown while the count is above 0.
+	internal static BadgeScript Badge(GameObject parent, string name)
+	{
+		BadgeScript badge = Add<BadgeScript>(parent, name);
+		badge.numberLabel = Label(badge.gameObject, "Count");
+		badge.badgeComponents = new GameObject[] { Child(badge.gameObject, "Background"), badge.numberLabel.gameObject };
+		return badge;
 	}
 
 	// A button as NGUI has it: a collider to be hit and a UIButton.

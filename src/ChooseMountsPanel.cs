@@ -74,7 +74,7 @@ public class ChooseMountsPanel : MonoBehaviour {
 
       gameObject.SetActiveRecursively(true);
 
-    // If availMounts also contains this product, it gets a second button.
+    // The default mount gets the first button; the loop below skips it in availMounts.
     MountItem defaultMount = (MountItem)StoreManager.instance.GetProduct("OldSchool");
     GameObject mountButtonGameObject = (GameObject)Instantiate(chooseMountButtonPrefab);
     ChooseMountButton mountButton = mountButtonGameObject.GetComponent<ChooseMountButton>();
@@ -84,6 +84,7 @@ public class ChooseMountsPanel : MonoBehaviour {
 
 		foreach(MountItem mount in availMounts)
 		{
+			if(mount == defaultMount) continue;
 			mountButtonGameObject = (GameObject)Instantiate(chooseMountButtonPrefab);
 			mountButton = mountButtonGameObject.GetComponent<ChooseMountButton>();
 			mountButton.InitWithMount(mount);

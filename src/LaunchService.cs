@@ -41,9 +41,9 @@ public class LaunchService : Service
         if (token != null) {
 		  query["token"] = token;
         }
-		// The running launch has not exited yet, so it is left out: 5 launches and 3 exits give 1
-		// crash, and negative results become 0.
-		int crashCount = launchCount - exitCount - 1;
+		// Report has already left the running launch out: 5 launches and 3 exits give 2 crashes,
+		// and negative results become 0.
+		int crashCount = launchCount - exitCount;
 		if (crashCount < 0) crashCount = 0;
 		query["crashes"] = crashCount.ToString();
 		query["launches"] = launchCount.ToString ();

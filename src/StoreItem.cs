@@ -122,7 +122,7 @@ public class StoreItem : MonoBehaviour, IComparable
 	public bool IsBuyable(int currency=-1)
 	{
 		// Checks run in order, and the first one that fails returns false: hidden in the fetched
-		// price table, maxed mount upgrade, no price below the currency, default, invisible or
+		// price table, maxed mount upgrade, no price at or below the currency, default, invisible or
 		// achievement-unlocked. After that, upgrades need a level left, equipables must not be
 		// owned, and any other item is buyable.
 		if( FetchPrices.GetProdNameToPrice != null
@@ -142,11 +142,11 @@ public class StoreItem : MonoBehaviour, IComparable
 		if(currency>-1)
 		{
 			// A currency of -1 skips this check. Otherwise, with currency 100 and regularPrice
-			// 150, the item fails unless it is on sale below 100, for example at 80; a
-			// regularPrice of 90 passes either way.
-			if(!isOnSale || salePrice>=currency)
+			// 150, the item fails unless it is on sale at 100 or below, for example at 80; a
+			// regularPrice of 100 passes either way.
+			if(!isOnSale || salePrice>currency)
 			{
-				if(regularPrice >= currency)
+				if(regularPrice > currency)
 				{
 					return false;
 				}
@@ -166,10 +166,10 @@ public class StoreItem : MonoBehaviour, IComparable
 			if(currency>-1)
 			{
 				// The owned count is the current level, so with three levelBoosts the counts 0 to
-				// 2 are buyable. When a currency is given, the level price must also be strictly
-				// below it.
+				// 2 are buyable. When a currency is given, the level price must also be at most
+				// the currency.
 				return (count < upgradeItem.levelBoosts.Length 
-					&& upgradeItem.GetCurrentPrice(StoreManager.instance) < currency);
+					&& upgradeItem.GetCurrentPrice(StoreManager.instance) <= currency);
 			}
 			else
 			{

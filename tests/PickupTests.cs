@@ -224,6 +224,17 @@ public class PickupTests
 	}
 
 	[Fact]
+	public void TheChooserShowsAnOwnedTricycleOnceBesideTheOtherMounts()
+	{
+		StartRun(() => { KeychainPrefs.SetInt("OldSchool", 2); KeychainPrefs.SetInt("Pogo", 1); }, false);
+		GameHost.Click("PlayButton");
+		EngineHost.Run(1.5f, GameHost.Frame);
+		ChooseMountButton[] buttons = Scenes.MountChooser.GetComponentsInChildren<ChooseMountButton>();
+		Assert.Equal(new[] { "OldSchool", "Pogo" }, Array.ConvertAll(buttons, b => b.buttonIconSprite.mainTexture.name));
+		Assert.Equal("2", buttons[0].badge.numberLabel.text);
+	}
+
+	[Fact]
 	public void AChosenSkateboardRollsWithItsLoopForItsTimeThenDropsOff()
 	{
 		StartRun(() => KeychainPrefs.SetInt("Skateboard", 1), false);

@@ -520,6 +520,19 @@ public class ServiceTests : IDisposable
 	}
 
 	[Fact]
+	public void ALaunchAfterASessionThatNeverExitedReportsOneCrash()
+	{
+		FLU.Stats.CountExit(); // a new process: the last counter that ran was an exit
+		PlayerPrefs.SetString("FLUAppVersion", FLU.Platform.getAppVersion());
+		PlayerPrefs.SetInt("FLULaunchCount", 2); // two sessions; the second ended without going to the background
+		PlayerPrefs.SetInt("FLUExitCount", 1);
+		Put("stats/launch.php", "ok");
+		Launch();
+		Assert.Equal("2", LastReport()["launches"]);
+		Assert.Equal("1", LastReport()["crashes"]);
+	}
+
+	[Fact]
 	public void TheLaunchReportCarriesTheTokenAndSavesItWhenSent()
 	{
 		FLU.Stats.CountExit();

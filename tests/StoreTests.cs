@@ -81,6 +81,15 @@ public class StoreTests
 		NoExceptions();
 	}
 
+	// Gem Vacuum's first level costs 400 gems and a Resurrect 2 bucks: with exactly that, both count as buyable.
+	[Fact]
+	public void AnItemPricedAtTheBalanceCountsInTheStoreBadgeAndIsOfferedAtGameOver()
+	{
+		Start(new Dictionary<string, int> { { "Coins", 400 }, { "Bucks", 2 } });
+		Assert.Equal("6", Text("StoreBadge/Count")); // the four mounts at 300, Gem Vacuum and Resurrect
+		Assert.Equal("CoinVacuum", StoreManager.instance.GetRandomBuyable(true, true).productKey);
+	}
+
 	[Fact]
 	public void TooFewGemsOrBucksOpenTheCurrencyStoreInsteadOfBuying()
 	{

@@ -96,7 +96,7 @@ namespace FLU {
       // and don't record nor report this launch.
       if (launchCount > exitCount && countedLaunch && !countedExit) {
         // 5 launches and 4 exits with only the launch counted gives 4, and LaunchService turns 4 -
-        // 4 - 1 into 0 crashes.
+        // 4 into 0 crashes.
         launchCount--;
       }
       
