@@ -17,7 +17,7 @@ public static class Program
 		if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_URL_REWRITE")))
 		{
 			EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "storage"));
-			EngineHost.UrlRewrites.TryAdd("http://services.example/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "services"));
+			EngineHost.UrlRewrites.TryAdd("https://services.example/", System.IO.Path.Combine(EngineHost.PersistentDataPath, "services"));
 		}
 		// The device: its language and platform, and the build's store (README, "Settings").
 		string language = Environment.GetEnvironmentVariable("GAME_LANGUAGE"), platform = Environment.GetEnvironmentVariable("GAME_PLATFORM"), store = Environment.GetEnvironmentVariable("GAME_STORE");

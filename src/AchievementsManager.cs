@@ -523,7 +523,7 @@ public class AchievementsManager : MonoBehaviour {
 		{
 			prevProgress = KeychainPrefs.GetFloat(achievement.code);
 		}
-		KeychainPrefs.SetFloat(achievement.code, convertedPrct >= 100 ? 100 : convertedPrct); // report achievement as being so far complete
+		KeychainPrefs.SetFloat(achievement.code, convertedPrct >= 100 || prevProgress >= 100.0F ? 100 : convertedPrct); // report achievement as being so far complete; a completed one stays complete
 		
 		// only report it if the achievement isn't already complete
 		if(prevProgress < 100.0F && convertedPrct >= 100)                           // so achievement was incomplete but will complete

@@ -10,6 +10,7 @@ public class AdColonyIOS : VideoProvider {
   private const string ZONE_ID = "YOUR_ADCOLONY_ZONE_ID";
 
   public override bool SupportsPlatform(RuntimePlatform platform) {
+    if (platform == RuntimePlatform.IPhonePlayer) return true;
     if (GameConstants.app_platform != "Google") return false;
     return platform == RuntimePlatform.Android;
   }

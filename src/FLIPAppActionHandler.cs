@@ -284,9 +284,8 @@ public class FLIPAppActionHandler : MonoBehaviour
 
     if (nothing != null)
     {
-      nothing = null;
+      nothing.Split('~');
     }
-    nothing.Split('~');
   }
   
   private void HandleFBConnect(string nothing)

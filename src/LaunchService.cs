@@ -21,7 +21,7 @@ public class LaunchService : Service
 	public LaunchService()
 	{
 		requestFactory = new RequestFactory ("services.example");
-		requestFactory.useSSL = false;
+		requestFactory.useSSL = true;
 	}
 	
 	public void reportLaunch(string guid, string token, int launchCount, int exitCount)

@@ -95,11 +95,12 @@ public class NativeiOSAdProvider : GameOverAdProvider
             }
             manager.SetOrder(order);
         }
+        currentProviders = newProviders;
     }
 
     bool RequiresFullRefresh(List<InterstitialManager.ProviderSettings> newProviders)
     {
-        if (currentProviders.Count != newProviders.Count)
+        if (currentProviders == null || currentProviders.Count != newProviders.Count)
         {
             return true;
         }

@@ -62,6 +62,9 @@ public class StatsTracking : MonoBehaviour {
 			runningEvents.Clear();
 			FlurryAndroid.onEndSession();
         } else {
+			if (startedFlurry) {
+				FlurryAndroid.onStartSession (GameConstants.FLURRY_ANDROID_KEY());
+			}
 			sessionCount = 0;
 			gemCount = 0;
 			buckCount = 0;

@@ -15,7 +15,7 @@ public static class GameHost
 	public static void NewWorld()
 	{
 		EngineHost.UrlRewrites.TryAdd("https://s3.amazonaws.com/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
-		EngineHost.UrlRewrites.TryAdd("http://services.example/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
+		EngineHost.UrlRewrites.TryAdd("https://services.example/", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"));
 		EngineHost.PersistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid().ToString("N"));
 		EngineHost.Reset();
 		Random.seed = 1; // the same generated track on every run of the tests

@@ -85,6 +85,14 @@ public class ProgressTests
 		Assert.False(achievements.IncrementAchievementCount("streaker.hitBanana", 1));
 		Assert.False(achievements.IncrementAchievementCount("streaker.noSuchOne", 1));
 		Assert.Equal(1, achievements.GetCompletedAchievementCount());
+
+		// One completed by an outside count stays complete through a progress sync: its reward comes once.
+		int spins = InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Spins);
+		achievements.CheckAchievement("streaker.allPhotos", 1, true);
+		achievements.UpdateAchievementProgress();
+		EngineHost.Run(6f, GameHost.Frame);
+		achievements.CheckAchievement("streaker.allPhotos", 1, true);
+		Assert.Equal(spins + 5, InventoryManager.GetConsumableCount(InventoryManager.ComsumableType.Spins));
 	}
 
 	[Fact]

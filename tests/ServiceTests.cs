@@ -13,7 +13,7 @@ using Xunit;
 public class ServiceTests : IDisposable
 {
 	const string Storage = "https://s3.amazonaws.com/";
-	const string Stats = "http://services.example/";
+	const string Stats = "https://services.example/"; // the launch report goes over HTTPS: only that reaches the server here
 	const string Default = "game/Google/1.0/default/";
 	readonly HttpListener listener = new HttpListener();
 	readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
@@ -229,6 +229,18 @@ public class ServiceTests : IDisposable
 	// ---- game-over and launch ads, FLIP messages ----
 
 	[Fact]
+	public void TheNativeIOSAdRefreshSetsUpTheProvidersInTheSettingsOrder()
+	{
+		Put(Default + "settings.txt", "{\"iOSNativeAds\": {\"order\": [\"b\", \"a\"], \"providers\": " +
+			"{\"a\": {\"class\": \"FlurryProvider\"}, \"b\": {\"class\": \"PlayhavenProvider\"}}}}");
+		Launch();
+		new GameObject("NativeAds").AddComponent<NativeiOSAdProvider>().SendMessage("RefreshProviders");
+		Wait(0.2f);
+		Assert.Equal(new[] { "b", "a" }, iOSAdLib.InterstitialManager.Instance.Providers.ConvertAll(p => p.Name));
+		Assert.Equal("interstitial", iOSAdLib.InterstitialManager.Instance.Providers[0].Parameters["placement"]);
+	}
+
+	[Fact]
 	public void TheGameOverAdRunsTheProvidersInTheSettingsOrderUntilOneSucceeds()
 	{
 		Put(Default + "settings.txt", "{\"GameOverAdOrder\": [\"TapjoyAndroid\", \"Nobody\", \"TruckAds\"]}");
@@ -332,6 +344,8 @@ public class ServiceTests : IDisposable
 		Assert.Equal(3, InventoryManager.instance.GetItemCount("Pogo"));
 		Assert.Equal(new[] { true, true, true, true, true, false, true, false }, FLIPUnityBinding.ActionOutcomes); // the purchase cancelled
 		Assert.Equal(new[] { "gems_5000" }, GoogleIAB.PurchaseRequests);
+		FLIPCallbacks.RaiseMessageAction("clear"); // wipes the saved game
+		Assert.False(PlayerPrefs.HasKey("FLUGUID"));
 		NoExceptionsIn("FLIPAppActionHandler");
 	}
 
@@ -390,6 +404,19 @@ public class ServiceTests : IDisposable
 		}
 		finally { EngineHost.Reachability = NetworkReachability.ReachableViaLocalAreaNetwork; }
 		NoExceptionsIn("OfferwallManager", "OfferwallButton", "OfferwallDialog", "MultiWallAndroid", "AdColonyIOS");
+	}
+
+	[Fact]
+	public void OnAnIOSDeviceTheVideoActionPlaysARewardVideoAndCreditsItsBucks()
+	{
+		EngineHost.Platform = RuntimePlatform.IPhonePlayer;
+		Put(Default + "settings.txt", "{\"Offers\": {\"VideoEnabled\": true, \"VideoOrder\": [\"AdColonyIOS\"]}}");
+		AdColony.SetV4VCReward("YOUR_ADCOLONY_ZONE_ID", "Bucks", 15);
+		Launch();
+		int bucks = Bucks();
+		FLIPCallbacks.RaiseMessageAction("adcolony");
+		Wait(0.2f);
+		Assert.Equal(bucks + 15, Bucks());
 	}
 
 	[Fact]
@@ -471,6 +498,9 @@ public class ServiceTests : IDisposable
 		Assert.Contains("\"Games Played\":\"3-4\"", batch);
 		Assert.Contains("\"Gems Collected\":\"500-750\"", batch);
 		Assert.Single(EngineHost.JavaCalls.FindAll(c => c.Contains("batchFlurryEvents")));
+		Assert.False(FlurryAndroid.InSession);
+		EngineHost.SendPause(false); // back in the foreground: a new analytics session
+		Assert.True(FlurryAndroid.InSession);
 	}
 
 	[Fact]
