@@ -155,6 +155,7 @@ public class ContentDownloader : IDisposable {
 			string[] tokens = line.Split(null);
 			if(tokens.Length < 3) {
 				// Any bad line rejects the whole index.
+				reader.Close();
 				return null;
 			} else {
 				ContentItem item = new ContentItem();
@@ -166,6 +167,7 @@ public class ContentDownloader : IDisposable {
 				try {
 					item.version = Convert.ToInt32(tokens[tokens.Length - 1]);
 				} catch (FormatException) {
+					reader.Close();
 					return null;
 				}
 				// A duplicate file name throws here.

@@ -27,13 +27,15 @@ public class DownloadService : Service
 	{
 		base.OnData (data);
 		try {
-			// FileMode.Create overwrites an existing file; Downloaded is still raised if writing
-			// threw.
+			// FileMode.Create overwrites an existing file; a write that throws is reported as a
+			// failure, not as Downloaded.
 			FileStream stream = new FileStream(path, FileMode.Create);
 			stream.Write(data, 0, data.Length);
 			stream.Close();
 		} catch (System.Exception e) {
 			Debug.Log("Failed to download: " + e.ToString());
+			OnFailed(e.Message);
+			return;
 		}
 		if (Downloaded != null) {
 			Downloaded(path);

@@ -273,6 +273,7 @@ public abstract class FetchService : MonoBehaviour
                 }
             }
         }
+        www.Dispose();
     }
 
     #region File I/O

@@ -87,6 +87,8 @@ public class LeaderboardManager : MonoBehaviour {
 			if (success && testLeaderboard.scores.Length > 0) 
 			{
 				string text = "Leaderboard:\n";
+				scoreToName.Clear();
+				scoreList.Clear();
 				foreach (var score in testLeaderboard.scores) 
 				{
 					if (idToUserName.ContainsKey(score.userID)) 

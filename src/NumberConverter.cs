@@ -158,7 +158,7 @@ public static class NumberConverter
             if(inputT.CompareTo(min) < 0 || inputT.CompareTo(max) > 0) {
                 return null;
             }
-            return func(input);
+            try { return func(input); } catch (OverflowException) { return null; }
         });
     }
 

@@ -273,9 +273,9 @@ public class TruckAdControl : MonoBehaviour
 			yield break;
 		
 		adCache = new Dictionary<string, Texture2D>();
-		foreach (string adName in currentCampaign.truckAds)
+		foreach (string adName in currentCampaignCopy.truckAds)
 		{
-			WWW adWWW = WWW.LoadFromCacheOrDownload(GetRemoteUrl(currentCampaign.uniqueId + "/truck_ads/" + adName, true), 0);
+			WWW adWWW = WWW.LoadFromCacheOrDownload(GetRemoteUrl(currentCampaignCopy.uniqueId + "/truck_ads/" + adName, true), 0);
 			yield return adWWW;
 			
 			if (adWWW.error == null)
@@ -288,7 +288,7 @@ public class TruckAdControl : MonoBehaviour
 				else
 				{
 					UtilScript.LogError("There is some error with the ad asset bundle " +
-						currentCampaign.uniqueId + "/truck_ads/" + adName);
+						currentCampaignCopy.uniqueId + "/truck_ads/" + adName);
 				}
 			}
 			else
@@ -299,11 +299,11 @@ public class TruckAdControl : MonoBehaviour
 			adWWW.Dispose();
 		}
 		
-		if (currentCampaign.interstitialAds != null)
+		if (currentCampaignCopy.interstitialAds != null)
 		{
-			foreach (string adName in currentCampaign.interstitialAds)
+			foreach (string adName in currentCampaignCopy.interstitialAds)
 			{
-				WWW adWWW = WWW.LoadFromCacheOrDownload(GetRemoteUrl(currentCampaign.uniqueId + "/gameover_ads/" + adName, true), 0);
+				WWW adWWW = WWW.LoadFromCacheOrDownload(GetRemoteUrl(currentCampaignCopy.uniqueId + "/gameover_ads/" + adName, true), 0);
 				yield return adWWW;
 				
 				if (adWWW.error == null)

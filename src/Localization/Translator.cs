@@ -76,7 +76,7 @@ public class Translator {
 		foreach(var localeConfigPath in downloadedConfigs) {
 			// The last segment is taken as the language, so a path ending in French.txt is filed
 			// under French.
-			var localeFullPathList = localeConfigPath.Split('/', '\'');
+			var localeFullPathList = localeConfigPath.Split('/', '\\');
 			var localeFileName = localeFullPathList[localeFullPathList.Length-1];
 			var localeFileNameWithoutExt = localeFileName.Replace(".txt", string.Empty);
 			
