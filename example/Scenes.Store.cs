@@ -27,6 +27,12 @@ public static partial class Scenes
 		Store = Hud.storePopup = StorePopup(Hud.storePopup, "Store", header, StoreManager.CategoryType.InGameCurrency);
 		InAppStore = Hud.inAppStorePopup = StorePopup(Hud.inAppStorePopup, "InAppStore", header, StoreManager.CategoryType.InAppCurrency, StoreManager.CategoryType.InAppPremiumCurrency);
 		Store.inAppStore = InAppStore.inAppStore = InAppStore;
+		// The in-app store's titles: the one of the currency it sells shows.
+		UILabel gemTitle = Label(InAppStore.panelParentRoot, "InAppStoreGemTitle"), buckTitle = Label(InAppStore.panelParentRoot, "InAppStoreBuckTitle");
+		gemTitle.text = "Gems";
+		buckTitle.text = "Bucks";
+		InAppStore.gemTitle = InAppStore.gemTitleText = gemTitle.gameObject;
+		InAppStore.buckTitle = InAppStore.buckTitleText = buckTitle.gameObject;
 		GameObject panel = Store.panelParentRoot;
 		Store.allCategoryButton = Tab(panel, "AllTab");
 		Store.streakerCategoryButton = Tab(panel, "StreakersTab");

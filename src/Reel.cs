@@ -76,9 +76,10 @@ public class Reel : MonoBehaviour
 		float bouncerwidth = topOffset-bottomOffset;
 		float bouncetime = stopSpinTime-peakSpinTime;
 		float secondsPerFrame = (float)((now-earliestTime)/knownFrames);
-		if(Time.fixedTime-startSpinTime > 6)
+		if(Time.fixedTime-startSpinTime > 6 && spinPhase < spinStateEnum.LASTSPIN)
 		{		// we've waiting too long--force a stop
 			spinPhase = spinStateEnum.LASTSPIN;
+			idleStopTime = now+lastSpinSlowDownDuration;
 		}
 		
 		switch (spinPhase)

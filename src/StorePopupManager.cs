@@ -149,17 +149,17 @@ public class StorePopupManager : SlideUpPanelScript
 			{
 			case InventoryManager.ComsumableType.Bucks:
 				
-				gemTitle.active = true;
-				gemTitleText.active = true;
-				buckTitle.active = false;
-				buckTitleText.active = false;
-			
-				break;
-			case InventoryManager.ComsumableType.Coins:
 				gemTitle.active = false;
 				gemTitleText.active = false;
 				buckTitle.active = true;
 				buckTitleText.active = true;
+			
+				break;
+			case InventoryManager.ComsumableType.Coins:
+				gemTitle.active = true;
+				gemTitleText.active = true;
+				buckTitle.active = false;
+				buckTitleText.active = false;
 			
 				break;
 			default:
@@ -312,11 +312,11 @@ public class StorePopupManager : SlideUpPanelScript
 		}
 		if(categoryType == StoreManager.CategoryType.InAppCurrency)
 		{
-			this.curActive = InventoryManager.ComsumableType.Bucks;
+			this.curActive = InventoryManager.ComsumableType.Coins;
 		}
 		else 
 		{
-			this.curActive= InventoryManager.ComsumableType.Coins;
+			this.curActive= InventoryManager.ComsumableType.Bucks;
 		}
 		
 		this.subCategoryToLoad = subCat;

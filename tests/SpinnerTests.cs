@@ -78,6 +78,25 @@ public class SpinnerTests : IDisposable
 		NoExceptions();
 	}
 
+	// Past six seconds a reel still idling is made to take its last spin: it slows from idle speed to its stop.
+	[Fact]
+	public void AReelStillIdlingAfterSixSecondsSlowsDown()
+	{
+		Start();
+		OpenSpinner();
+		Reel reel = Scenes.Spinner.reelSet.leftReel;
+		GameHost.Click("SpinButton");
+		EngineHost.Run(1f, GameHost.Frame);
+		while (Time.fixedTime - reel.startSpinTime < 7f) EngineHost.Step(GameHost.Frame);
+		Transform symbol = reel.transform.Find("Coins");
+		float y = symbol.localPosition.y;
+		EngineHost.Step(GameHost.Frame);
+		float moved = y - symbol.localPosition.y;
+		if (moved < 0) moved += reel.symbolHeight * reel.symbols.Count; // wrapped round to the top
+		Assert.True(moved <= reel.idleSpinSpeed * GameHost.Frame, "moved " + moved);
+		NoExceptions();
+	}
+
 	[Fact]
 	public void WithNoSpinBuyingOneCostsItsBucks()
 	{

@@ -132,6 +132,8 @@ public class StoreTests
 		Start();
 		Open("StoreButton");
 		Open("StoreBuyGemsButton");
+		Assert.NotNull(EngineHost.Find("InAppStoreGemTitle")); // the store sells gems: their title shows
+		Assert.Null(EngineHost.Find("InAppStoreBuckTitle"));
 		GameHost.Click("Pile of Gems/BuyButton");
 		GameHost.Click("Starter Bundle/BuyButton");
 		EngineHost.Run(1f, GameHost.Frame);
@@ -148,6 +150,8 @@ public class StoreTests
 		GoogleIAB.TestPurchaseResult = sku => new GooglePurchase { productId = sku, signature = "s", originalJson = "{}" };
 		Open("StoreButton");
 		Open("StoreBuyBucksButton");
+		Assert.NotNull(EngineHost.Find("InAppStoreBuckTitle")); // the store sells bucks: their title shows
+		Assert.Null(EngineHost.Find("InAppStoreGemTitle"));
 		GameHost.Click("Stack of Bucks/BuyButton");
 		EngineHost.Run(1f, GameHost.Frame);
 		Assert.Equal(25, Count("Bucks"));
