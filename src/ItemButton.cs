@@ -103,9 +103,9 @@ public class ItemButton : MonoBehaviour
 		if(descTextOverlay)
 		{
 			descTextOverlay.lineWidth = 4;
+			descTextOverlay.maxLineCount = 1;
+			descTextOverlay.text = storeItem.productDesc.Replace("#", string.Empty);
 		}
-		descTextOverlay.maxLineCount = 1;
-		descTextOverlay.text = storeItem.productDesc.Replace("#", string.Empty);
 		
 		if(storeManager == null)
 		{
@@ -126,7 +126,7 @@ public class ItemButton : MonoBehaviour
                 }
             }
         }
-        else
+        else if (buttonIconSprite != null)
 		{
 			buttonIconSprite.spriteName = storeItem.spriteIcon;
             if (storeItem.spriteScale != Vector3.zero)
@@ -161,7 +161,7 @@ public class ItemButton : MonoBehaviour
 
 	public bool IsCurrentlySelected()
 	{
-		return currentState == BUY_STATE;
+		return currentlySelected == this;
 	}
 
 	public void UpdateButtonStateFromList()
@@ -422,6 +422,7 @@ public class ItemButton : MonoBehaviour
 		}
 		catch
 		{
+			UtilScript.LogError("ItemButton - UpdateButtonState failed.");
 		}
 		
 		//featured

@@ -33,7 +33,7 @@ public class ItemButtonWithNonBuyable : ItemButton
 			}
 		}
 		catch{
-			
+			UtilScript.LogError("ItemButtonWithNonBuyable - UpdateButtonState failed.");
 		}
 		
 	}

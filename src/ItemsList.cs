@@ -375,6 +375,11 @@ public class ItemsList : AbstractItemsList
 		storeManager.dialog.Hide();
 		// The flag is cleared before reloading so that LoadButtons reads the new bundle from disk.
 		downloadingContent = false;
+		if(contentDownloader!=null)
+		{
+			contentDownloader.Dispose();
+			contentDownloader = null;
+		}
 		LoadListItems();
 	}
 	

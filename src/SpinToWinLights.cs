@@ -105,6 +105,8 @@ public class SpinToWinLights : MonoBehaviour
 			blinker4.gameObject.active = true;
 			blinker5.gameObject.active = true;
 			blinker6.gameObject.active = true;
+            if (blinker7) blinker7.gameObject.active = true;
+            if (blinker8) blinker8.gameObject.active = true;
 			yield return new WaitForSeconds(flashTextOnTime);
 			
 			text.gameObject.active = false;
@@ -114,6 +116,8 @@ public class SpinToWinLights : MonoBehaviour
 			blinker4.gameObject.active = false;
 			blinker5.gameObject.active = false;
 			blinker6.gameObject.active = false;
+            if (blinker7) blinker7.gameObject.active = false;
+            if (blinker8) blinker8.gameObject.active = false;
 			yield return new WaitForSeconds(flashTextOffTime);
 		}
 		
@@ -130,6 +134,8 @@ public class SpinToWinLights : MonoBehaviour
 		blinker4.gameObject.active = false;
 		blinker5.gameObject.active = false;
 		blinker6.gameObject.active = false;
+        if (blinker7) blinker7.gameObject.active = false;
+        if (blinker8) blinker8.gameObject.active = false;
 		text.gameObject.active = false;
 	}
 }

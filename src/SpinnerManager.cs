@@ -240,6 +240,7 @@ public class SpinnerManager : MonoBehaviour {
 					if(DateTime.Compare(timeSinceLastSpin,lastRewarded)>=0)
 					{
 						RewardFreeSpin(today,spins[i]);
+						break;
 					}
 				}
 			}
