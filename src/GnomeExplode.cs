@@ -24,6 +24,7 @@ public class GnomeExplode : CommonBehaviour, TileStateController
 		//everything in here should be turning off
 		CancelInvoke("SlowUpdate");
 		StopAllCoroutines();
+		triggered = hitByPlayer = checkedForSound = false;
 		gnomeHopScript.StopHopping();
 	}
 

@@ -18,14 +18,14 @@ public class RingCollect : MonoBehaviour {
   public float totalCollected;
   public float currentTotal; //Used for animation and updating total continuously
   /// <summary>
-  /// Reading gives earnedRings minus spentRings, but writing replaces earnedRings only, so
-  /// currRings++ in AddRings stores that difference plus one back into earnedRings.
+  /// Reading gives earnedRings minus spentRings; writing sets earnedRings so that the read gives
+  /// the value written, so currRings++ in AddRings adds one earned ring.
   /// </summary>
   public float currRings { 
-    get { return earnedRings - spentRings; } set { earnedRings = value;} 
+    get { return earnedRings - spentRings; } set { earnedRings = value + spentRings;} 
   }
   public float EarnedRings { get { return earnedRings; } set { earnedRings = value; } }
-  public float SpentRings { get { return spentRings; } set { earnedRings = value; } }
+  public float SpentRings { get { return spentRings; } set { spentRings = value; } }
   public AudioClip ring;
   private GameHud gameHud;
   private SoundManager soundManager;

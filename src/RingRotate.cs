@@ -15,6 +15,9 @@ public class RingRotate : MonoBehaviour {
 			return;	
 		}
 		ringCount = ringGroup.rings.Count;
+		if(rings == null || rings.Count < ringCount) {
+			rings = ringGroup.rings.ConvertAll(ring => ring.transform);
+		}
 	}
 	private void Update(){
 		if(ringGroup.on) {

@@ -527,7 +527,7 @@ public sealed class SoundManager : MonoBehaviour {
 		}
 		foreach (AudioSource temp in musicPool)
 		{
-			if (temp != null && temp.clip.name == target.name)
+			if (temp != null && temp.isPlaying && temp.clip.name == target.name)
 			{
 				return true;
 			}

@@ -24,6 +24,7 @@ public class TruckAds : MonoBehaviour {
 					foreach(Renderer ad in ads)
 					{
 						ad.material.mainTexture = nextAd;
+						ad.enabled = true;
 					}
 					
 					countedThisTruck = false;

@@ -103,6 +103,39 @@ public class HazardTests
 		RunTests.NoRunExceptions();
 	}
 
+	// A garden gnome on the track, as a tile holds it: the runner knocks it over; its tile goes back to the pool
+	// before it bursts and comes out again, and the runner knocks it over again: now it bursts.
+	[Fact]
+	public void AGnomeKnockedOverBurstsAlsoAfterItsTileWasPooledMidFlight()
+	{
+		RunTests.StartRun();
+		RunTests.RunUpTo(t => !t.turn && t.nextTile != null && !t.nextTile.turn, 30f);
+		GameObject tile = new GameObject("GnomeTile"), gnome = new GameObject("Gnome");
+		gnome.tag = "Gnome";
+		gnome.transform.parent = tile.transform;
+		gnome.AddComponent<MeshRenderer>();
+		gnome.AddComponent<BoxCollider>();
+		gnome.AddComponent<Rigidbody>().useGravity = false;
+		gnome.AddComponent<GnomeHop>();
+		GnomeExplode explode = gnome.AddComponent<GnomeExplode>();
+		explode.paritcleEffect = new GameObject("Burst").AddComponent<ParticleSystem>();
+		explode.paritcleEffect.Stop();
+		for (int hit = 1; hit <= 2; hit++)
+		{
+			gnome.GetComponent<Rigidbody>().velocity = Vector3.zero;
+			tile.transform.position = Player.transform.position + Player.moveDirection * 3f;
+			gnome.transform.localPosition = Vector3.zero;
+			tile.BroadcastMessage("OnPoolRemoval");
+			for (int i = 0; i < 30 && Player.hitGnomes < hit; i++) EngineHost.Step(GameHost.Frame);
+			Assert.Equal(hit, Player.hitGnomes);
+			if (hit == 1) tile.BroadcastMessage("OnPoolReturn");
+		}
+		EngineHost.Run(0.6f, GameHost.Frame);
+		Assert.False(gnome.renderer.enabled, "the gnome never burst");
+		Assert.True(explode.paritcleEffect.isPlaying);
+		RunTests.NoRunExceptions();
+	}
+
 	// RunTests.StartRun with the saved runs given.
 	static void StartRun(int lastRun, int bestRun)
 	{

@@ -10,7 +10,10 @@ public class MainMenuTests
 		GameHost.NewWorld();
 		KeychainPrefs.SetInt("StartupCount", 1);
 		GameHost.Boot();
-		EngineHost.Run(4f, GameHost.Frame);
+		EngineHost.Run(0.5f, GameHost.Frame);
+		// The menu is shown twice at launch: its music's second start plays the intro again instead of leaving it stopped.
+		Assert.True(SoundManager.GetInstance.currentMusicSource.isPlaying, "no menu music");
+		EngineHost.Run(3.5f, GameHost.Frame);
 		Assert.True(Scenes.Menu.activeInHierarchy);
 		foreach (string button in new[] { "PlayButton", "StoreButton", "SpinnerButton", "OptionsButton", "StatsButton", "AchievementsButton", "CollectionButton" })
 			Assert.True(EngineHost.Find("MainMenuPanel/" + button) != null, button);

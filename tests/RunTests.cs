@@ -115,6 +115,19 @@ public class RunTests
 		NoRunExceptions();
 	}
 
+	// A ring group given a RingRotate with its own list of rings left empty turns the group's rings.
+	[Fact]
+	public void ARingRotateOnARingGroupTurnsItsRings()
+	{
+		StartRun();
+		RingGroup group = RunUpTo(t => t.ringGroup != null && t.ringGroup.on, 40f).ringGroup;
+		group.gameObject.AddComponent<RingRotate>();
+		float before = group.rings[0].transform.localRotation.eulerAngles.y;
+		EngineHost.Run(0.2f, GameHost.Frame);
+		Assert.NotEqual(before, group.rings[0].transform.localRotation.eulerAngles.y, 1);
+		Assert.DoesNotContain(EngineHost.Exceptions, e => ("" + e.StackTrace).Contains("RingRotate"));
+	}
+
 	[Fact]
 	public void TileTypesFollowTheWeightsOfTheDistanceBand()
 	{

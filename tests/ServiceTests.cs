@@ -204,6 +204,7 @@ public class ServiceTests : IDisposable
 	public void TrucksShowTheCampaignsAdsAndItsInterstitialShowsUpToItsLimit()
 	{
 		PutCampaign(2);
+		lock (files) files.Remove(Default + "ads/promo/truck_ads/truckB");
 		Launch();
 		Assert.Equal(1, Requests(Default + "ads/truckAds.txt"));
 
@@ -213,8 +214,18 @@ public class ServiceTests : IDisposable
 		Wait(0.1f);
 		Assert.Equal("truckA", truck.GetComponent<TruckAds>().ads[0].material.mainTexture.name);
 		Assert.Equal(1, TruckAdControl.instance.trucksActuallySeen);
+		// Back to the pool and out again: truckB's bundle did not download, so the truck shows no ad; after the
+		// game over the turn is truckA's again and the truck shows it.
+		truck.BroadcastMessage("OnPoolReturn");
+		truck.BroadcastMessage("OnPoolRemoval");
+		Wait(0.1f);
+		Assert.False(truck.GetComponent<TruckAds>().ads[0].enabled);
 		TruckAdControl.instance.GameOverHappened();
 		Assert.Equal(1, PlayerPrefs.GetInt("TruckAdCampaign_promo_TrucksPassed"));
+		truck.BroadcastMessage("OnPoolReturn");
+		truck.BroadcastMessage("OnPoolRemoval");
+		Wait(0.1f);
+		Assert.True(truck.GetComponent<TruckAds>().ads[0].enabled);
 
 		UIPanel panel = new GameObject("AdPanelProbe").AddComponent<UIPanel>();
 		Renderer image = panel.gameObject.AddComponent<MeshRenderer>();
