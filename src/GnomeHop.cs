@@ -17,6 +17,8 @@ public class GnomeHop : CommonBehaviour {
 		isEnabled = false;
 		transform.localPosition = new Vector3(transform.localPosition.x,0,transform.localPosition.z);
 		CancelInvoke("Hop");
+		StopAllCoroutines();
+		hopping = false;
 	}
 	
 	private void Hop(){

@@ -37,7 +37,9 @@ public class OnCollisionPlayParticle : MonoBehaviour
 			yield return new WaitForSeconds( particles.duration + 0.1f );
 		}
 		
-		particles.gameObject.SetActiveRecursively(false);
+		if (particles != null) {
+			particles.gameObject.SetActiveRecursively(false);
+		}
 		triggered = false;
 	}
 }

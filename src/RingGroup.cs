@@ -49,6 +49,7 @@ public class RingGroup : CommonBehaviour{
 				rings.Add(ring);
 			} else {
 				UtilScript.LogError("Ring is missing Ring script on group: " + t.parent.name + " and tile: " + t.parent.parent);
+				continue;
 			}
 			meshes.Add((t.GetComponentInChildren(typeof(MeshFilter)) as MeshFilter).mesh);
 			startPositions.Add(t.localPosition);

@@ -402,7 +402,7 @@ public sealed class SoundManager : MonoBehaviour {
 	void PlayWithTmpAudioSource(AudioClip clip, float volume)
 	{
 		AudioSource source = GetAvailableAudioSource();
-		source.volume = soundVolume;
+		source.volume = volume;
 		source.clip = clip;
 		source.Play();
 		GetInstance.StartCoroutine(ReturnToPool(source, source.clip.length));

@@ -43,7 +43,8 @@ public class Tombstone : MonoBehaviour {
 		
 		transform.LookAt(PlayerController.GetInstance.transform);
 		// Started by name so it can be stopped by name; returns the marker after 3.5 seconds even
-		// if never touched.
+		// if never touched. A cleanup left from an earlier activation is stopped first.
+		StopCoroutine("Cleanup");
 		StartCoroutine("Cleanup");
 	}
 	
