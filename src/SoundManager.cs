@@ -402,7 +402,7 @@ public sealed class SoundManager : MonoBehaviour {
 	void PlayWithTmpAudioSource(AudioClip clip, float volume)
 	{
 		AudioSource source = GetAvailableAudioSource();
-		source.volume = soundVolume;
+		source.volume = volume;
 		source.clip = clip;
 		source.Play();
 		GetInstance.StartCoroutine(ReturnToPool(source, source.clip.length));
@@ -527,7 +527,7 @@ public sealed class SoundManager : MonoBehaviour {
 		}
 		foreach (AudioSource temp in musicPool)
 		{
-			if (temp != null && temp.clip.name == target.name)
+			if (temp != null && temp.isPlaying && temp.clip.name == target.name)
 			{
 				return true;
 			}
