@@ -33,11 +33,11 @@ public class BendyUpdate : MonoBehaviour
         float newX = Random.Range(xInterval.x, xInterval.y);
         float newY = Random.Range(yInterval.x, yInterval.y);
         
-        StartCoroutine(SetBend(newX, newY));
+        yield return StartCoroutine(SetBend(newX, newY));
         
         yield return new WaitForSeconds(Random.Range(WaitTime.x, WaitTime.y));
         
-        StartCoroutine(SetBend(0, 0));
+        yield return StartCoroutine(SetBend(0, 0));
         
         yield return new WaitForSeconds(Random.Range(WaitTime.x, WaitTime.y));
         
@@ -52,10 +52,9 @@ public class BendyUpdate : MonoBehaviour
         
         while(!done)
         {
-            done = true;
-            
             if(GameHud.GetInstance.startGame && !PauseHandler.GetInstance.IsPaused)
             {
+                done = true;
                 
                 if(toValueX != BendyManger.instance.xBend)
                 {

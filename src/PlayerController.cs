@@ -229,6 +229,10 @@ public class PlayerController : Singleton<PlayerController>
     /// queuedAction.
     /// </summary>
     private int numActionsQueued;
+    /// <summary>
+    /// Clips that LoadAnimationEvents has already given their events.
+    /// </summary>
+    private HashSet<AnimationClip> clipsWithEvents = new HashSet<AnimationClip>();
     private Vector3 prevPosition;
     [HideInInspector] public int tutorialFails;
     public Transform masterJoint;
@@ -999,6 +1003,7 @@ public class PlayerController : Singleton<PlayerController>
         // Stops every coroutine on this object, including GradualShift, which is restarted by name
         // further down.
         StopAllCoroutines();
+        numActionsQueued = 0;
         HideParticles();
 
         bestDist = KeychainPrefs.GetInt("bestDistance");
@@ -2684,7 +2689,7 @@ public class PlayerController : Singleton<PlayerController>
 
                 
             }
-            else if(!anyPowerUpActive || (currMount && !currPowerup && p.powerupType == PowerupManager.PowerupType.Shadow) || ((currPowerup.powerupType == PowerupManager.PowerupType.Shadow || currPowerup.powerupType == PowerupManager.PowerupType.Vacuum ) && p.isMount))
+            else if(!anyPowerUpActive || (currMount && !currPowerup && p.powerupType == PowerupManager.PowerupType.Shadow) || (currPowerup && (currPowerup.powerupType == PowerupManager.PowerupType.Shadow || currPowerup.powerupType == PowerupManager.PowerupType.Vacuum ) && p.isMount))
             { 
                 FlameButtOff(); // life savings
                 if(p.isMount)
@@ -4272,6 +4277,7 @@ public class PlayerController : Singleton<PlayerController>
         // Stops every death and timer coroutine on this object, so nothing scheduled earlier fires
         // after this point.
         StopAllCoroutines();
+        numActionsQueued = 0;
         modelOffset.transform.position = Vector3.zero;
         myCam.StopShaking();
 
@@ -5014,6 +5020,7 @@ public class PlayerController : Singleton<PlayerController>
         GameOverCleanupBeforeAnimation(false);
         
         StopAllCoroutines(); // precaution
+        numActionsQueued = 0;
         _animation.Stop();
         LoadAndPlayAnimation("tackle");
         isPlayingDeath = true;
@@ -5387,35 +5394,45 @@ public class PlayerController : Singleton<PlayerController>
     /// Adds timed events to clips: Footstep at 25% and 75% of run, Footstep and PaintRun at 30% and
     /// 75% of run's length on the bucket run, PelicanEvent halfway through pelicanFlight, and
     /// PogoStart at 0 when pogoRun is attached. Unity calls those functions on scripts of the
-    /// object that holds the Animation.
+    /// object that holds the Animation. Each clip gets them once: run and the mount clips stay
+    /// attached from run to run while this is called before every intro.
     /// </summary>
     private void LoadAnimationEvents(string clipName)
     {
 
-        AnimationEvent footstepEvent = new AnimationEvent();
-        footstepEvent.time = 0.3f * animationLengths["run"];
-        footstepEvent.functionName = "Footstep";
-        _animation["paintBucketRun"].clip.AddEvent(footstepEvent);
-        footstepEvent = new AnimationEvent ();
-        footstepEvent.time = 0.75f * animationLengths["run"];
-        footstepEvent.functionName = "PaintRun";
-        _animation["paintBucketRun"].clip.AddEvent(footstepEvent);
+        if (clipsWithEvents.Add(_animation["paintBucketRun"].clip))
+        {
+            AnimationEvent footstepEvent = new AnimationEvent();
+            footstepEvent.time = 0.3f * animationLengths["run"];
+            footstepEvent.functionName = "Footstep";
+            _animation["paintBucketRun"].clip.AddEvent(footstepEvent);
+            footstepEvent = new AnimationEvent ();
+            footstepEvent.time = 0.75f * animationLengths["run"];
+            footstepEvent.functionName = "PaintRun";
+            _animation["paintBucketRun"].clip.AddEvent(footstepEvent);
+        }
 
-        AnimationEvent footstepEventDefaultRun = new AnimationEvent();
-        footstepEventDefaultRun.time = 0.25f * animationLengths["run"];
-        footstepEventDefaultRun.functionName = "Footstep";
-        _animation["run"].clip.AddEvent(footstepEventDefaultRun);
-        footstepEventDefaultRun = new AnimationEvent();
-        footstepEventDefaultRun.time = 0.75f * animationLengths["run"];
-        footstepEventDefaultRun.functionName = "Footstep";
-        _animation["run"].clip.AddEvent(footstepEventDefaultRun);
+        if (clipsWithEvents.Add(_animation["run"].clip))
+        {
+            AnimationEvent footstepEventDefaultRun = new AnimationEvent();
+            footstepEventDefaultRun.time = 0.25f * animationLengths["run"];
+            footstepEventDefaultRun.functionName = "Footstep";
+            _animation["run"].clip.AddEvent(footstepEventDefaultRun);
+            footstepEventDefaultRun = new AnimationEvent();
+            footstepEventDefaultRun.time = 0.75f * animationLengths["run"];
+            footstepEventDefaultRun.functionName = "Footstep";
+            _animation["run"].clip.AddEvent(footstepEventDefaultRun);
+        }
 
-        AnimationEvent pelicanEvent = new AnimationEvent();
-        pelicanEvent.time = animationLengths["pelicanFlight"] * 0.5f;
-        pelicanEvent.functionName = "PelicanEvent";
-        _animation["pelicanFlight"].clip.AddEvent(pelicanEvent);
+        if (clipsWithEvents.Add(_animation["pelicanFlight"].clip))
+        {
+            AnimationEvent pelicanEvent = new AnimationEvent();
+            pelicanEvent.time = animationLengths["pelicanFlight"] * 0.5f;
+            pelicanEvent.functionName = "PelicanEvent";
+            _animation["pelicanFlight"].clip.AddEvent(pelicanEvent);
+        }
 
-        if(_animation["pogoRun"] != null)
+        if(_animation["pogoRun"] != null && clipsWithEvents.Add(_animation["pogoRun"].clip))
         {
             AnimationEvent pogoStartEvent = new AnimationEvent();
             pogoStartEvent.time = 0.0f;

@@ -18,8 +18,9 @@ public class SetDoF : MonoBehaviour
 	{
         SetDof(dofActive);
         bool isShitty = UtilScript.isShittyDevice();
-        // This call runs last, so its result is the state kept after Awake.
-        SetDof(isShitty);
+        // This call runs last, so its result is the state kept after Awake: weak devices never get
+        // the costly depth of field, others keep the configured setting.
+        SetDof(dofActive && !isShitty);
 	}
 
 	private void SetDof( bool state ) {

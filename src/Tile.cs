@@ -246,8 +246,9 @@ public class Tile : CommonBehaviour, TileStateController {
         currentType = myType;
         Renderers(false);
         foreach (MeshRenderer renderer in GetComponentsInChildren<MeshRenderer>()) {
-            if(!renderer.tag.Equals("DoNotFade")) 
-                renderer.material.shader = Shader.Find("Alpha Test - Vertex Lit");
+            if(renderer.tag.Equals("DoNotFade")) 
+                continue;
+            renderer.material.shader = Shader.Find("Alpha Test - Vertex Lit");
             foreach (Material renderWithMaterial in renderer.materials) {
                 if (!renderWithMaterial.name.Contains("Ridge")){
                     renderWithMaterial.shader = Shader.Find("Alpha Test - Vertex Lit");

@@ -207,4 +207,100 @@ public class RunTests
 		}
 		finally { EngineHost.UrlRewrites["https://s3.amazonaws.com/"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-no-storage"); }
 	}
+	// Counts the footstep events the runner's run clip sends to its model.
+	class FootstepCounter : MonoBehaviour { public int steps; void Footstep() { steps++; } }
+
+	static int FootstepsIn(float seconds)
+	{
+		FootstepCounter counter = Player.modelOffset.GetComponent<FootstepCounter>() ?? Player.modelOffset.gameObject.AddComponent<FootstepCounter>();
+		int before = counter.steps;
+		Drive(seconds);
+		return counter.steps - before;
+	}
+
+	// A left swipe on the straight, then pause and back to the menu before its 0.3 s hold is over; the next run has as
+	// many footsteps as the first, and a left swipe there is forgotten after its hold instead of turning at a later turn.
+	[Fact]
+	public void TheNextRunKeepsItsFootstepsAndForgetsASwipeAfterItsHold()
+	{
+		StartRun();
+		Drive(1f);
+		int steps = FootstepsIn(2f);
+		Assert.True(steps > 2, "footsteps " + steps);
+		EngineHost.Swipe("left");
+		for (int i = 0; i < 8 && Player.queuedAction != PlayerController.Action.TurnLeft; i++) EngineHost.Step(GameHost.Frame);
+		Assert.Equal(PlayerController.Action.TurnLeft, Player.queuedAction);
+		GameHost.Click("PauseButton");
+		GameHost.Click("PauseMainMenuButton");
+		GameHost.Click("DialogYesButton");
+		EngineHost.Run(2f, GameHost.Frame);
+		GameHost.Click("PlayButton");
+		for (int i = 0; i < 900 && !GameHud.GetInstance.startGame; i++) EngineHost.Step(GameHost.Frame);
+		handled = null;
+		Drive(1f);
+		Assert.InRange(FootstepsIn(2f), steps - 1, steps + 1);
+		EngineHost.Swipe("left");
+		EngineHost.Run(0.6f, GameHost.Frame);
+		Assert.Equal(PlayerController.Action.None, Player.queuedAction);
+		NoRunExceptions();
+	}
+
+	// A bend of the track that takes 2 s to reach, with waits of 0.5 s: it is reached, held, and undone.
+	[Fact]
+	public void TheTrackBendsToItsTargetAndBackWhenTheWaitIsShorterThanTheBend()
+	{
+		StartRun();
+		GameObject bendy = new GameObject("Bendy");
+		BendyManger bend = bendy.AddComponent<BendyManger>();
+		BendyUpdate update = bendy.AddComponent<BendyUpdate>();
+		update.rate = 1f;
+		update.xInterval = update.yInterval = new Vector2(2f, 2f);
+		update.WaitTime = new Vector2(0.5f, 0.5f);
+		float start = Time.time, reached = -1f;
+		for (int i = 0; i < 4 * 30 && (reached < 0f || bend.xBend > 0f); i++)
+		{
+			Drive(GameHost.Frame);
+			if (reached < 0f && bend.xBend == 2f && bend.yBend == 2f) reached = Time.time - start;
+		}
+		Assert.InRange(reached, 1.9f, 2.3f);
+		Assert.Equal(0f, bend.yBend);
+		Assert.InRange(Time.time - start - reached, 2.4f, 2.8f);
+	}
+
+	// On this host (not a weak device) the camera keeps the depth of field it is set up with.
+	[Fact]
+	public void TheCameraKeepsItsConfiguredDepthOfField()
+	{
+		GameHost.NewWorld();
+		GameObject cameras = new GameObject("Cameras");
+		cameras.SetActive(false);
+		SetDoF dof = cameras.AddComponent<SetDoF>();
+		dof.PostEffect = cameras.AddComponent<IOSPostEffects>();
+		dof.PostEffect_Bilt = cameras.AddComponent<IOSPostEffectsFinalBlit>();
+		dof.PostEffect_Camera = new GameObject("DofCamera").AddComponent<Camera>();
+		dof.NoDof_Camera = new GameObject("PlainCamera").AddComponent<Camera>();
+		dof.dofActive = true;
+		cameras.SetActive(true);
+		Assert.False(UtilScript.isShittyDevice());
+		Assert.True(dof.PostEffect_Camera.enabled && dof.PostEffect.enabled);
+		Assert.False(dof.NoDof_Camera.enabled);
+	}
+
+	// A tile's renderer tagged DoNotFade keeps the shaders of all its materials when the tile wakes.
+	[Fact]
+	public void ATilesDoNotFadeRendererKeepsItsShaders()
+	{
+		GameHost.NewWorld();
+		GameObject tile = new GameObject("Tile");
+		tile.SetActive(false);
+		tile.AddComponent<Tile>();
+		GameObject sign = new GameObject("Sign");
+		sign.tag = "DoNotFade";
+		sign.transform.parent = tile.transform;
+		Shader own = Shader.Find("Unlit");
+		MeshRenderer renderer = sign.AddComponent<MeshRenderer>();
+		renderer.materials = new[] { new Material(own), new Material(own) };
+		tile.SetActive(true);
+		Assert.All(renderer.materials, m => Assert.Same(own, m.shader));
+	}
 }
