@@ -232,6 +232,7 @@ public class Chaser : MonoBehaviour
     IEnumerator LineUpTackle()
     {
         StopCoroutine("JumpRoutine");
+        jumping = false;
         StopCoroutine("SlideRoutine");
         myTransform.position = new Vector3(myTransform.position.x, player.lastFloorTouched - 1.5f, myTransform.position.z);
         while (gameHud.startGame == true)

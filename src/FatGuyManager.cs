@@ -33,7 +33,7 @@ public class FatGuyManager : Singleton<FatGuyManager>
     if (fs)
     {
       fatGuyTimer = fs.GetSetting<int>(50, "fatGuyTimer");
-      fatGuyTimerIncrease = fs.GetSetting<int>(50, "fatGuyTimer");
+      fatGuyTimerIncrease = fs.GetSetting<int>(50, "fatGuyTimerIncrease");
       loaded = true;
     }
   }

@@ -327,12 +327,12 @@ public class PelicanManager : PickupPowerupManager
 	
 	void BoostAutoTurn()
 	{		
-		// player.currentTile and its nextTile are read with no null check.
+		// player.currentTile is read with no null check; its nextTile may not be generated yet.
 		Tile currTile = player.currentTile;
 		Tile nextTile = currTile.nextTile;
 		
 		//adjust if we are jumping off of something in front
-		if (nextTile.turn || currTile.turn == true)
+		if ((nextTile && nextTile.turn) || currTile.turn == true)
 		{
 			//figure out which way to exit this tile
 			//this tile is the next/auto turning tile
@@ -368,7 +368,7 @@ public class PelicanManager : PickupPowerupManager
 
 		// A ToRoof tile next launches the player at jumpSpeed and marks the roof as the last floor
 		// touched.
-		if(nextTile.myType == TileType.ToRoof)
+		if(nextTile && nextTile.myType == TileType.ToRoof)
 		{
 			player.verticalSpeed = player.jumpSpeed;
 			player.lastFloorTouched = GameValues.roofFloor;

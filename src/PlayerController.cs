@@ -2106,7 +2106,7 @@ public class PlayerController : Singleton<PlayerController>
         // On ramps an upward term scaled by runSpeed is added, so the climb keeps pace with
         // forward speed.
         if (ramp)
-            movement += new Vector3(0, (runSpeed * Mathf.Tan(32.2f)), 0);
+            movement += new Vector3(0, (runSpeed * Mathf.Tan(32.2f * Mathf.Deg2Rad)), 0);
         // Local move: y is verticalSpeed and z is runSpeed, both per second and then scaled to
         // this step; Translate applies it along the body's facing.
         movement *= Time.deltaTime;
@@ -2811,7 +2811,7 @@ public class PlayerController : Singleton<PlayerController>
                 soundManager.PlaySoundFromResources("Sounds/Game/SndGame_FenceHit" + Random.Range (1, 3), SoundManager.SoundType.GameSounds);
             }
             //Back yard crashes through wall
-            else if( (jumping || currTile.myTileSet == TileSet.Yard) &&
+            else if( jumping &&
                 currTile.turn                                       )
             {
                 // Hedge death: the run ends 0.5 s after the clip, the body sinks to the floor over

@@ -110,7 +110,7 @@ public class PowerupManager : MonoBehaviour
 	public void InitMount(bool launchedFromMenu = false, bool pickRandom = false, MountItem specificMount = null)
 	{
 		// A specificMount takes priority over pickRandom. With neither, mount stays null and the
-		// existing mount object is destroyed.
+		// existing mount, its accessories and its animations are released.
 		PlayerController pc = PlayerController.GetInstance;
 		
 		StoreItem mount = null;
@@ -206,7 +206,7 @@ public class PowerupManager : MonoBehaviour
 		//delete mount if nothing is selected (don't need the second if statement)
 		if(currentMount)
 		{
-			Destroy(currentMount.gameObject);
+			UnloadMount();
 		}
 	}
 
@@ -426,13 +426,14 @@ public class PowerupManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Only instances flagged isBeingUsed are touched, and each receives the negation of enable.
+	/// Only instances flagged isBeingUsed, in the pool or drawn, are touched, and each receives the
+	/// negation of enable.
 	/// </summary>
 	public void ToggleAllParticles(bool enable)
 	{
 		if(enable == true)
 		{
-			foreach(PowerupControl pc in powerupInstances)
+			foreach(PowerupControl pc in powerupInstances.Concat(powerupInstancesUsed))
 			{
 				if(pc.isBeingUsed)
 				{
@@ -442,7 +443,7 @@ public class PowerupManager : MonoBehaviour
 		}
 		else
 		{
-			foreach(PowerupControl pc in powerupInstances)
+			foreach(PowerupControl pc in powerupInstances.Concat(powerupInstancesUsed))
 			{
 				if(pc.isBeingUsed)
 				{
