@@ -119,7 +119,7 @@ public static partial class Scenes
 		leaderboard.statusMessageLabel = Label(board, "FBLeaderboardStatus");
 		leaderboard.runScoreLabel = Label(board, "FBLeaderboardRunScore");
 		GameObject rows = Child(board, "FBLeaderboardRows");
-		rows.AddComponent<UITable>();
+		rows.AddComponent<UITable>().sorted = true; // FBLeaderboard names its rows by rank for this sort
 		leaderboard.itemList = rows.AddComponent<UIDraggablePanel>();
 		leaderboard.listItemPrefab = item;
 		leaderboard.listBuffer = Child(templates, "FBListBuffer");

@@ -3,7 +3,7 @@
  * fly in from the right one by one with a thud, and on dismiss they fly back out in reverse order
  * with a whoosh. The isAdding, isRemoving and isWaitingForRemoval flags coordinate the two
  * coroutines: a dismiss waits for adding to finish and makes the remaining buttons appear without
- * delay. A second add or dismiss started while one is running exits at once.
+ * delay. A second show starts the adding over; a second dismiss started while one is running exits at once.
  */
 using UnityEngine;
 using System.Collections;
@@ -67,6 +67,8 @@ public class ChooseMountsPanel : MonoBehaviour {
     
 	public void ShowWithMounts(List<MountItem> availMounts)
 	{
+		StopCoroutine("AddButtons");
+		isAdding = false;
 		foreach (ChooseMountButton mountButtonInstance in mountButtonInstances) {
 			Destroy(mountButtonInstance.gameObject);
 		}

@@ -113,8 +113,9 @@ public class FBLeaderboard : MonoBehaviour
 		buffer.name = "0 TopBuffer";
 		buffer.transform.parent = itemList.transform;
 		
-		// Row names get a running count prefix, so three scores give 0 TopBuffer, rows 1 to 3 and
-		// 4 BottomBuffer, keeping name order equal to list order.
+		// Row names get a running count prefix, zero-padded to one width, so three scores give 0 TopBuffer,
+		// rows 1 to 3 and 4 BottomBuffer and ten give rows 01 to 10, keeping name order equal to list order.
+		string digits = "D" + (scores.Count + 1).ToString().Length;
 		int count = 1;
 		foreach (FBScore score in scores)
 		{
@@ -122,14 +123,14 @@ public class FBLeaderboard : MonoBehaviour
 			item.PopulateFields(score);
 			item.transform.parent = itemList.transform;
 			item.transform.localPosition = Vector3.zero;
-			item.name = count + " " + item.name;
+			item.name = count.ToString(digits) + " " + item.name;
 			
 			count += 1;
 		}
 		
 		// Add bottom buffer
 		buffer = Instantiate (listBuffer) as GameObject;
-		buffer.name = count + " BottomBuffer";
+		buffer.name = count.ToString(digits) + " BottomBuffer";
 		buffer.transform.parent = itemList.transform;
 		
 		// With exactly one entry the status label is shown again with an invite prompt.

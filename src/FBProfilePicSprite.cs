@@ -14,7 +14,7 @@ public class FBProfilePicSprite : MonoBehaviour {
 			}
 			_currentTexture = value;
 			texture.mainTexture = _currentTexture;
-			texture.gameObject.active = (_currentTexture != null);
+			texture.enabled = (_currentTexture != null); // the object stays active, so a later load can start
 		}
 	}
 	

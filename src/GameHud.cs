@@ -883,6 +883,7 @@ public class GameHud : MonoBehaviour
 		if (inGameHud.distancePanel.gameObject.active) {
 			if (untilDistanceDismiss == 0) {
 				StopCoroutine ("PopupText");
+				NGUITools.SetActive(inGameHud.distancePanel.gameObject, false); // the restart shows the banner afresh
 				StartCoroutine("PopupText", text);
 			} else if (untilDistanceDismiss < 20) {
 				untilDistanceDismiss = 20;
@@ -1696,7 +1697,9 @@ public class GameHud : MonoBehaviour
 		UtilScript.Log("  HasPlayedRecently: " + HasPlayedRecently());
 
 
-		return EnoughTimeBetweenAds() && EnoughSessionRunsForAds() && EnoughLaunchesForAds() &&
+		// The game-over ad's only gate: After differs only in what follows the ad (GameOverInterstitialObserver).
+		return GameValues.adsPlacement != GameValues.GameOverAdsPlacement.Never &&
+			   EnoughTimeBetweenAds() && EnoughSessionRunsForAds() && EnoughLaunchesForAds() &&
 			   !InventoryManager.instance.IsNoAdsPurchased() && HasPlayedRecently();
 		
 	}

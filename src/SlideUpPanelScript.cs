@@ -92,7 +92,7 @@ public class SlideUpPanelScript : MonoBehaviour {
 	}
 	
     private IEnumerator DeactivateRoutine() {
-        panelParentRoot.SetActiveRecursively(false);
+        this.FlagPanelInactive();
 
 		// unhook the back button
 		FLIPCallbacks.HwBackButtonPressed = oldHwBackButtonPressedDelegate;

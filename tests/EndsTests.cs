@@ -217,6 +217,35 @@ public class EndsTests
 		NoEndsExceptions();
 	}
 
+	// With every other condition met, no game-over ad comes where the settings place ads Never.
+	[Fact]
+	public void NoGameOverAdWhereTheSettingsSayNever()
+	{
+		RunTests.StartRun();
+		KeychainPrefs.SetInt("LaunchCountForAds", 10);
+		typeof(GameHud).GetField("runsThisSession", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Hud, 5);
+		Hud.runStartTime = Time.realtimeSinceStartup - 60f;
+		Assert.True(Hud.ShouldShowGameOverAdBeforeGameOver());
+		GameValues.adsPlacement = GameValues.GameOverAdsPlacement.Never; // as adsShownWhen "Never" sets it at a run's start
+		try { Assert.False(Hud.ShouldShowGameOverAdBeforeGameOver()); }
+		finally { GameValues.adsPlacement = GameValues.GameOverAdsPlacement.After; }
+	}
+
+	// A stopped throb ends, so the icon can throb again.
+	[Fact]
+	public void AnIconThrobsAgainAfterItsThrobIsStopped()
+	{
+		GameHost.NewWorld();
+		ThrobbingIcon icon = new GameObject("StartButton").AddComponent<ThrobbingIcon>();
+		EngineHost.Step(GameHost.Frame);
+		icon.Throb(10f, 2.5f, 1.2f);
+		Assert.True(icon.isThrobbing);
+		icon.StopThrob();
+		Assert.False(icon.isThrobbing);
+		icon.Throb(10f, 2.5f, 1.2f);
+		Assert.True(icon.isThrobbing);
+	}
+
 	// Leaving a run from the pause keeps the saved best, so the next run raises its Best Run stone again.
 	[Fact]
 	public void EveryRunOfALaunchRaisesTheBestRunTombstone()

@@ -234,6 +234,22 @@ public class PickupTests
 		Assert.Equal("2", buttons[0].badge.numberLabel.text);
 	}
 
+	// A second Play while the buttons still fly in starts them over: all show, and back closes the chooser.
+	[Fact]
+	public void PlayPressedTwiceShowsTheChooserOnceAndBackClosesIt()
+	{
+		StartRun(() => KeychainPrefs.SetInt("Pogo", 1), false);
+		GameHost.Click("PlayButton");
+		GameHost.Click("PlayButton");
+		EngineHost.Run(1.5f, GameHost.Frame);
+		Assert.NotNull(MountButton("OldSchool"));
+		Assert.True(MountButton("Pogo").gameObject.activeInHierarchy);
+		GameHost.Click("ChooseMountBackButton");
+		EngineHost.Run(1.5f, GameHost.Frame);
+		Assert.False(Scenes.MountChooser.gameObject.activeInHierarchy);
+		Assert.Empty(EngineHost.Exceptions);
+	}
+
 	[Fact]
 	public void AChosenSkateboardRollsWithItsLoopForItsTimeThenDropsOff()
 	{

@@ -216,6 +216,34 @@ public class ProgressTests
 		Assert.False(board.gameObject.activeSelf);
 	}
 
+	// Ten or more rows stay in rank order in the name-sorted table; a row whose picture found none loads a later one.
+	[Fact]
+	public void TheLeaderboardKeepsTenFriendsInRankOrderAndARowWithoutAPictureLoadsALaterOne()
+	{
+		BootToMenu();
+		for (int i = 1; i <= 11; i++) Facebook.AddFriend("" + (i + 1), "F" + i, 100 * i);
+		SocialManager.instance.DoFacebookLogin();
+		EngineHost.Run(0.5f, GameHost.Frame);
+		Scenes.Hud.FBLeaderboardActivate(null, 50);
+		EngineHost.Run(1f, GameHost.Frame);
+		FBLeaderboard board = Scenes.Hud.fbLeaderboardPanel;
+		Component[] rows = board.itemList.GetComponentsInChildren(typeof(FBLeaderboardListItem));
+		Assert.Equal(12, rows.Length);
+		Array.Sort(rows, (a, b) => a.transform.localPosition.x.CompareTo(b.transform.localPosition.x)); // the table's order
+		string scores = "";
+		foreach (FBLeaderboardListItem row in rows) scores += row.scoreLabel.text + " ";
+		Assert.Equal("1100 1000 900 800 700 600 500 400 300 200 100 0 ", scores);
+
+		FBProfilePicSprite picture = ((FBLeaderboardListItem)rows[0]).profilePic; // the friend has no picture
+		string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N") + ".png");
+		System.IO.File.WriteAllBytes(file, new byte[] { 1, 2, 3 });
+		picture.LoadImage("file://" + file);
+		EngineHost.Run(0.5f, GameHost.Frame);
+		UITexture texture = picture.GetComponent<UITexture>();
+		Assert.NotNull(texture.mainTexture);
+		Assert.True(texture.enabled && texture.gameObject.activeInHierarchy);
+	}
+
 	[Fact]
 	public void ResumingSignsInToGameCenterLoadsFriendsScoresAndNamesEachOnePassed()
 	{

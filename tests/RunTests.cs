@@ -185,6 +185,26 @@ public class RunTests
 		NoRunExceptions();
 	}
 
+	// A popup asked for in the banner's last tenth of a second shows the banner again with its text, then it leaves.
+	[Fact]
+	public void APopupAskedForAsTheBannerLeavesShowsItAgain()
+	{
+		StartRun();
+		GameHud hud = GameHud.GetInstance;
+		System.Reflection.FieldInfo left = typeof(GameHud).GetField("untilDistanceDismiss", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		GameObject banner = hud.inGameHud.distancePanel.gameObject;
+		hud.ShowText("FIRST");
+		for (int i = 0; i < 10 * 30 && !(banner.activeSelf && (float)left.GetValue(hud) == 0f); i++) Drive(GameHost.Frame);
+		Assert.True(banner.activeSelf && (float)left.GetValue(hud) == 0f, "the banner never came to its end");
+		hud.ShowText("SECOND");
+		Drive(0.5f);
+		Assert.True(banner.activeSelf);
+		Assert.Equal("SECOND", hud.inGameHud.bonusText.text);
+		Drive(8f);
+		Assert.False(banner.activeSelf);
+		NoRunExceptions();
+	}
+
 	[Fact]
 	public void ADownloadedWeightsFileWithABrokenLineIsRejectedForTheBundledOne()
 	{

@@ -158,6 +158,22 @@ public class StoreTests
 		NoExceptions();
 	}
 
+	// A slide-up panel with no parent root (the payout list has none) closes on back and gives the back button back.
+	[Fact]
+	public void APanelWithoutAParentRootClosesOnBackAndGivesTheBackButtonBack()
+	{
+		Start();
+		FLIPCallbacks.HwBackButtonPressedDelegate menuBack = FLIPCallbacks.HwBackButtonPressed;
+		SlideUpPanelScript panel = new GameObject("Payouts").AddComponent<SlideUpPanelScript>();
+		panel.SendMessage("SetPanelActive", 2.2f);
+		EngineHost.Run(1.5f, GameHost.Frame);
+		FLIPCallbacks.PressBackButton();
+		EngineHost.Run(1.5f, GameHost.Frame);
+		Assert.Empty(EngineHost.Exceptions);
+		Assert.Equal(menuBack, FLIPCallbacks.HwBackButtonPressed);
+		Assert.False(GameHud.GetInstance.loadScreenIsUp);
+	}
+
 	[Fact]
 	public void TheStarterBundleButtonCountsDownTheOfferAndOpensTheBundle()
 	{
