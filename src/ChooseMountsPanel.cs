@@ -175,6 +175,7 @@ public class ChooseMountsPanel : MonoBehaviour {
     } else {
       UtilScript.LogError("choose mount panel inactive, couldn't start game with chosen mount");
       GameHud.GetInstance.mountSelected = null;
+      isWaitingForRemoval = false;
     }
 	}
 
@@ -219,5 +220,6 @@ public class ChooseMountsPanel : MonoBehaviour {
       }
 		onFinish();
 		isRemoving = false;
+		isWaitingForRemoval = false;
 	}
 }

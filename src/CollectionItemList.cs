@@ -59,7 +59,7 @@ public class CollectionItemList : AbstractItemsList {
 		storeItemButtons = new List<ItemButton>();
 		int childCount = list.transform.GetChildCount();		
 		for(int i = 0; i < childCount; i++)
-			Destroy(list.transform.GetChild(0).gameObject);	
+			Destroy(list.transform.GetChild(i).gameObject);	
 
 		bool first = true;
 		foreach(Collectable item in CollectionManager.instance.allCollectables)

@@ -461,7 +461,7 @@ public class GameHud : MonoBehaviour
                 dialog.ShowYesNo("Restart Game?",message,string.Empty,string.Empty, QuitGame,CancelQuit);
             }
             else {
-                message = "Your progress will be lost!\nAre you sure you want to quit?";
+                if (!UsingSpinnerEquipment()) message = "Your progress will be lost!\nAre you sure you want to quit?";
                 dialog.ShowYesNo("Quit Current Game?", message, string.Empty, string.Empty, QuitGame, CancelQuit);
             }	
 		}

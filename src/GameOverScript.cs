@@ -317,6 +317,7 @@ public class GameOverScript : MonoBehaviour
 
             if(saleIcon) saleIcon.active = false;
             buySomethingHeaderText.gameObject.active = false;
+            nowUnlockedHeaderText.gameObject.active = true;
         }
         else if(totalUnbought > 0) 
         {
@@ -365,6 +366,7 @@ public class GameOverScript : MonoBehaviour
                     buySomethingHeaderText.text = "Now Able to buy!";
                     buySomethingButtonGroup.GetComponent<UIWidgetHelper>().ControlVisible = true;
                     nowUnlockedHeaderText.gameObject.active = false;
+                    buySomethingHeaderText.gameObject.active = true;
                     
                     if(tItem.isOnSale)
                     {

@@ -104,6 +104,7 @@ public class OptionsPanelScript : MonoBehaviour
 		//set captioning and tutorial status
 		captionToggleButton.isChecked = IsSubtitlesActive;
 		tutorialToggleButton.isChecked = IsTutorialActive;
+		tutorialFinished = false; // the checkbox shows the finished tutorial now: the next toggle is the player's
 
 		if(LocalNotificationsManager.Instance)
 		{
