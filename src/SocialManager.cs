@@ -88,8 +88,7 @@ public class SocialManager : MonoBehaviour {
 			KeychainPrefs.Save();
 		}
 
-		string token = null;
-		token = FacebookAndroid.getAccessToken();
+		string token = FacebookAndroid.getAccessToken();
 		if (doPostOnLogin) {
 			ShowFacebookPostDialog();
 		}
@@ -154,9 +153,9 @@ public class SocialManager : MonoBehaviour {
 			string birthday = (string) data["birthday"];
 			
 			System.DateTime currentDateTime = System.DateTime.Now;
-			System.DateTime? birthday2 = UtilScript.ParseFBDate(birthday);
-			if (birthday2 != null) {
-				age = (int)((currentDateTime - (System.DateTime)birthday2).TotalDays / 365);
+			System.DateTime? birthDate = UtilScript.ParseFBDate(birthday);
+			if (birthDate != null) {
+				age = (int)((currentDateTime - (System.DateTime)birthDate).TotalDays / 365);
 				if (age <= 0 || age > 150) {
 					age = null;
 				}
@@ -254,12 +253,12 @@ public class SocialManager : MonoBehaviour {
 
 		string inviteMessage = "Nobody likes Streakin' alone!  Join in the fun, download Streaker today!";
 
-		string dialog = "apprequests";
+		string dialogType = "apprequests";
 		var parameters = new Dictionary<string, string>(){
 			{"message", inviteMessage},
 			{"filters", "app_non_users"}};
 		
-		FacebookAndroid.showDialog(dialog, parameters);
+		FacebookAndroid.showDialog(dialogType, parameters);
 	}
 
 	public void DoFacebookLogin() {
