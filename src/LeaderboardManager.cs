@@ -64,12 +64,12 @@ public class LeaderboardManager : MonoBehaviour {
 	
 	private void LoadScores() 
 	{
-		var testLeaderboard = Social.CreateLeaderboard();
-		testLeaderboard.id = distanceLeaderboardID;
-		testLeaderboard.userScope = UserScope.FriendsOnly;
-		testLeaderboard.timeScope = TimeScope.Week;
-		testLeaderboard.LoadScores((bool success) => {
-			if (success && testLeaderboard.scores.Length > 0) 
+		var leaderboard = Social.CreateLeaderboard();
+		leaderboard.id = distanceLeaderboardID;
+		leaderboard.userScope = UserScope.FriendsOnly;
+		leaderboard.timeScope = TimeScope.Week;
+		leaderboard.LoadScores((bool success) => {
+			if (success && leaderboard.scores.Length > 0) 
 			{
 				//Continue to get the "best friend"
 				LoadAllTime();
@@ -79,17 +79,17 @@ public class LeaderboardManager : MonoBehaviour {
 	
 	private void LoadAllTime()
 	{
-		var testLeaderboard = Social.CreateLeaderboard();
-		testLeaderboard.id = distanceLeaderboardID;
-		testLeaderboard.userScope = UserScope.FriendsOnly;
-		testLeaderboard.timeScope = TimeScope.AllTime;
-		testLeaderboard.LoadScores((bool success) => {
-			if (success && testLeaderboard.scores.Length > 0) 
+		var leaderboard = Social.CreateLeaderboard();
+		leaderboard.id = distanceLeaderboardID;
+		leaderboard.userScope = UserScope.FriendsOnly;
+		leaderboard.timeScope = TimeScope.AllTime;
+		leaderboard.LoadScores((bool success) => {
+			if (success && leaderboard.scores.Length > 0) 
 			{
 				string text = "Leaderboard:\n";
 				scoreToName.Clear();
 				scoreList.Clear();
-				foreach (var score in testLeaderboard.scores) 
+				foreach (var score in leaderboard.scores) 
 				{
 					if (idToUserName.ContainsKey(score.userID)) 
 					{
