@@ -48,38 +48,37 @@ public class LaunchService : Service
 		query["crashes"] = crashCount.ToString();
 		query["launches"] = launchCount.ToString ();
 		query["timestamp"] = string.Format( "{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now );
-		TimeSpan o = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
+		TimeSpan utcOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now);
 		// Seconds divided by 36 give hours times 100: an offset of +2 hours is 7200 / 36 = 200,
 		// printed "0200", and -5 hours prints "-0500".
-		query["timezone"] = string.Format("{0:0000}", o.TotalSeconds / 36.0);
+		query["timezone"] = string.Format("{0:0000}", utcOffset.TotalSeconds / 36.0);
 		query["key"] = createHash(launchCount, crashCount, SystemInfo.deviceUniqueIdentifier);
 
 		string requestURL = requestFactory.BuildRequest ("/stats/launch.php", query);
 		Execute (requestURL);
 	}
 
-	private string createHash(int lc, int cc, string udid) {
-		string hashString = createHashString(lc, cc, udid);
+	private string createHash(int launchCount, int crashCount, string udid) {
+		string hashString = createHashString(launchCount, crashCount, udid);
 
 		SHA1 sha1 = new SHA1CryptoServiceProvider();
 		byte[] hash = sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(hashString));
-		System.Text.StringBuilder hashString2 = new System.Text.StringBuilder(hash.Length * 2);
+		System.Text.StringBuilder hexString = new System.Text.StringBuilder(hash.Length * 2);
 		// Two lower-case hex digits per byte make the 20-byte SHA-1 key 40 characters long.
 		foreach (byte b in hash) {
-			hashString2.AppendFormat("{0:x2}", b);
+			hexString.AppendFormat("{0:x2}", b);
 		}
-		return hashString2.ToString();
+		return hexString.ToString();
 	}
 
-	private string createHashString(int lc, int cc, string udid) {
+	private string createHashString(int launchCount, int crashCount, string udid) {
 		const string iv = "HASH_IV_PLACEHOLDER";
 		const string salt = "HASH_SALT_PLACEHOLDER";
-		string lcString = lc.ToString();
-		string ccString = cc.ToString();
+		string lcString = launchCount.ToString();
+		string ccString = crashCount.ToString();
 		// Fixed order with no separators: the two constants, device id, crash count, then launch
 		// count.
-		string up = iv + salt + udid + ccString + lcString;
-		return up;
+		return iv + salt + udid + ccString + lcString;
 	}
 
 	
