@@ -40,8 +40,8 @@ public class MultiWallAndroid : OfferwallProvider {
     "aarki",
   };
 
-  private AndroidJavaClass jccxt;
-  private AndroidJavaObject jocxt;
+  private AndroidJavaClass unityPlayerClass;
+  private AndroidJavaObject activity;
   private AndroidJavaObject currencyManager;
 
   public override bool SupportsPlatform(RuntimePlatform platform) {
@@ -50,14 +50,14 @@ public class MultiWallAndroid : OfferwallProvider {
   }
   
   public override void Initialize() {
-    jccxt = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-    jocxt = jccxt.GetStatic<AndroidJavaObject>("currentActivity");
+    unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+    activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
 
     // The object and method names are passed so the plugin has a target for BalanceCallback on
     // this component.
     currencyManager = new AndroidJavaObject("com.brinerex.currency.CurrencyManager",
       // context
-      jocxt,
+      activity,
       // gameobject name, gameobject method
       GAMEOBJECT_NAME, GAMEOBJECT_METHOD,
       true, true, true, true,
@@ -87,7 +87,7 @@ public class MultiWallAndroid : OfferwallProvider {
 
     var wallManager = new AndroidJavaObject("com.brinerex.unityplugin.multiwall.WallManager",
       // provider order, UDID, context
-      providerOrder, udid, jocxt,
+      providerOrder, udid, activity,
       // free, paid default amounts, currency name
       flurryDefaultFree, flurryDefaultPaid, "Bucks",
       // flurry key, aarki app, tapjoy app
