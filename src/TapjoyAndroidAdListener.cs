@@ -15,7 +15,7 @@ public class TapjoyAndroidAdListener : MonoBehaviour
     /// <summary>
     /// Starts as a no-op, so it can be invoked without a null check.
     /// </summary>
-    public Action<bool> RequestFinished = (Action<bool>) (a => {});
+    public Action<bool> RequestFinished = a => {};
 
     public void FetchAd()
     {
@@ -55,9 +55,9 @@ public class TapjoyAndroidAdListener : MonoBehaviour
     {
         Debug.Log("Response: " + result);
         // Only the exact string "true" counts as an ad. Any other reply is stored as false.
-        bool flag = result == "true";
-        this.adResult = flag;
-        this.RequestFinished(flag);
+        bool hasAd = result == "true";
+        this.adResult = hasAd;
+        this.RequestFinished(hasAd);
     }
 
     public bool ReceivedResponse
@@ -79,16 +79,16 @@ public class TapjoyAndroidAdListener : MonoBehaviour
 
     public bool ShowAd()
     {
-        bool flag = false;
+        bool shown = false;
         if (this.adResult.HasValue && this.adResult.Value)
         {
             this.GetTapjoyConnect().Call("showFeaturedAppFullScreenAd", new object[0]);
-            flag = true;
+            shown = true;
             this.FetchAd();
         }
         // Cleared even after the next fetch starts, so an immediate false from FetchAd is
         // discarded and ReceivedResponse stays false until a reply arrives.
         this.adResult = null;
-        return flag;
+        return shown;
     }
 }

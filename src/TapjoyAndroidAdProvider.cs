@@ -42,9 +42,9 @@ public class TapjoyAndroidAdProvider : GameOverAdProvider
     {
         if (this.adListener == null)
         {
-            GameObject obj2 = new GameObject();
-            obj2.transform.parent = base.gameObject.transform;
-            this.adListener = obj2.AddComponent<TapjoyAndroidAdListener>();
+            GameObject listenerObject = new GameObject();
+            listenerObject.transform.parent = base.gameObject.transform;
+            this.adListener = listenerObject.AddComponent<TapjoyAndroidAdListener>();
         }
         // Stopping the coroutine by name first keeps only one wait running, so a repeated RunAd
         // restarts the request.
