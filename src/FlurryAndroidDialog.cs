@@ -8,14 +8,14 @@ using UnityEngine;
 
 public class FlurryAndroidDialog : MonoBehaviour
 {
-    private FlurryAndroidDialog.DismissDelegate dismissEvent;
+    private DismissDelegate dismissEvent;
     /// <summary>
     /// The @ is replaced with the reward amount.
     /// </summary>
     private const string IncentivizedString = "Download and launch this app for @ [";
     public FBProfilePicSprite appIcon;
     public UILabel appName;
-    public FlurryAndroidDialog.BoundsTransformCorners descriptionBounds;
+    public BoundsTransformCorners descriptionBounds;
     public UILabel appDescription;
     public UILabel incentivizedText;
     public UIButton yesButton;

@@ -55,9 +55,9 @@ public class GameOverAdRunner : MonoBehaviour
     {
         var list = GetComponents<GameOverAdProvider>();
         providers = new List<GameOverAdProvider>();
-        foreach (var obj in list)
+        foreach (var provider in list)
         {
-            providers.Add((GameOverAdProvider)obj);
+            providers.Add(provider);
         }
 
         FetchSettings.SettingsChangedEvent -= UpdateOrder;
@@ -82,8 +82,7 @@ public class GameOverAdRunner : MonoBehaviour
         var newOrder = new List<GameOverAdProvider>();
         foreach (var name in stringOrder)
         {
-            var item = name;
-            var found = providers.Find((obj) => { return obj.GetAdTag() == item; });
+            var found = providers.Find((provider) => { return provider.GetAdTag() == name; });
             if (found != null)
             {
                 newOrder.Add(found);

@@ -131,11 +131,11 @@ public class NativeiOSAdProvider : GameOverAdProvider
             UtilScript.Log(kvp.Key);
             if (kvp.Value is Dictionary<string, object>)
             {
-                var the = BuildProviderSetting((Dictionary<string, object>)kvp.Value);
-                if (the != null)
+                var provider = BuildProviderSetting((Dictionary<string, object>)kvp.Value);
+                if (provider != null)
                 {
-                    the.Name = kvp.Key;
-                    toOrder[kvp.Key] = the;
+                    provider.Name = kvp.Key;
+                    toOrder[kvp.Key] = provider;
                 }
             }
         }

@@ -150,8 +150,7 @@ public class OfferwallManager : MonoBehaviour {
       return;
     }
 
-    List<OfferwallProvider> providers = offerwallProviders;
-    foreach (OfferwallProvider provider in providers) {
+    foreach (OfferwallProvider provider in offerwallProviders) {
       provider.CheckForNewCurrency();
     }
   }
