@@ -180,12 +180,10 @@ public class FetchPrices : FetchService
 	{
 		try
 		{
-			string bigString = contents;
-
 			prodNameToPrice = new Dictionary<string, CloudProduct>();
 			sectionsWithSales = new List<string>();
 
-			Dictionary<string, object> dict = Json.Deserialize(bigString) as Dictionary<string, object>;
+			Dictionary<string, object> dict = Json.Deserialize(contents) as Dictionary<string, object>;
 
 			if(dict == null)
 			{

@@ -168,10 +168,8 @@ public class FetchSettings : FetchService {
 
         bool isNumericBacked = NumberConverter.IsNumeric(typeof(T));
         var newList = new List<T>(listToConvert.Count);
-        foreach (var val in listToConvert)
+        foreach (var value in listToConvert)
         {
-            var value = val;
-
             object convertedValue = null;
             if (value is T)
             {

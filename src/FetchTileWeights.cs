@@ -116,18 +116,18 @@ public class FetchTileWeights : FetchService
 	protected override void Start()
 	{
 		typeNames = new Dictionary<string, TileType>();
-		foreach (TileType s in Enum.GetValues(typeof(TileType)))
+		foreach (TileType tileType in Enum.GetValues(typeof(TileType)))
 		{
-			typeNames.Add(s.ToString(), s);
+			typeNames.Add(tileType.ToString(), tileType);
 		}
 
 		weightHeader = new Dictionary<string, string>();
 		
-		var x = ReadCachedContents();
+		var saved = ReadCachedContents();
 		
-		if (x != null)
+		if (saved != null)
 		{
-			Parse(x);
+			Parse(saved);
 		}
 			
 		base.Start();
@@ -144,10 +144,10 @@ public class FetchTileWeights : FetchService
 	private string getProperty(string contents, string name)
 	{
 		string searchfor = "*" + name + "*=";
-		int v1 = contents.IndexOf(searchfor);
-		if (v1 >= 0)
+		int propertyIndex = contents.IndexOf(searchfor);
+		if (propertyIndex >= 0)
 		{
-			int start = v1 + searchfor.Length;
+			int start = propertyIndex + searchfor.Length;
 			int end = contents.IndexOf("\n", start);
 			if (end < 0)
 			{
