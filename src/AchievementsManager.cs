@@ -345,7 +345,7 @@ public class AchievementsManager : MonoBehaviour {
 	public Achievement AchievementForCode(string code)
 	{		
 		if(codeToAchievement.ContainsKey(code))
-			return codeToAchievement[code] as Achievement;
+			return codeToAchievement[code];
 		return null;
 	}
 	public Dictionary<string, Achievement> GetCodeToAchievementsDict()
@@ -487,7 +487,7 @@ public class AchievementsManager : MonoBehaviour {
 	private void ReportToGameCenter(Achievement details)
 	{
 		int countReached = KeychainPrefs.GetInt(details.code + countSuffix);		
-		ReportToGameCenter(details,((float)countReached)/((float)details.targetEventCount));
+		ReportToGameCenter(details,((float)countReached)/details.targetEventCount);
 	}
 
 	public void ReportLeaderboard( string leaderboardId, long score )

@@ -4,7 +4,7 @@ public class InitGameCenter : MonoBehaviour
 {
 	private void Awake()
 	{
-		Object.DontDestroyOnLoad(base.gameObject);
+		DontDestroyOnLoad(gameObject);
 	}
 
 	private void OnApplicationPause(bool pausing)

@@ -59,10 +59,10 @@ public class Translator {
 		var defaultResources = Resources.LoadAll("Localizations", typeof(TextAsset));
 		
 		foreach(var resource in defaultResources) {
-			var text = (TextAsset)resource;
+			var textAsset = (TextAsset)resource;
 			try {
-				var newTable = new Table(text.text);				
-				AddTable(text.name, newTable, TablePriority.Low);
+				var newTable = new Table(textAsset.text);				
+				AddTable(textAsset.name, newTable, TablePriority.Low);
 			} catch(Exception e) {
 				UtilScript.LogError("** Error loading bundled localization: " + e.ToString());
 			}
