@@ -174,10 +174,10 @@ public class FetchTileWeights : FetchService
 				Dictionary<TileType, int> templateWeights = new Dictionary<TileType, int>();
 				Dictionary<string, int> templateVariables = new Dictionary<string, int>();
 
-				string line1 = splittedText[i];
-				string line2 = splittedText[i+1];
+				string sectionName = splittedText[i];
+				string sectionBody = splittedText[i+1];
 
-				handleLine(templateHeader, templateWeights, templateVariables, line1, line2);
+				handleLine(templateHeader, templateWeights, templateVariables, sectionName, sectionBody);
 			}
 
 			weightHeader = templateHeader;
@@ -199,12 +199,12 @@ public class FetchTileWeights : FetchService
 		}
 	}
 	
-	private void handleLine(Dictionary<string, string> tmpHeader, Dictionary<TileType, int> weightDict, Dictionary<string, int> variableDict, string line1, string line2)
+	private void handleLine(Dictionary<string, string> tmpHeader, Dictionary<TileType, int> weightDict, Dictionary<string, int> variableDict, string sectionName, string sectionBody)
 	{
 		string name = string.Empty;
 		bool read = false;
 		
-		string[] lines = line2.Split(new Char[] {'\n', '\r'});
+		string[] lines = sectionBody.Split(new Char[] {'\n', '\r'});
 		
 		foreach (string line in lines)
 		{
@@ -244,7 +244,7 @@ public class FetchTileWeights : FetchService
 					name += cs[i];
 				}
 			}
-			if (entries.Count == 2 && line1 != "Header")
+			if (entries.Count == 2 && sectionName != "Header")
 			{
 				TileType tileType = TileType.Exclude;
 				string stringName = string.Empty;
@@ -268,73 +268,73 @@ public class FetchTileWeights : FetchService
 					variableDict.Add(stringName, amount);
 				}
 			}
-			else if (line1 == "Header" && entries.Count == 2)
+			else if (sectionName == "Header" && entries.Count == 2)
 			{
 				tmpHeader.Add(entries[0], entries[1]);
 			}
 		}
 		
-		if (line1 == "0")
+		if (sectionName == "0")
 		{
 			weights0 = weightDict;
 			variables0 = variableDict;
 		}
-		else if (line1 == "250")
+		else if (sectionName == "250")
 		{
 			weights250 = weightDict;
 			variables250 = variableDict;
 		}
-		else if (line1 == "500")
+		else if (sectionName == "500")
 		{
 			weights500 = weightDict;
 			variables500 = variableDict;
 		}
-		else if (line1 == "750")
+		else if (sectionName == "750")
 		{
 			weights750 = weightDict;
 			variables750 = variableDict;
 		}
-		else if (line1 == "1000")
+		else if (sectionName == "1000")
 		{
 			weights1000 = weightDict;
 			variables1000 = variableDict;
 		}
-		else if (line1 == "1500")
+		else if (sectionName == "1500")
 		{
 			weights1500 = weightDict;
 			variables1500 = variableDict;
 		}
-		else if (line1 == "2000")
+		else if (sectionName == "2000")
 		{
 			weights2000 = weightDict;
 			variables2000 = variableDict;
 		}
-		else if (line1 == "2500")
+		else if (sectionName == "2500")
 		{
 			weights2500 = weightDict;
 			variables2500 = variableDict;
 		}
-		else if (line1 == "3000")
+		else if (sectionName == "3000")
 		{
 			weights3000 = weightDict;
 			variables3000 = variableDict;
 		}
-		else if (line1 == "4000")
+		else if (sectionName == "4000")
 		{
 			weights4000 = weightDict;
 			variables4000 = variableDict;
 		}
-		else if (line1 == "5000")
+		else if (sectionName == "5000")
 		{
 			weights5000 = weightDict;
 			variables5000 = variableDict;
 		}
-		else if (line1 == "Roof")
+		else if (sectionName == "Roof")
 		{
 			weightsRoof = weightDict;
 			variablesRoof = variableDict;
 		}
-        else if (line1 == "Yard")
+        else if (sectionName == "Yard")
         {
             weightsYard = weightDict;
             variablesYard = variableDict;
