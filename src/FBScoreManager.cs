@@ -79,8 +79,7 @@ public class FBScoreManager : MonoBehaviour {
 				UtilScript.Log("[FB] error getting score: " + (error != null ? error : "Failed to parse score"));
 			}
 		});
-		Dictionary<string, object> parameters;
-		parameters = new Dictionary<string, object>() {{"q", FriendsScoresFQL}};
+		Dictionary<string, object> parameters = new Dictionary<string, object>() {{"q", FriendsScoresFQL}};
 		Facebook.instance.graphRequest("fql", Prime31.HTTPVerb.GET, parameters, delegate(string error, object response) {
 			if(error == null) {
 				FBScoresParser scoresParser = new FBScoresParser();
@@ -113,8 +112,7 @@ public class FBScoreManager : MonoBehaviour {
 	}
 
 	private void DoReportScore(long score) {
-		Dictionary<string, object> parameters;
-		parameters = new Dictionary<string, object>() {{"score", score.ToString()}};
+		Dictionary<string, object> parameters = new Dictionary<string, object>() {{"score", score.ToString()}};
 		Facebook.instance.graphRequest("me/scores", Prime31.HTTPVerb.POST, parameters, delegate(string error, object response) {
 			// Only a true reply updates the cache; a false reply with no error is dropped without
 			// a log.

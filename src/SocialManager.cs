@@ -218,9 +218,9 @@ public class SocialManager : MonoBehaviour {
 
 	private string GetPostMessage(out string url) {
 		FetchSettings fetchSettings = FetchSettings.GetInstance;
-		string fbURL = fetchSettings.GetSetting<string>(GameConstants.STREAKER_URL, "socialDetails", "twitterURL");
+		string shareURL = fetchSettings.GetSetting<string>(GameConstants.STREAKER_URL, "socialDetails", "twitterURL");
 		string comment = fetchSettings.GetSetting<string>("I got @ points while streaking in #Streaker!", "socialDetails", "twitterPost");
-		url = fbURL;
+		url = shareURL;
 		string score = PlayerPrefs.GetString("lastScoreGO");
 		if (string.IsNullOrEmpty(score)) {
 			score = "0";
