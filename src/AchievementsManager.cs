@@ -427,9 +427,8 @@ public class AchievementsManager : MonoBehaviour {
 		CheckAchievement(details, amountToIncrement, false);
 	}
 	
-	public bool IncrementAchievementCount(string code, int amountToIncrement) 
+	public bool IncrementAchievementCount(string achievementCode, int amountToIncrement) 
 	{
-		string achievementCode = code;
 		float prevProgress = 0;
 
 		if(codeToAchievement.ContainsKey(achievementCode))
