@@ -345,7 +345,7 @@ public class AchievementsManager : MonoBehaviour {
 	public Achievement AchievementForCode(string code)
 	{		
 		if(codeToAchievement.ContainsKey(code))
-			return codeToAchievement[code] as Achievement;
+			return codeToAchievement[code];
 		return null;
 	}
 	public Dictionary<string, Achievement> GetCodeToAchievementsDict()
@@ -427,9 +427,8 @@ public class AchievementsManager : MonoBehaviour {
 		CheckAchievement(details, amountToIncrement, false);
 	}
 	
-	public bool IncrementAchievementCount(string code, int amountToIncrement) 
+	public bool IncrementAchievementCount(string achievementCode, int amountToIncrement) 
 	{
-		string achievementCode = code;
 		float prevProgress = 0;
 
 		if(codeToAchievement.ContainsKey(achievementCode))
@@ -487,7 +486,7 @@ public class AchievementsManager : MonoBehaviour {
 	private void ReportToGameCenter(Achievement details)
 	{
 		int countReached = KeychainPrefs.GetInt(details.code + countSuffix);		
-		ReportToGameCenter(details,((float)countReached)/((float)details.targetEventCount));
+		ReportToGameCenter(details,((float)countReached)/details.targetEventCount);
 	}
 
 	public void ReportLeaderboard( string leaderboardId, long score )
