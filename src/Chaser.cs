@@ -86,10 +86,10 @@ public class Chaser : MonoBehaviour
             gender = "Zombie";
         }
         tauntSounds = new List<string>();
-        Object[] tauntSounds1 = Resources.LoadAll("Sounds/VO/Chaser/" + gender + "/Taunt", typeof(AudioClip));
-        for(int i = 0; i < tauntSounds1.Length; i++)
+        Object[] tauntClips = Resources.LoadAll("Sounds/VO/Chaser/" + gender + "/Taunt", typeof(AudioClip));
+        for(int i = 0; i < tauntClips.Length; i++)
         {
-            tauntSounds.Add("Sounds/VO/Chaser/" + gender + "/Taunt/" + tauntSounds1[i].name);
+            tauntSounds.Add("Sounds/VO/Chaser/" + gender + "/Taunt/" + tauntClips[i].name);
         }
     }
 
