@@ -168,34 +168,34 @@ public class PowerupManager : MonoBehaviour
 				
 				// The prefab path is built from the enum name, e.g. PowerupType.Tricycle loads
 				// "Mounts/Tricycle".
-				PowerupControl pc1 = (PowerupControl)Resources.Load("Mounts/"+ mt.mountType, typeof(PowerupControl));
+				PowerupControl mountPrefab = (PowerupControl)Resources.Load("Mounts/"+ mt.mountType, typeof(PowerupControl));
 				
-				PowerupControl mount1;
+				PowerupControl newMount;
 				if(!launchedFromMenu)
 				{
-					mount1 = (PowerupControl)Instantiate(pc1, new Vector3(0,-1f,0), Quaternion.identity);
+					newMount = (PowerupControl)Instantiate(mountPrefab, new Vector3(0,-1f,0), Quaternion.identity);
 				}
 				else
 				{
-					mount1 = (PowerupControl)Instantiate(pc1, new Vector3(0,-1f,12f), Quaternion.identity);
+					newMount = (PowerupControl)Instantiate(mountPrefab, new Vector3(0,-1f,12f), Quaternion.identity);
 				}
 				//this is here for TouchBase.clear....this is so it can clear everything outside of the mount renderer
-				mount1.transform.parent = this.transform;
+				newMount.transform.parent = this.transform;
 				
 				//check if the current mount has an accessory, if so, spawn it (only one accessory (2 colors))
-				if(mount1.powerUpAccessory1)
+				if(newMount.powerUpAccessory1)
 				{
 					// The accessory is parented to the TilePool, not to the mount, so destroying
 					// the mount leaves it behind. UnloadMount destroys it through
 					// powerUpAccessory1Instance.
-					GameObject acc1Instance = (GameObject)Instantiate(mount1.powerUpAccessory1.gameObject, TilePool.GetInstance.transform.position, Quaternion.identity);
+					GameObject acc1Instance = (GameObject)Instantiate(newMount.powerUpAccessory1.gameObject, TilePool.GetInstance.transform.position, Quaternion.identity);
 					PowerUpAccessory cloneAcc1 = acc1Instance.GetComponent<PowerUpAccessory>();
 					cloneAcc1.transform.parent = TilePool.GetInstance.transform;
 					//set its reference in the mount
-					mount1.powerUpAccessory1Instance = cloneAcc1;
+					newMount.powerUpAccessory1Instance = cloneAcc1;
 				}
 				
-				currentMount = mount1;
+				currentMount = newMount;
 			}
 			
 			// Runs for both a reused and a freshly spawned mount, so the mount is always rendered
@@ -255,10 +255,10 @@ public class PowerupManager : MonoBehaviour
 			
 			//get the type of powerup
 			PowerupType type = p.GetComponent<PowerupControl>().powerupType;
-			InventoryManager.UpgradeableType type2 = p.GetComponent<PowerupControl>().upgradeType;
+			InventoryManager.UpgradeableType upgradeType = p.GetComponent<PowerupControl>().upgradeType;
 			
 			//how may powerups are here?
-			int count = inv.GetItemCount(type2);
+			int count = inv.GetItemCount(upgradeType);
 			
 			//if there are any powerUps or we are just initing a set value, instantiate it
 			//always put away from view
