@@ -506,10 +506,10 @@ public class TileGenerator : Singleton<TileGenerator> {
 
     // Extra level of abstraction if I ever need to add a default Quit.
     private Tile SpawnSpecific(string tileName, Orientation enterBy = Orientation.WEST) {
-        Tile a = GetTileFromPool(TileFormat.specific, tileName, false, true, true);
-        a.SetEnterOrientation(enterBy);
-        ActivateTile(a);
-        return a;
+        Tile tile = GetTileFromPool(TileFormat.specific, tileName, false, true, true);
+        tile.SetEnterOrientation(enterBy);
+        ActivateTile(tile);
+        return tile;
     }
     
     private Tile SpawnAccessoryTutorialTile(TileType typeToAdd, string accessoryName) {
@@ -992,9 +992,9 @@ public class TileGenerator : Singleton<TileGenerator> {
         
         if (createdTile.myBackYardFormat == BackYardTileFormat.start) {
 	        if(prevTile.turn || prevTile.currentType == TileType.ToYard) {
-                BackyardFences turn = createdTile.GetComponentInChildren<BackyardFences>();
-		        if(turn)
-			        turn.forceDisable = true;
+                BackyardFences fences = createdTile.GetComponentInChildren<BackyardFences>();
+		        if(fences)
+			        fences.forceDisable = true;
             }
         }
 
