@@ -103,13 +103,13 @@ public class TileWeightManager : Singleton<TileWeightManager>
 			probabilityLength += values.Value;
 		}
 
-		int hiveIndex = 0;
+		int boxIndex = 0;
 
 		categoryBox = new TileType [probabilityLength];
 		foreach (KeyValuePair<TileType, int> values in categoryProbabilities) {
 			for (int i = 0; i < values.Value; i++)
 			{
-				categoryBox [hiveIndex++] = values.Key;
+				categoryBox [boxIndex++] = values.Key;
 			}
 		}
 	}
