@@ -84,7 +84,7 @@ public class PelicanManager : PickupPowerupManager
         // This entry point uses a start speed of 12.8, the current distance and a fixed 200 units.
         // It skips the overload that drops the tricycle, activates the pelican and reads the
         // upgrade.
-        return DoEffect(12.8f, player.Distance, 200f, pwrUp);
+        return DoEffect(12.8f, player.Distance, GameValues.PELICAN_DISTANCE, pwrUp);
     }
 
     public IEnumerator DoEffect(float startSpeed, float startingDistance, PowerupControl pwrUp)
