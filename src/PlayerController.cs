@@ -735,7 +735,6 @@ public class PlayerController : Singleton<PlayerController>
     // Start Function, calls the initilization function
     private void Start()
     {
-        InventoryManager inv = InventoryManager.instance;
         currentDeathType = GameOverScript.DeathType.None;
         myTransform = transform;
         inputHandler = InputHandler.instance;
@@ -4621,7 +4620,7 @@ public class PlayerController : Singleton<PlayerController>
                 }
                 else
                 {
-                    UnityEngine.MonoBehaviour.print("-----------------"+streaker.productKey+" has completed AITF");
+                    print("-----------------"+streaker.productKey+" has completed AITF");
                 }
             }
         }
@@ -4681,10 +4680,10 @@ public class PlayerController : Singleton<PlayerController>
             AchievementsManager.instance.CommitReporting();
         }
 
-        UnityEngine.MonoBehaviour.print("------- INDEX LIST -------");
+        print("------- INDEX LIST -------");
         foreach(int index in achievementsToReport)
         {
-            UnityEngine.MonoBehaviour.print("INDEX - "+index);
+            print("INDEX - "+index);
         }
 
         SetDistance(); 
@@ -4975,7 +4974,7 @@ public class PlayerController : Singleton<PlayerController>
                 
 				if (buttFireLoop)
                     buttFireLoop.volume *=0.75f;
-				yield return new WaitForSeconds(animationLengths["buttFireExit"]*((float)1/4));
+				yield return new WaitForSeconds(animationLengths["buttFireExit"]*(1f/4));
 				
 			}
             
