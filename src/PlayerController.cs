@@ -346,7 +346,7 @@ public class PlayerController : Singleton<PlayerController>
     /// Direction for TargetShiftRoutine: true shoves to +1.5, false to -1.5. It keeps its previous
     /// value when OnHitStumbleCar cannot decide a side.
     /// </summary>
-    private bool targetShiftRoutineBool;
+    private bool shoveRight;
     /// <summary>
     /// Physics steps since the last tombstone check; the check runs when it has reached 45 and it
     /// then restarts from 0.
@@ -3596,7 +3596,7 @@ public class PlayerController : Singleton<PlayerController>
     
     /// <summary>
     /// Decides which side of the player the car is on from the travel axis, then shoves the
-    /// opposite way: running +z with the car at larger x means a right hit, targetShiftRoutineBool
+    /// opposite way: running +z with the car at larger x means a right hit, shoveRight
     /// false and a shove to -1.5. Without a tile accessory neither side is set and the last
     /// direction is reused. A large stumble follows.
     /// </summary>
@@ -3632,11 +3632,11 @@ public class PlayerController : Singleton<PlayerController>
 
         if (HitToLeft) 
         {
-            targetShiftRoutineBool = true;
+            shoveRight = true;
         }
         else if (HitToRight)
         {   
-            targetShiftRoutineBool = false;
+            shoveRight = false;
         }
 
         StartCoroutine(TargetShiftRoutine(true));
@@ -3960,7 +3960,7 @@ public class PlayerController : Singleton<PlayerController>
         int voiceIndex = Random.Range(1, 5);
         soundManager.PlaySoundFromResources("Sounds/VO/Player/" + folderNameVO + "/Damage/damage" + voiceIndex, SoundManager.SoundType.VO, 1f, Random.Range(0.9f, 1.1f));
 
-        targetShiftRoutineBool = left;
+        shoveRight = left;
         StartCoroutine(TargetShiftRoutine());
         if(left)
             LoadAndCrossFadeAnimation("hydrantStumbleLeft2Right");
@@ -3981,7 +3981,7 @@ public class PlayerController : Singleton<PlayerController>
     {
         tripping = true;
         shiftRoutineCounter++;
-        if(targetShiftRoutineBool)
+        if(shoveRight)
         {
             targetShift = +1.5f;
             
