@@ -4915,9 +4915,9 @@ public class PlayerController : Singleton<PlayerController>
         if (!isPlayingDeath && !anyPowerUpActive) 
         {
             if(currMount) yield break;  //don't play the sound for the mower wheels turning.
-            Quaternion temp = Quaternion.identity;
-            temp.eulerAngles = new Vector3(90,0,0);
-            buttFireControl.localRotation = temp; // Fire up and then rotate.
+            Quaternion fireRotation = Quaternion.identity;
+            fireRotation.eulerAngles = new Vector3(90,0,0);
+            buttFireControl.localRotation = fireRotation; // Fire up and then rotate.
             
             if(!buttFireLoop)
                 buttFireLoop = soundManager.PlayLoopingSoundFromResources("Sounds/Game/SndGame_ButtFire", SoundManager.SoundType.GameSounds);
@@ -4932,9 +4932,9 @@ public class PlayerController : Singleton<PlayerController>
     
     void FlameButtNormalRotation()
     {
-        Quaternion temp = Quaternion.identity;
-        temp.eulerAngles = new Vector3(0,0,0);
-        buttFireControl.localRotation = temp;
+        Quaternion fireRotation = Quaternion.identity;
+        fireRotation.eulerAngles = new Vector3(0,0,0);
+        buttFireControl.localRotation = fireRotation;
     }
     
     /// <summary>
