@@ -349,20 +349,20 @@ public class Chaser : MonoBehaviour
         float startTime = Time.time;
         Vector3 targetPos = myTransform.position + new Vector3(0, 3f, 0);
 
-        Vector3 temp = Vector3.zero;
+        Vector3 stepPos = Vector3.zero;
         while (Time.time - startTime < animLength * .5f * Time.timeScale)
         {
             yield return new WaitForSeconds(.01f);
-            temp = Vector3.MoveTowards(transform.position, targetPos, verticalSpeed);
-            myTransform.position = new Vector3(transform.position.x, temp.y, transform.position.z);
+            stepPos = Vector3.MoveTowards(transform.position, targetPos, verticalSpeed);
+            myTransform.position = new Vector3(transform.position.x, stepPos.y, transform.position.z);
         }
 
         targetPos = myTransform.position - new Vector3(0, 3f, 0);
         while (Time.time - startTime < animLength * .8f * Time.timeScale)
         {
             yield return new WaitForSeconds(.01f);
-            temp = Vector3.MoveTowards(transform.position, targetPos, verticalSpeed);
-            myTransform.position = new Vector3(transform.position.x, temp.y, transform.position.z);
+            stepPos = Vector3.MoveTowards(transform.position, targetPos, verticalSpeed);
+            myTransform.position = new Vector3(transform.position.x, stepPos.y, transform.position.z);
         }
         LoadAndPlayAnimation(zombieChaser ? "chaserzombierun" : "run");
 
