@@ -346,7 +346,7 @@ public class PlayerController : Singleton<PlayerController>
     /// Direction for TargetShiftRoutine: true shoves to +1.5, false to -1.5. It keeps its previous
     /// value when OnHitStumbleCar cannot decide a side.
     /// </summary>
-    private bool targetShiftRoutineBool;
+    private bool shoveRight;
     /// <summary>
     /// Physics steps since the last tombstone check; the check runs when it has reached 45 and it
     /// then restarts from 0.
@@ -735,7 +735,6 @@ public class PlayerController : Singleton<PlayerController>
     // Start Function, calls the initilization function
     private void Start()
     {
-        InventoryManager inv = InventoryManager.instance;
         currentDeathType = GameOverScript.DeathType.None;
         myTransform = transform;
         inputHandler = InputHandler.instance;
@@ -3597,7 +3596,7 @@ public class PlayerController : Singleton<PlayerController>
     
     /// <summary>
     /// Decides which side of the player the car is on from the travel axis, then shoves the
-    /// opposite way: running +z with the car at larger x means a right hit, targetShiftRoutineBool
+    /// opposite way: running +z with the car at larger x means a right hit, shoveRight
     /// false and a shove to -1.5. Without a tile accessory neither side is set and the last
     /// direction is reused. A large stumble follows.
     /// </summary>
@@ -3633,11 +3632,11 @@ public class PlayerController : Singleton<PlayerController>
 
         if (HitToLeft) 
         {
-            targetShiftRoutineBool = true;
+            shoveRight = true;
         }
         else if (HitToRight)
         {   
-            targetShiftRoutineBool = false;
+            shoveRight = false;
         }
 
         StartCoroutine(TargetShiftRoutine(true));
@@ -3961,7 +3960,7 @@ public class PlayerController : Singleton<PlayerController>
         int voiceIndex = Random.Range(1, 5);
         soundManager.PlaySoundFromResources("Sounds/VO/Player/" + folderNameVO + "/Damage/damage" + voiceIndex, SoundManager.SoundType.VO, 1f, Random.Range(0.9f, 1.1f));
 
-        targetShiftRoutineBool = left;
+        shoveRight = left;
         StartCoroutine(TargetShiftRoutine());
         if(left)
             LoadAndCrossFadeAnimation("hydrantStumbleLeft2Right");
@@ -3982,7 +3981,7 @@ public class PlayerController : Singleton<PlayerController>
     {
         tripping = true;
         shiftRoutineCounter++;
-        if(targetShiftRoutineBool)
+        if(shoveRight)
         {
             targetShift = +1.5f;
             
@@ -4621,7 +4620,7 @@ public class PlayerController : Singleton<PlayerController>
                 }
                 else
                 {
-                    UnityEngine.MonoBehaviour.print("-----------------"+streaker.productKey+" has completed AITF");
+                    print("-----------------"+streaker.productKey+" has completed AITF");
                 }
             }
         }
@@ -4681,10 +4680,10 @@ public class PlayerController : Singleton<PlayerController>
             AchievementsManager.instance.CommitReporting();
         }
 
-        UnityEngine.MonoBehaviour.print("------- INDEX LIST -------");
+        print("------- INDEX LIST -------");
         foreach(int index in achievementsToReport)
         {
-            UnityEngine.MonoBehaviour.print("INDEX - "+index);
+            print("INDEX - "+index);
         }
 
         SetDistance(); 
@@ -4916,9 +4915,9 @@ public class PlayerController : Singleton<PlayerController>
         if (!isPlayingDeath && !anyPowerUpActive) 
         {
             if(currMount) yield break;  //don't play the sound for the mower wheels turning.
-            Quaternion temp = Quaternion.identity;
-            temp.eulerAngles = new Vector3(90,0,0);
-            buttFireControl.localRotation = temp; // Fire up and then rotate.
+            Quaternion fireRotation = Quaternion.identity;
+            fireRotation.eulerAngles = new Vector3(90,0,0);
+            buttFireControl.localRotation = fireRotation; // Fire up and then rotate.
             
             if(!buttFireLoop)
                 buttFireLoop = soundManager.PlayLoopingSoundFromResources("Sounds/Game/SndGame_ButtFire", SoundManager.SoundType.GameSounds);
@@ -4933,9 +4932,9 @@ public class PlayerController : Singleton<PlayerController>
     
     void FlameButtNormalRotation()
     {
-        Quaternion temp = Quaternion.identity;
-        temp.eulerAngles = new Vector3(0,0,0);
-        buttFireControl.localRotation = temp;
+        Quaternion fireRotation = Quaternion.identity;
+        fireRotation.eulerAngles = new Vector3(0,0,0);
+        buttFireControl.localRotation = fireRotation;
     }
     
     /// <summary>
@@ -4975,7 +4974,7 @@ public class PlayerController : Singleton<PlayerController>
                 
 				if (buttFireLoop)
                     buttFireLoop.volume *=0.75f;
-				yield return new WaitForSeconds(animationLengths["buttFireExit"]*((float)1/4));
+				yield return new WaitForSeconds(animationLengths["buttFireExit"]*(1f/4));
 				
 			}
             
