@@ -211,113 +211,112 @@ public class GameHud : MonoBehaviour
 		StarterBundleTimeTracker.Initialize ();
 
 		myInstance = this;
-		UnityEngine.Object	objectToLoad = null;
-		objectToLoad = Resources.Load("Prefabs/HudFull", typeof(GameObject));
+		UnityEngine.Object	objectToLoad = Resources.Load("Prefabs/HudFull", typeof(GameObject));
 		GameObject clone = (GameObject)Instantiate(objectToLoad);
 
-		var tranf = clone.transform.GetChild(0);
-		inGameHud = tranf.gameObject.GetComponent<InGameHUD>();
-		guiPanel = tranf.gameObject.GetComponent<UIPanel>();
+		var hudTransform = clone.transform.GetChild(0);
+		inGameHud = hudTransform.gameObject.GetComponent<InGameHUD>();
+		guiPanel = hudTransform.gameObject.GetComponent<UIPanel>();
 		NGUITools.SetActive(inGameHud.distancePanel.gameObject, false);
 
 		//uibuttonmessage to mainmenu playbutton
-		UIButtonMessage ival = mainMenuPlayButton.gameObject.AddComponent<UIButtonMessage>();
-		ival.target = this.gameObject;
-		ival.functionName = "PlayButtonOnClick";
-		ival.trigger = UIButtonMessage.Trigger.OnClick;
+		UIButtonMessage message = mainMenuPlayButton.gameObject.AddComponent<UIButtonMessage>();
+		message.target = this.gameObject;
+		message.functionName = "PlayButtonOnClick";
+		message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = mainMenuPlayButtonTV.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "PlayButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = mainMenuPlayButtonTV.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "PlayButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
 		//uibuttonmessage to mainmenu statsbutton
-        ival = mainMenuStatsButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "StatsButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = mainMenuStatsButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "StatsButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
 		//uibuttonmessage to mainmenu storebutton
-        ival = mainMenuStoreButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "StoreButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = mainMenuStoreButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "StoreButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
 		//uibuttonmessage to mainmenu spinnerbutton
-        ival = mainMenuSpinnerButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "SpinnerButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = mainMenuSpinnerButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "SpinnerButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
 		//uibuttonmessage to mainmenu optionsbutton
-        ival = mainMenuOptionsButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "OptionsButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = mainMenuOptionsButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "OptionsButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
         if (collectionButton) {
 			//uibuttonmessage to mainmenu collectionbutton
-            ival = collectionButton.gameObject.AddComponent<UIButtonMessage>();
-            ival.target = this.gameObject;
-            ival.functionName = "CollectionButtonOnClick";
-            ival.trigger = UIButtonMessage.Trigger.OnClick;
+            message = collectionButton.gameObject.AddComponent<UIButtonMessage>();
+            message.target = this.gameObject;
+            message.functionName = "CollectionButtonOnClick";
+            message.trigger = UIButtonMessage.Trigger.OnClick;
         }
 
         if (achievementsButton) {
 			//uibuttonmessage to mainmenu achievementsbutton
-            ival = achievementsButton.gameObject.AddComponent<UIButtonMessage>();
-            ival.target = this.gameObject;
-            ival.functionName = "AchievementsButtonOnClick";
-            ival.trigger = UIButtonMessage.Trigger.OnClick;
+            message = achievementsButton.gameObject.AddComponent<UIButtonMessage>();
+            message.target = this.gameObject;
+            message.functionName = "AchievementsButtonOnClick";
+            message.trigger = UIButtonMessage.Trigger.OnClick;
         }
 
         if (resetButton) {
 			// add reset button handling
-            ival = resetButton.gameObject.AddComponent<UIButtonMessage>();
-            ival.target = this.gameObject;
-            ival.functionName = "ResetButtonOnClick";
-            ival.trigger = UIButtonMessage.Trigger.OnClick;
+            message = resetButton.gameObject.AddComponent<UIButtonMessage>();
+            message.target = this.gameObject;
+            message.functionName = "ResetButtonOnClick";
+            message.trigger = UIButtonMessage.Trigger.OnClick;
         }
 
-        ival = pauseMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "PauseMainMenuButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = pauseMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "PauseMainMenuButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = pauseResumeButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "ResumeButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = pauseResumeButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "ResumeButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = pauseRetryButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "RestartButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = pauseRetryButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "RestartButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = hideGuiButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "HideGUIButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = hideGuiButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "HideGUIButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = inGameHud.pauseButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "PauseButtonOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = inGameHud.pauseButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "PauseButtonOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-		ival = statsMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "ReturnToMainMenuOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+		message = statsMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "ReturnToMainMenuOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = optionsMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "ReturnToMainMenuOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = optionsMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "ReturnToMainMenuOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
-        ival = spinnerMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
-        ival.target = this.gameObject;
-        ival.functionName = "ReturnToMainMenuOnClick";
-        ival.trigger = UIButtonMessage.Trigger.OnClick;
+        message = spinnerMainMenuButton.gameObject.AddComponent<UIButtonMessage>();
+        message.target = this.gameObject;
+        message.functionName = "ReturnToMainMenuOnClick";
+        message.trigger = UIButtonMessage.Trigger.OnClick;
 
         mainMenuPanel.gameObject.SetActiveRecursively(true);
 
@@ -1502,9 +1501,9 @@ public class GameHud : MonoBehaviour
 		if (tileGenerator != null) {
 			if (tileGenerator.tutorialActive) {
 				if (null == tutorialPanel) {
-					GameObject	tmpObj	= (GameObject) Instantiate(Resources.Load("Tiles/TutorialManager"), inGameHud.transform.position, inGameHud.transform.rotation);
-					tutorialPanel		= tmpObj.GetComponent<TutorialManager>();
-					tmpObj.transform.parent = inGameHud.transform;
+					GameObject	tutorialObject	= (GameObject) Instantiate(Resources.Load("Tiles/TutorialManager"), inGameHud.transform.position, inGameHud.transform.rotation);
+					tutorialPanel		= tutorialObject.GetComponent<TutorialManager>();
+					tutorialObject.transform.parent = inGameHud.transform;
 				}
 
 				tutorialPanel.Reset();
