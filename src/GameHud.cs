@@ -761,7 +761,7 @@ public class GameHud : MonoBehaviour
 		hideGuiText.gameObject.active = false;
 	}
 
-	public System.Collections.IEnumerator EmptyMeter(bool makeOffset = true) {
+	public IEnumerator EmptyMeter(bool makeOffset = true) {
 			if (ringMeterEmptying) {
 					yield break;
 			}
@@ -1311,7 +1311,7 @@ public class GameHud : MonoBehaviour
 			if(entry.Value is MountItem) {
 				MountItem mount = (MountItem)entry.Value;
 				if(InventoryManager.instance.GetItemCount(mount.productKey) > 0 || mount.mountUpgrade != null && mount.mountUpgrade.IsMaxed()) {
-					mounts.Add((MountItem)entry.Value);
+					mounts.Add(mount);
 				}
 			}
 		}

@@ -116,7 +116,7 @@ public class StatsScript : MonoBehaviour {
 
 	private void MoreGemsButtonOnClick()
 	{
-		inAppStore.Activate("Stats Page", StoreManager.CategoryType.InAppCurrency, (string)null, false, null );
+		inAppStore.Activate("Stats Page", StoreManager.CategoryType.InAppCurrency, null, false, null );
 		GameHud.GetInstance.PlayButtonSound();
 	}
 	void FBLeaderboardButtonOnClick() {
