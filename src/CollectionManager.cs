@@ -55,14 +55,14 @@ public class CollectionManager : MonoBehaviour {
 		if(backButton)
 		{
 			UIButtonMessage message = backButton.gameObject.AddComponent<UIButtonMessage>();
-			message.target = base.gameObject;
+			message.target = gameObject;
 			message.functionName = "BackButtonOnClick";
 			message.trigger = UIButtonMessage.Trigger.OnClick;
 		}
 		if(leftButton)
 		{
 			UIButtonMessage message = leftButton.gameObject.AddComponent<UIButtonMessage>();
-			message.target = base.gameObject;
+			message.target = gameObject;
 			message.functionName = "LeftButtonOnClick";
 			message.trigger = UIButtonMessage.Trigger.OnClick; 
 		}
@@ -70,7 +70,7 @@ public class CollectionManager : MonoBehaviour {
 		if(rightButton)
 		{
 			UIButtonMessage message = rightButton.gameObject.AddComponent<UIButtonMessage>();
-			message.target = base.gameObject;
+			message.target = gameObject;
 			message.functionName = "RightButtonOnClick";
 			message.trigger = UIButtonMessage.Trigger.OnClick; 
 		}

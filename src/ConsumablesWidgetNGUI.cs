@@ -15,7 +15,7 @@ public class ConsumablesWidgetNGUI : MonoBehaviour {
 	void Start () {
 		InventoryManager.instance.RegisterConsumableText(consumableType, countText);	
 		UIButtonMessage message = this.gameObject.AddComponent<UIButtonMessage>();
-		message.target = base.gameObject;
+		message.target = gameObject;
 		message.functionName = "OpenInAppPanel";
 		message.trigger = UIButtonMessage.Trigger.OnClick;
 	}
