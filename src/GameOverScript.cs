@@ -256,11 +256,11 @@ public class GameOverScript : MonoBehaviour
     {
         UpdateGameOverStuff();
 
-        FetchSettings f = FetchSettings.GetInstance;
+        FetchSettings settings = FetchSettings.GetInstance;
 
-        if(f != null && twitterButton != null) 
+        if(settings != null && twitterButton != null) 
         {
-            twitterButton.gameObject.SetActiveRecursively(f.GetSetting<bool>(true,"ShowTwitterButton"));
+            twitterButton.gameObject.SetActiveRecursively(settings.GetSetting<bool>(true,"ShowTwitterButton"));
         }
     }
     #endregion
@@ -303,7 +303,7 @@ public class GameOverScript : MonoBehaviour
         //we use lastunlocked item for things like if player buys upgrade like tricycle but that could also be
         //anything unlockable at the time of buying, bad show features, etc
         StoreItem item = AchievementsManager.instance.GetLastUnlockedItem();
-		boughtFemale = false;
+		showingFemaleOffer = false;
         if(item != null)
         {
             buySomethingProdImg.spriteName = item.buttonIcon.name;
@@ -346,29 +346,29 @@ public class GameOverScript : MonoBehaviour
 				buySomethingButtonGroup.gameObject.SetActiveRecursively(true);
                 nowUnlockedHeaderText.gameObject.active = false;
                 if(saleIcon) saleIcon.active = false;
-				boughtFemale = true;
+				showingFemaleOffer = true;
 			}
             else
             {
-                StoreItem tItem = StoreManager.instance.GetRandomBuyable(true, true);
-                if(tItem != null)
+                StoreItem buyable = StoreManager.instance.GetRandomBuyable(true, true);
+                if(buyable != null)
                 {
-                    buySomethingProdImg.spriteName = tItem.buttonIcon.name;
-                    buySomethingText.text = tItem.productName;
-                    if(tItem.GetCurrencyUsed() == InventoryManager.ComsumableType.Bucks) 
+                    buySomethingProdImg.spriteName = buyable.buttonIcon.name;
+                    buySomethingText.text = buyable.productName;
+                    if(buyable.GetCurrencyUsed() == InventoryManager.ComsumableType.Bucks) 
                     {
-                            buySomethingPriceText.text = "[ "+tItem.GetCurrentPrice(StoreManager.instance);
+                            buySomethingPriceText.text = "[ "+buyable.GetCurrentPrice(StoreManager.instance);
                     } 
                     else 
                     {
-                        buySomethingPriceText.text = ">  "+tItem.GetCurrentPrice(StoreManager.instance);
+                        buySomethingPriceText.text = ">  "+buyable.GetCurrentPrice(StoreManager.instance);
                     }
                     buySomethingHeaderText.text = "Now Able to buy!";
                     buySomethingButtonGroup.GetComponent<UIWidgetHelper>().ControlVisible = true;
                     nowUnlockedHeaderText.gameObject.active = false;
                     buySomethingHeaderText.gameObject.active = true;
                     
-                    if(tItem.isOnSale)
+                    if(buyable.isOnSale)
                     {
                         if(saleIcon) saleIcon.active = true;
                     }
@@ -635,7 +635,7 @@ public class GameOverScript : MonoBehaviour
             scoreTitleTextHelper.ControlVisible = true;
         }
     }
-    bool boughtFemale;
+    bool showingFemaleOffer;
 
     IEnumerator PlayStamp()
     {
@@ -708,11 +708,11 @@ public class GameOverScript : MonoBehaviour
             if(HUDFPS.instance != null)
             {
                 avgFpsText.gameObject.active = true;
-                float tVal = HUDFPS.instance.StopAndGetAverage();
-                if(!float.IsNaN(tVal))
+                float averageFps = HUDFPS.instance.StopAndGetAverage();
+                if(!float.IsNaN(averageFps))
                 {
-                    avgFpsText.text = string.Format("{0:0.0}", tVal) + "fps";
-                    fpsTotal += tVal;
+                    avgFpsText.text = string.Format("{0:0.0}", averageFps) + "fps";
+                    fpsTotal += averageFps;
                     fpsCounts++;
                 }
             } else {
@@ -762,8 +762,8 @@ public class GameOverScript : MonoBehaviour
 
     protected void BuySomethingButtonOnClick()
     {
-		print("RIGHT BEFORE " + boughtFemale);
-		if (boughtFemale) {
+		print("RIGHT BEFORE " + showingFemaleOffer);
+		if (showingFemaleOffer) {
 			GameHud.GetInstance.PlayButtonSound();
 			GameHud.GetInstance.BuyFemaleAndPlay();
 		} else {
