@@ -179,9 +179,9 @@ public class OptionsPanelScript : MonoBehaviour
 
 	public bool SetTutorialFlags()
 	{
-		bool flags = IsTutorialActive;
-		Singleton<TileGenerator>.GetInstance.tutorialActive = flags;
-		return flags;
+		bool tutorialActive = IsTutorialActive;
+		Singleton<TileGenerator>.GetInstance.tutorialActive = tutorialActive;
+		return tutorialActive;
 	}
 	
 	public void TriggerTutorialButton(bool? forcedValue = null)
@@ -224,10 +224,10 @@ public class OptionsPanelScript : MonoBehaviour
 		if(SocialManager.instance.IsConnectedToFB()){
 			fbButton.gameObject.SetActiveRecursively(true);
 			fbText.gameObject.SetActiveRecursively(true);
-			string fbText2;
-			if(Localization.Translator.Instance.TryGetString("options_fblogout", out fbText2))
+			string logoutText;
+			if(Localization.Translator.Instance.TryGetString("options_fblogout", out logoutText))
 			{
-				fbText.text = fbText2;
+				fbText.text = logoutText;
 			}
 			else
 			{

@@ -96,7 +96,7 @@ public class StatsScript : MonoBehaviour {
 				agcButton.gameObject.SetActiveRecursively(true);
 			}
 		}
-		string goldColorHex = "[" + NGUITools.EncodeColor(new Color(0.1921569f, 0.6588235f, 1.0f, 1.0f)) + "]";
+		string gemColorHex = "[" + NGUITools.EncodeColor(new Color(0.1921569f, 0.6588235f, 1.0f, 1.0f)) + "]";
 		this.multiplierText.text = (AchievementsManager.instance.GetCompletedAchievementCount() + 10) + "*";
 		this.earnedRings = KeychainPrefs.GetInt("roundRings");
 		this.hiScore = KeychainPrefs.GetFloat("bestScore");
@@ -106,9 +106,9 @@ public class StatsScript : MonoBehaviour {
 		this.totalCoins = KeychainPrefs.GetFloat("totalCollected");		
 				
 		this.hiScoreText.text = this.hiScore + "";
-		this.earnedRingsText.text = ">  " +goldColorHex+ this.earnedRings;
+		this.earnedRingsText.text = ">  " +gemColorHex+ this.earnedRings;
 		this.bestDistText.text = this.bestDist + "<";
-		this.totalCoinsText.text = ">  " +goldColorHex+ this.totalCoins;
+		this.totalCoinsText.text = ">  " +gemColorHex+ this.totalCoins;
 		this.totalDistanceText.text = this.totalDistance+ "<";
 		this.totalGamesCount.text = this.gameCount+ "";
 	
