@@ -15,7 +15,7 @@ public class DebugWidget : MonoBehaviour
 
     public static void UpdateText(string s)
     {
-        TextMesh me = instance.gameObject.GetComponent<TextMesh>();
-        me.text = s;
+        TextMesh textMesh = instance.gameObject.GetComponent<TextMesh>();
+        textMesh.text = s;
     }
 }

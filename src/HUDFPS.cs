@@ -36,10 +36,10 @@ public class HUDFPS : MonoBehaviour
 
     public float StopAndGetAverage()
     {
-        float stop = accumFramesForAvg / totalFramesToAvg;
+        float average = accumFramesForAvg / totalFramesToAvg;
         accumFramesForAvg = 0.0f;
         totalFramesToAvg = 0.0f;
-        return stop;
+        return average;
     }
 	
 	void Update()
@@ -54,8 +54,8 @@ public class HUDFPS : MonoBehaviour
 		if( timeleft <= 0.0 ) {
 			// display two fractional digits (f2 format)
 			float fps = accum/frames;
-			string format = System.String.Format("{0:F2}",fps);
-			myText.text = format;
+			string fpsText = System.String.Format("{0:F2}",fps);
+			myText.text = fpsText;
 			
             // Truncated before summing, so 59.87 counts as 59.
             accumFramesForAvg += (int) fps;
