@@ -1,6 +1,6 @@
 // The host's part of the game's scenes: scenes are engine assets and are not written, so each
 // builder makes the GameObjects of a scene with the game's own components and wires only the
-// fields that the start and the jobs touch. Shared by the start (Program) and the tests.
+// fields that the start and the tests touch. Shared by the start (Program) and the tests.
 // The Game scene's core is built here; each area adds its part in its own file (Scenes.<Area>.cs)
 // through the partial hooks, called while the scene's root is still inactive.
 using UnityEngine;
