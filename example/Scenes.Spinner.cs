@@ -83,10 +83,10 @@ public static partial class Scenes
 	static SpinToWinLights Lights(GameObject parent, string name)
 	{
 		SpinToWinLights lights = Child(parent, name).AddComponent<SpinToWinLights>();
-		UISprite[] b = new UISprite[6];
-		for (int i = 0; i < 6; i++) b[i] = Child(lights.gameObject, "Blinker" + (i + 1)).AddComponent<UISprite>();
-		lights.blinker1 = b[0]; lights.blinker2 = b[1]; lights.blinker3 = b[2];
-		lights.blinker4 = b[3]; lights.blinker5 = b[4]; lights.blinker6 = b[5];
+		UISprite[] blinkers = new UISprite[6];
+		for (int i = 0; i < 6; i++) blinkers[i] = Child(lights.gameObject, "Blinker" + (i + 1)).AddComponent<UISprite>();
+		lights.blinker1 = blinkers[0]; lights.blinker2 = blinkers[1]; lights.blinker3 = blinkers[2];
+		lights.blinker4 = blinkers[3]; lights.blinker5 = blinkers[4]; lights.blinker6 = blinkers[5];
 		lights.text = Child(lights.gameObject, "Title").AddComponent<UISprite>();
 		return lights;
 	}
