@@ -213,9 +213,9 @@ public class AchievementItemList : AbstractItemsList
 		
         for(int i = 0; i < achievementPoolStartCount; ++i)
         {
-            GameObject obj = Instantiate(listItemObj) as GameObject;
+            GameObject itemObject = Instantiate(listItemObj) as GameObject;
             
-            AchievementListItem item = obj.GetComponent<AchievementListItem>();
+            AchievementListItem item = itemObject.GetComponent<AchievementListItem>();
             item.transform.position = list.transform.position;
             item.transform.parent = poolParent.transform;
             
@@ -253,8 +253,8 @@ public class AchievementItemList : AbstractItemsList
         }
         else
         {
-            GameObject obj = Instantiate(listItemObj) as GameObject;
-            item = obj.GetComponent<AchievementListItem>();
+            GameObject itemObject = Instantiate(listItemObj) as GameObject;
+            item = itemObject.GetComponent<AchievementListItem>();
         }
         
         return item;

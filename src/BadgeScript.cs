@@ -10,8 +10,8 @@ public class BadgeScript : MonoBehaviour {
     //Functions
     void Awake()
     {
-        foreach(GameObject obj in badgeComponents)
-            obj.active = false;
+        foreach(GameObject part in badgeComponents)
+            part.active = false;
     }
     
     void OnEnable()
@@ -29,8 +29,8 @@ public class BadgeScript : MonoBehaviour {
     {
         if(count > 0)
         {
-            foreach(GameObject obj in badgeComponents)
-                obj.active = true;
+            foreach(GameObject part in badgeComponents)
+                part.active = true;
         
             numberLabel.text = count.ToString();
         
@@ -38,8 +38,8 @@ public class BadgeScript : MonoBehaviour {
         }
         else
         {
-            foreach(GameObject obj in badgeComponents)
-                obj.active = false;
+            foreach(GameObject part in badgeComponents)
+                part.active = false;
             
             isActive = false;
         }

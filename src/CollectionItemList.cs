@@ -65,10 +65,10 @@ public class CollectionItemList : AbstractItemsList {
 		foreach(Collectable item in CollectionManager.instance.allCollectables)
 		{	
 						
-			GameObject tempItemSlot = NGUITools.AddChild(list.gameObject, listItemObj);
-			CollectionListItem itemSlotPanel = tempItemSlot.GetComponent<CollectionListItem>();
+			GameObject itemSlot = NGUITools.AddChild(list.gameObject, listItemObj);
+			CollectionListItem itemSlotPanel = itemSlot.GetComponent<CollectionListItem>();
 			itemSlotPanel.UpdateWithCollectable(item, list);
-			UtilScript.SetLayerRecursively(tempItemSlot.gameObject, CollectionManager.instance.gameObject.layer);
+			UtilScript.SetLayerRecursively(itemSlot.gameObject, CollectionManager.instance.gameObject.layer);
 			UtilScript.SetLayerRecursively(itemSlotPanel.gameObject, CollectionManager.instance.gameObject.layer);
 			gridOffset.repositionNow = true;
 			if(first)
