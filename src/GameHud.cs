@@ -616,11 +616,10 @@ public class GameHud : MonoBehaviour
 			inGameHud.scoreText.text      = "" + val;
 			currScore                     = val;
 
-			float valToUse;
-			valToUse = (Mathf.Clamp(Digits(currScore), 0, 50) + 1) * 0.05f;
+			float boxScaleX = (Mathf.Clamp(Digits(currScore), 0, 50) + 1) * 0.05f;
 
 			Vector3 bScale = inGameHud.scoreBox.transform.localScale;
-			bScale.x = valToUse;
+			bScale.x = boxScaleX;
 			inGameHud.scoreBox.transform.localScale = bScale;
 		}
 	}
@@ -893,17 +892,17 @@ public class GameHud : MonoBehaviour
 		else {
 			untilDistanceDismiss = 40;
 
-			Vector3 temp = inGameHud.distancePanel.transform.localPosition;
-			temp.y = 0.1f;
-			inGameHud.distancePanel.transform.localPosition = temp;
+			Vector3 panelPosition = inGameHud.distancePanel.transform.localPosition;
+			panelPosition.y = 0.1f;
+			inGameHud.distancePanel.transform.localPosition = panelPosition;
 
 			NGUITools.SetActive(inGameHud.distancePanel.gameObject, true);
 
 			float	startTime	= Time.time;
 			while (Time.time < startTime + 1) {
-				temp = inGameHud.distancePanel.transform.localPosition;
-				temp.y = Mathf.Lerp(0.1f, -0.12f, Time.time - startTime);
-				inGameHud.distancePanel.transform.localPosition = temp;
+				panelPosition = inGameHud.distancePanel.transform.localPosition;
+				panelPosition.y = Mathf.Lerp(0.1f, -0.12f, Time.time - startTime);
+				inGameHud.distancePanel.transform.localPosition = panelPosition;
 
 				yield return new WaitForEndOfFrame();
 
@@ -915,9 +914,9 @@ public class GameHud : MonoBehaviour
 
 			startTime = Time.time;
 			while (Time.time < startTime + 1) {
-				temp = inGameHud.distancePanel.transform.localPosition;
-				temp.y = Mathf.Lerp(-0.12f, 0.1f, Time.time - startTime);
-				inGameHud.distancePanel.transform.localPosition = temp;
+				panelPosition = inGameHud.distancePanel.transform.localPosition;
+				panelPosition.y = Mathf.Lerp(-0.12f, 0.1f, Time.time - startTime);
+				inGameHud.distancePanel.transform.localPosition = panelPosition;
 
 				yield return new WaitForEndOfFrame();
 			}
