@@ -140,9 +140,9 @@ public class OpeningAnimation : MonoBehaviour
 	{
 		KeychainPrefs.SetInt( "SeenLongZombieIntro", 1 );
 		
-		Quaternion temp = Quaternion.identity;
-		temp.eulerAngles = new Vector3( 25, 160, 0 );
-		mainCam.rotation = temp;
+		Quaternion rotation = Quaternion.identity;
+		rotation.eulerAngles = new Vector3( 25, 160, 0 );
+		mainCam.rotation = rotation;
 		
 		chaser.position = zombieWaypoints[0].position;
 		chaser.rotation = zombieWaypoints[0].rotation;
@@ -160,8 +160,8 @@ public class OpeningAnimation : MonoBehaviour
 		startTime = Time.time;
 		while (Time.time - startTime < 0.3f)
 		{
-			temp.eulerAngles = new Vector3( 0, Mathf.Lerp( 180, 90, (Time.time - startTime) / 0.3f ), 0 );
-			chaser.rotation = temp;
+			rotation.eulerAngles = new Vector3( 0, Mathf.Lerp( 180, 90, (Time.time - startTime) / 0.3f ), 0 );
+			chaser.rotation = rotation;
 			yield return new WaitForEndOfFrame();
 		}
 		chaser.rotation = zombieWaypoints[1].rotation;
@@ -169,8 +169,8 @@ public class OpeningAnimation : MonoBehaviour
 		startTime = Time.time;
 		while (Time.time - startTime < 2)
 		{
-			temp.eulerAngles = new Vector3( 25, Mathf.Lerp( 160, 145, (Time.time - startTime) / 2 ), 0 );
-			mainCam.rotation = temp;
+			rotation.eulerAngles = new Vector3( 25, Mathf.Lerp( 160, 145, (Time.time - startTime) / 2 ), 0 );
+			mainCam.rotation = rotation;
 			
 			chaser.position = Vector3.Lerp( zombieWaypoints[1].position, zombieWaypoints[2].position, (Time.time - startTime) / 2 );
 			yield return new WaitForEndOfFrame();
@@ -179,8 +179,8 @@ public class OpeningAnimation : MonoBehaviour
 		chaserScript.myRenderer.enabled = false;
 		chaser.position = new Vector3( 0f, -1.5f, -7.667566f );
 		chaser.rotation = Quaternion.identity;
-		temp.eulerAngles = new Vector3( 25, 145, 0 );
-		mainCam.rotation = temp;
+		rotation.eulerAngles = new Vector3( 25, 145, 0 );
+		mainCam.rotation = rotation;
 		
 		float doorCrashTime = soundManager.PlaySoundFromResources( "Sounds/Game/SndGame_DoorCrash", SoundManager.SoundType.GameSounds, 1.0f, 1, 0 );
 		
