@@ -113,24 +113,22 @@ public class InAppPurchaseManager : MonoBehaviour
 	{
 		pricesUpdatedDelegate = del;
 		List<string> list = new List<string>();
-		UnityEngine.Object[] array = Resources.LoadAll("Products", typeof(StoreItem));
-		UnityEngine.Object[] array2 = array;
-		foreach (UnityEngine.Object @object in array2)
+		UnityEngine.Object[] products = Resources.LoadAll("Products", typeof(StoreItem));
+		foreach (UnityEngine.Object productObject in products)
 		{
-			StoreItem storeItem = (StoreItem)@object;
+			StoreItem storeItem = (StoreItem)productObject;
 			if (!storeItem.usesInGameCurrency && !string.IsNullOrEmpty(storeItem.appleProductId))
 			{
 				list.Add(storeItem.appleProductId);
 			}
 		}
-		UnityEngine.Object[] array3 = Resources.LoadAll("ProductBundles", typeof(StoreItem));
-		UnityEngine.Object[] array4 = array3;
-		foreach (UnityEngine.Object object2 in array4)
+		UnityEngine.Object[] bundles = Resources.LoadAll("ProductBundles", typeof(StoreItem));
+		foreach (UnityEngine.Object bundleObject in bundles)
 		{
-			StoreItem storeItem2 = (StoreItem)object2;
-			if (!storeItem2.usesInGameCurrency && !string.IsNullOrEmpty(storeItem2.appleProductId))
+			StoreItem bundle = (StoreItem)bundleObject;
+			if (!bundle.usesInGameCurrency && !string.IsNullOrEmpty(bundle.appleProductId))
 			{
-				list.Add(storeItem2.appleProductId);
+				list.Add(bundle.appleProductId);
 			}
 		}
 		if ("Amazon".Equals(GameConstants.app_platform))
