@@ -148,7 +148,7 @@ public class InAppPurchaseManager : MonoBehaviour
 
 	public void PurchaseSuccessful(string productIdentifier, string receipt, string signedData = null)
 	{
-		int num = (int)KeychainPrefs.GetFloat("totalCollected");
+		int totalCollected = (int)KeychainPrefs.GetFloat("totalCollected");
 		StatsTracking.logEvent("Currency Purchase", new string[4]
 		{
 			"productID",
@@ -159,7 +159,7 @@ public class InAppPurchaseManager : MonoBehaviour
 		{
 			productIdentifier,
 			(directOrigin != null) ? directOrigin : StorePopupManager.origin,
-			StatsTracking.ToRange(num, StatsTracking.rangesExponentialish),
+			StatsTracking.ToRange(totalCollected, StatsTracking.rangesExponentialish),
 			KeychainPrefs.GetInt("totalBucksCollected", 0).ToString()
 		});
 		StatsTracking.CommitLogTransaction();
@@ -318,12 +318,11 @@ public class InAppPurchaseManager : MonoBehaviour
 			{
 				fLIPCurrencyValues = new FLIPCurrencyValues();
 			}
-			InventoryManager instance = InventoryManager.instance;
-			int itemCount = instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Bucks);
-			int itemCount2 = instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Coins);
-			FLIPCurrencyValues fLIPCurrencyValues2 = new FLIPCurrencyValues();
-			fLIPCurrencyValues2.SetAmount((int)InventoryManager.CurrencyType.Bucks, itemCount);
-			fLIPCurrencyValues2.SetAmount((int)InventoryManager.CurrencyType.Coins, itemCount2);
+			int bucksCount = InventoryManager.instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Bucks);
+			int coinsCount = InventoryManager.instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Coins);
+			FLIPCurrencyValues totalCurrency = new FLIPCurrencyValues();
+			totalCurrency.SetAmount((int)InventoryManager.CurrencyType.Bucks, bucksCount);
+			totalCurrency.SetAmount((int)InventoryManager.CurrencyType.Coins, coinsCount);
 			try
 			{
 				FLIPHandler.ReportGoogleInappPurchase(androidInAppProduct.googleProductId, googlePurchase.originalJson, googlePurchase.signature, fLIPCurrencyValues, GetPrice(androidInAppProduct.googleProductId), isSandboxed);
