@@ -192,13 +192,13 @@ public class ItemsList : AbstractItemsList
 				// AddButtonsToList sets their final order.
 				UnityEngine.Object[] objects = bundle.LoadAll(typeof(StoreItem));
 				
-				foreach (StoreItem button in objects)
+				foreach (StoreItem downloadedItem in objects)
 				{
-					if (button != null) 
+					if (downloadedItem != null) 
 					{
-						UtilScript.Log("Adding downloaded button: " + button.name);
+						UtilScript.Log("Adding downloaded button: " + downloadedItem.name);
 					 
-						storeItems.Add(button as StoreItem);
+						storeItems.Add(downloadedItem);
 					}
 				}
 			}

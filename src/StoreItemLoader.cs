@@ -38,15 +38,15 @@ public class StoreItemLoader : MonoBehaviour
 		if (!isDefaultBundleLoaded)
 		{
 			var products = Resources.LoadAll("Products", typeof(StoreItem));
-			foreach (StoreItem gameObject in products)
+			foreach (StoreItem product in products)
 			{
-				storeItems.Add(gameObject);
+				storeItems.Add(product);
 			}
 
 			var productBundles = Resources.LoadAll("ProductBundles", typeof(StoreItem));
-			foreach (StoreItem gameObject in productBundles)
+			foreach (StoreItem productBundle in productBundles)
 			{
-				storeItems.Add(gameObject);
+				storeItems.Add(productBundle);
 			}
 
 			isDefaultBundleLoaded = true;
