@@ -21,18 +21,18 @@ public class ProductBundle : StoreItem
 		// index keeps productCounts in step with productAwards, so productCounts needs at least as
 		// many entries.
 		int index = 0;
-		foreach(StoreItem productKey in productAwards)
+		foreach(StoreItem award in productAwards)
 		{
-			if(productKey is MountItem)
+			if(award is MountItem)
 			{	
-				MountItem mount = (MountItem)productKey;
+				MountItem mount = (MountItem)award;
 				InventoryManager.instance.AddItemCount( mount.productKey, productCounts[index], false);
 			}
 			//dont show that the item was purchased, because as far as
 			//the customer is concerned, it wasnt 
-			else if(productKey is EquipableItem)
+			else if(award is EquipableItem)
 			{
-				KeychainPrefs.SetInt(productKey.productKey, 1);
+				KeychainPrefs.SetInt(award.productKey, 1);
 			}
 			
 			index++;
