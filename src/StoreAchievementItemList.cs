@@ -48,7 +48,7 @@ public class StoreAchievementItemList : AbstractItemsList
 	}
 	private void OnEnable()
 	{
-		if (!(poolParent == null))
+		if (poolParent != null)
 		{
 			poolParent.SetActiveRecursively(false);
 		}
@@ -274,8 +274,8 @@ public class StoreAchievementItemList : AbstractItemsList
 			{
 				continue;
 			}
-			var go2 = GetContainerFromPool();
-			var itemButton = default(ItemButton);
+			var itemContainer = GetContainerFromPool();
+			ItemButton itemButton = null;
 
 			if (storeItem == null)
 			{
@@ -296,7 +296,7 @@ public class StoreAchievementItemList : AbstractItemsList
 			}
 
 			itemButton.name = storeItem.productName;
-			itemButton.transform.parent = go2.transform;
+			itemButton.transform.parent = itemContainer.transform;
 			itemButton.transform.localPosition = new Vector3(0, 0, -0.1f);
 
 			// If this is the "Connect to facebook" button, scale it down a little,
@@ -314,7 +314,7 @@ public class StoreAchievementItemList : AbstractItemsList
 
 			itemButton.InitWith(storeItem, this, parentStorePopupManager);
 
-			go2.name = containerIndex + itemButton.name + "Container";
+			itemContainer.name = containerIndex + itemButton.name + "Container";
 
 			if (StoreManager.instance.isEquipped(storeItem))
 			{
@@ -322,12 +322,12 @@ public class StoreAchievementItemList : AbstractItemsList
 			}
 
 			storeItemButtons.Add(itemButton);
-			listContainerObjects.Add(go2.gameObject);
-			itemButton.transform.parent = go2.transform;
-			UtilScript.SetLayerRecursively(go2.gameObject, list.gameObject.layer);
+			listContainerObjects.Add(itemContainer.gameObject);
+			itemButton.transform.parent = itemContainer.transform;
+			UtilScript.SetLayerRecursively(itemContainer.gameObject, list.gameObject.layer);
 			UtilScript.SetLayerRecursively(itemButton.gameObject, list.gameObject.layer);
-			go2.transform.parent = list.transform;
-			go2.transform.position = new Vector3(go2.transform.position.x, go2.transform.position.y, list.transform.position.z);
+			itemContainer.transform.parent = list.transform;
+			itemContainer.transform.position = new Vector3(itemContainer.transform.position.x, itemContainer.transform.position.y, list.transform.position.z);
 
 			containerIndex++;
 		}
@@ -351,10 +351,10 @@ public class StoreAchievementItemList : AbstractItemsList
 	/// </summary>
 	public override void ListItemResized()
 	{
-		UITable listTable = this.list.gameObject.GetComponent<UITable>();
+		UITable listTable = list.gameObject.GetComponent<UITable>();
 		listTable.Reposition();
 
-		BoxCollider collider = NGUITools.AddWidgetCollider(this.list.gameObject);
+		BoxCollider collider = NGUITools.AddWidgetCollider(list.gameObject);
 		collider.center = new Vector3(collider.center.x, collider.center.y, 0);
 		collider.size = new Vector3(collider.size.x, collider.size.y, 0.01f);
 	}
@@ -502,9 +502,8 @@ public class StoreAchievementItemList : AbstractItemsList
 
 	void ReturnContainerToPool(GameObject container)
 	{
-		var g = container.gameObject;
-		g.transform.position = list.transform.position;
-		g.transform.localScale = Vector3.one;
+		container.transform.position = list.transform.position;
+		container.transform.localScale = Vector3.one;
 		container.transform.parent = poolParent.transform;
 		container.name = "Container_" + containerPool.Count;
 		container.gameObject.active = false;
