@@ -231,11 +231,11 @@ public class SpinnerManager : MonoBehaviour {
 			}
 			else
 			{
-				int[]days={freeSpinRate3,freeSpinRate2,freeSpinRate};
+				int[]hours={freeSpinRate3,freeSpinRate2,freeSpinRate};
 				int[]spins={freeSpinAwarded3,freeSpinAwarded2,freeSpinAwarded};
 				for(int i=0;i<3;i++)
 				{
-					TimeSpan ts=new TimeSpan(days[i],0,0);
+					TimeSpan ts=new TimeSpan(hours[i],0,0);
 					DateTime timeSinceLastSpin=today.Subtract(ts);
 					if(DateTime.Compare(timeSinceLastSpin,lastRewarded)>=0)
 					{
@@ -604,12 +604,12 @@ spinlessPlays=Convert.ToInt32(metaData["spinlessPlays"]);
 		if(HasFreeSpins())
 		{
 			freeSpinCount-=1;
-			DateTime junk=FetchTime.GetInstance().GetNtpTime();
+			DateTime now=FetchTime.GetInstance().GetNtpTime();
 			localSpinNotifications=null;
-			if(DateTime.MinValue!=junk && null!=notifyMessage && freeSpinCount<maxFreeSpinsAwarded)
+			if(DateTime.MinValue!=now && null!=notifyMessage && freeSpinCount<maxFreeSpinsAwarded)
 			{
-				KeychainPrefs.SetString(LAST_REWARDED_KEY,junk.ToUniversalTime().ToString("u"));
-				UpdateNotifications(junk);
+				KeychainPrefs.SetString(LAST_REWARDED_KEY,now.ToUniversalTime().ToString("u"));
+				UpdateNotifications(now);
 			}
 			if(null!=LocalNotificationsManager.Instance)
 			{
@@ -692,12 +692,12 @@ spinlessPlays=Convert.ToInt32(metaData["spinlessPlays"]);
 		this.localSpinNotifications=new List<AndroidNotification>();
 
 		string[]notifyStrings={notifyMessage,notifyMessage2,notifyMessage3};
-		int[]freeSpinDaystAwarded=new int[]{freeSpinRate,freeSpinRate2,freeSpinRate3};
-		int[]freeSpinHoursToReward=new int[]{freeSpinAwarded,freeSpinAwarded2,freeSpinAwarded3};
+		int[]freeSpinRates=new int[]{freeSpinRate,freeSpinRate2,freeSpinRate3};
+		int[]freeSpinAmounts=new int[]{freeSpinAwarded,freeSpinAwarded2,freeSpinAwarded3};
 
 		for(int i=0;i<3;i++)
 		{
-			DateTime notifyDate=lastRewarded.AddHours(freeSpinDaystAwarded[i]);
+			DateTime notifyDate=lastRewarded.AddHours(freeSpinRates[i]);
 			
 			dndStart=new DateTime(notifyDate.Year,notifyDate.Month,notifyDate.Day, 
 				dndStart.Hour,dndStart.Minute,dndStart.Second);
@@ -752,8 +752,8 @@ spinlessPlays=Convert.ToInt32(metaData["spinlessPlays"]);
 		if(HasFreeSpins())
 		{
 			//determine free or not
-			float overtime=UnityEngine.Random.Range(0f,1f);
-			if(overtime>trialProb)
+			float roll=UnityEngine.Random.Range(0f,1f);
+			if(roll>trialProb)
 			{
 				DeterminePrize(true);
 			}
