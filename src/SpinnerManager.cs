@@ -962,14 +962,10 @@ spinlessPlays=Convert.ToInt32(metaData["spinlessPlays"]);
 
 	public void Activate(bool slide=true)
 	{
-		string filename="Atlases/Spinner Atlas";
-		spinnerAtlas.mainTexture=Resources.Load(filename)as Texture;
-		string filename2="Atlases/SpinnerBGAtlas";
-		spinnerBGAtlas.mainTexture=Resources.Load(filename2)as Texture;
-		string filename3="Atlases/SpinnerTitle Atlas";
-		spinnerTitleAtlas.mainTexture=Resources.Load(filename3)as Texture;
-		string filename4="Atlases/WinDialog Atlas";
-		winDialogAtlas.mainTexture=Resources.Load(filename4)as Texture;
+		spinnerAtlas.mainTexture=Resources.Load("Atlases/Spinner Atlas")as Texture;
+		spinnerBGAtlas.mainTexture=Resources.Load("Atlases/SpinnerBGAtlas")as Texture;
+		spinnerTitleAtlas.mainTexture=Resources.Load("Atlases/SpinnerTitle Atlas")as Texture;
+		winDialogAtlas.mainTexture=Resources.Load("Atlases/WinDialog Atlas")as Texture;
 		if(null!=InventoryManager.instance)
 		{
 			InventoryManager.instance.AddConsumableChangeDelegate(CalculateConsumables);
