@@ -52,8 +52,8 @@ public class ReelSet : MonoBehaviour
 			leftReel.state = ReelState.IDLE;
 			midReel.state = ReelState.IDLE;
 			rightReel.state = ReelState.IDLE;
-			SpinnerManager ringer = SpinnerManager.GetInstance;
-			ringer.FinishSpin();
+			SpinnerManager spinner = SpinnerManager.GetInstance;
+			spinner.FinishSpin();
 		}
 		if (reelSetState == ReelState.IDLE)
 		{	// Nothing for us to do

@@ -23,10 +23,10 @@ public abstract class SpinPrize : MonoBehaviour, IComparable<SpinPrize>
 
     public void Award()
 	{
-		int oldSpinCount = KeychainPrefs.GetInt(PrefsKey(), 0);
-		oldSpinCount++;
+		int timesWon = KeychainPrefs.GetInt(PrefsKey(), 0);
+		timesWon++;
 		SpinnerManager.GetInstance.totalSpins++;
-		KeychainPrefs.SetInt(PrefsKey(), oldSpinCount);
+		KeychainPrefs.SetInt(PrefsKey(), timesWon);
 		
 		
 		StatsTracking.logEvent("Spin Prize", "Prize Name", prizeTag);

@@ -855,21 +855,21 @@ spinlessPlays=Convert.ToInt32(metaData["spinlessPlays"]);
 		int place=UnityEngine.Random.Range(0,totalWeight);
 		
 		this.winningPrize=null;
-		foreach(SpinPrize value in mostWanted)
+		foreach(SpinPrize prize in mostWanted)
 		{
-			if(value.featured)
+			if(prize.featured)
 			{
-				this.winningPrize=value;
+				this.winningPrize=prize;
 				return;//return early for featured prize
 			}
 
-			if(place<value.weight)
+			if(place<prize.weight)
 			{//we hit the bucket, meaning we won the prize
-				this.winningPrize=value;
+				this.winningPrize=prize;
 				lastPrizeCharacteristic=winningPrize.prizeCharacteristic;
 				break;
 			}
-			place-=value.weight;
+			place-=prize.weight;
 		}
 		
 	}
