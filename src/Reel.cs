@@ -75,7 +75,7 @@ public class Reel : MonoBehaviour
 		
 		float bouncerwidth = topOffset-bottomOffset;
 		float bouncetime = stopSpinTime-peakSpinTime;
-		float secondsPerFrame = (float)((now-earliestTime)/knownFrames);
+		float secondsPerFrame = (now-earliestTime)/knownFrames;
 		if(Time.fixedTime-startSpinTime > 6 && spinPhase < spinStateEnum.LASTSPIN)
 		{		// we've waiting too long--force a stop
 			spinPhase = spinStateEnum.LASTSPIN;
@@ -87,7 +87,7 @@ public class Reel : MonoBehaviour
 			case spinStateEnum.SPEEDUP:		// We're speeding away at the start
 				if (now <= peakSpinTime)
 				{
-					velocity = (float)(now-startSpinTime)/startDuration;
+					velocity = (now-startSpinTime)/startDuration;
 					velocity = velocity*velocity;
 					velocity = velocity*maxSpinSpeed;
 				}
@@ -99,7 +99,7 @@ public class Reel : MonoBehaviour
 			case spinStateEnum.SLOWDOWN:	// We slow down
 				if (velocity > idleSpinSpeed)
 				{
-					velocity = (float)(stopSpinTime-now)/bouncetime;
+					velocity = (stopSpinTime-now)/bouncetime;
 					velocity = velocity*velocity;
 					velocity = velocity*maxSpinSpeed;
 					if (velocity < idleSpinSpeed)
@@ -121,7 +121,7 @@ public class Reel : MonoBehaviour
 						if(bCanFinish)
 						{    
 							spinPhase = spinStateEnum.LASTSPIN;
-							idleStopTime = (float)now+lastSpinSlowDownDuration;
+							idleStopTime = now+lastSpinSlowDownDuration;
 							lastSpin = false;
 						}
 					}
@@ -130,7 +130,7 @@ public class Reel : MonoBehaviour
 			case spinStateEnum.LASTSPIN:	// We slow down to our final speed
 				if (velocity > minSpinSpeed)
 				{
-					velocity = (float)(idleStopTime-now)/lastSpinSlowDownDuration;
+					velocity = (idleStopTime-now)/lastSpinSlowDownDuration;
 					velocity = velocity*velocity;
 					velocity = velocity*idleSpinSpeed;
 					if (velocity < minSpinSpeed)
