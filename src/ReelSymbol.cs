@@ -12,8 +12,8 @@ public class ReelSymbol : MonoBehaviour, IComparable<ReelSymbol>
         }
     }
 	
-	public int CompareTo(ReelSymbol obj)
+	public int CompareTo(ReelSymbol other)
 	{
-		return this.name.CompareTo(obj.name);
+		return this.name.CompareTo(other.name);
 	}
 }

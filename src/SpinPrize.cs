@@ -52,9 +52,9 @@ public abstract class SpinPrize : MonoBehaviour, IComparable<SpinPrize>
 
     public abstract bool SpecificallyUnavailable();
 	
-	public int CompareTo(SpinPrize obj)
+	public int CompareTo(SpinPrize other)
 	{
-		return this.sortOrder.CompareTo(obj.sortOrder);
+		return this.sortOrder.CompareTo(other.sortOrder);
 	}
 }
 
