@@ -113,24 +113,22 @@ public class InAppPurchaseManager : MonoBehaviour
 	{
 		pricesUpdatedDelegate = del;
 		List<string> list = new List<string>();
-		UnityEngine.Object[] array = Resources.LoadAll("Products", typeof(StoreItem));
-		UnityEngine.Object[] array2 = array;
-		foreach (UnityEngine.Object @object in array2)
+		UnityEngine.Object[] products = Resources.LoadAll("Products", typeof(StoreItem));
+		foreach (UnityEngine.Object productObject in products)
 		{
-			StoreItem storeItem = (StoreItem)@object;
+			StoreItem storeItem = (StoreItem)productObject;
 			if (!storeItem.usesInGameCurrency && !string.IsNullOrEmpty(storeItem.appleProductId))
 			{
 				list.Add(storeItem.appleProductId);
 			}
 		}
-		UnityEngine.Object[] array3 = Resources.LoadAll("ProductBundles", typeof(StoreItem));
-		UnityEngine.Object[] array4 = array3;
-		foreach (UnityEngine.Object object2 in array4)
+		UnityEngine.Object[] bundles = Resources.LoadAll("ProductBundles", typeof(StoreItem));
+		foreach (UnityEngine.Object bundleObject in bundles)
 		{
-			StoreItem storeItem2 = (StoreItem)object2;
-			if (!storeItem2.usesInGameCurrency && !string.IsNullOrEmpty(storeItem2.appleProductId))
+			StoreItem bundle = (StoreItem)bundleObject;
+			if (!bundle.usesInGameCurrency && !string.IsNullOrEmpty(bundle.appleProductId))
 			{
-				list.Add(storeItem2.appleProductId);
+				list.Add(bundle.appleProductId);
 			}
 		}
 		if ("Amazon".Equals(GameConstants.app_platform))
@@ -150,7 +148,7 @@ public class InAppPurchaseManager : MonoBehaviour
 
 	public void PurchaseSuccessful(string productIdentifier, string receipt, string signedData = null)
 	{
-		int num = (int)KeychainPrefs.GetFloat("totalCollected");
+		int totalCollected = (int)KeychainPrefs.GetFloat("totalCollected");
 		StatsTracking.logEvent("Currency Purchase", new string[4]
 		{
 			"productID",
@@ -161,7 +159,7 @@ public class InAppPurchaseManager : MonoBehaviour
 		{
 			productIdentifier,
 			(directOrigin != null) ? directOrigin : StorePopupManager.origin,
-			StatsTracking.ToRange(num, StatsTracking.rangesExponentialish),
+			StatsTracking.ToRange(totalCollected, StatsTracking.rangesExponentialish),
 			KeychainPrefs.GetInt("totalBucksCollected", 0).ToString()
 		});
 		StatsTracking.CommitLogTransaction();
@@ -320,12 +318,11 @@ public class InAppPurchaseManager : MonoBehaviour
 			{
 				fLIPCurrencyValues = new FLIPCurrencyValues();
 			}
-			InventoryManager instance = InventoryManager.instance;
-			int itemCount = instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Bucks);
-			int itemCount2 = instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Coins);
-			FLIPCurrencyValues fLIPCurrencyValues2 = new FLIPCurrencyValues();
-			fLIPCurrencyValues2.SetAmount((int)InventoryManager.CurrencyType.Bucks, itemCount);
-			fLIPCurrencyValues2.SetAmount((int)InventoryManager.CurrencyType.Coins, itemCount2);
+			int bucksCount = InventoryManager.instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Bucks);
+			int coinsCount = InventoryManager.instance.GetItemCount((InventoryManager.ComsumableType)InventoryManager.CurrencyType.Coins);
+			FLIPCurrencyValues totalCurrency = new FLIPCurrencyValues();
+			totalCurrency.SetAmount((int)InventoryManager.CurrencyType.Bucks, bucksCount);
+			totalCurrency.SetAmount((int)InventoryManager.CurrencyType.Coins, coinsCount);
 			try
 			{
 				FLIPHandler.ReportGoogleInappPurchase(androidInAppProduct.googleProductId, googlePurchase.originalJson, googlePurchase.signature, fLIPCurrencyValues, GetPrice(androidInAppProduct.googleProductId), isSandboxed);
