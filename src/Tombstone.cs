@@ -18,8 +18,7 @@ public class Tombstone : MonoBehaviour {
 	public bool IsActive()
 	{
 		// Active means visible: the renderer is on between Activate and Reset.
-		bool alwaysTrue = true;
-		return (myRenderer.enabled == alwaysTrue);
+		return myRenderer.enabled;
 	}
 	
 	public void Activate(string friendName, Vector3 position)
