@@ -452,10 +452,9 @@ public sealed class SoundManager : MonoBehaviour {
 	
 	public IEnumerator StartMusic(AudioClip intro, AudioClip loop)
     {
-		AudioSource returnedSourced = null;
 		if (!IsPlaying(intro) && !IsPlaying(loop))
 		{
-			currentMusicSource = returnedSourced = PlaySoundNoSource(intro, musicVolume, SoundType.Music);
+			currentMusicSource = PlaySoundNoSource(intro, musicVolume, SoundType.Music);
 		}
 		
 		musicLoopClip = loop;
