@@ -284,9 +284,9 @@ public sealed class SoundManager : MonoBehaviour {
 			soundPool.Remove(toReturn);		
 			return toReturn;
 		}
-		AudioSource temp = GetInstance.gameObject.AddComponent<AudioSource>();
-		temp.playOnAwake = false;
-		return temp;
+		AudioSource source = GetInstance.gameObject.AddComponent<AudioSource>();
+		source.playOnAwake = false;
+		return source;
 	}
 	
 	IEnumerator ReturnToPool(AudioSource source, float wait)
@@ -517,16 +517,16 @@ public sealed class SoundManager : MonoBehaviour {
 	
 	public bool IsPlaying(AudioClip target)
 	{
-		foreach (AudioSource temp in playingSoundsPool)
+		foreach (AudioSource source in playingSoundsPool)
 		{
-			if (temp != null && temp.clip.name == target.name)
+			if (source != null && source.clip.name == target.name)
 			{
 				return true;
 			}
 		}
-		foreach (AudioSource temp in musicPool)
+		foreach (AudioSource source in musicPool)
 		{
-			if (temp != null && temp.isPlaying && temp.clip.name == target.name)
+			if (source != null && source.isPlaying && source.clip.name == target.name)
 			{
 				return true;
 			}
@@ -572,9 +572,9 @@ public sealed class SoundManager : MonoBehaviour {
 	
 	bool AlreadyPlayingVO()
 	{
-		foreach (AudioSource temp in playingSoundsPool)
+		foreach (AudioSource source in playingSoundsPool)
 		{
-			if (temp != null && temp.clip.name.Contains("SndVO") && temp.clip.length > 1.0f)
+			if (source != null && source.clip.name.Contains("SndVO") && source.clip.length > 1.0f)
 			{
 				return true;
 			}
@@ -584,26 +584,26 @@ public sealed class SoundManager : MonoBehaviour {
 	
 	public float PlaySoundFromResources(string path, SoundType type, float volumeMultiplier = 1, float pitch = 1, float pan = 0)
 	{
-		AudioClip temp = Resources.Load(path, typeof(AudioClip)) as AudioClip;
-		if (temp == null)
+		AudioClip clip = Resources.Load(path, typeof(AudioClip)) as AudioClip;
+		if (clip == null)
 		{
 			Debug.LogError("Could not find sound at path " + path);
 			return 0;
 		}
 
-		if (temp)
+		if (clip)
 		{
 			if (type == SoundType.GUISounds)
 			{
-				PlaySoundNoSource(temp, GetGuiSoundVol() * volumeMultiplier, type, pitch, pan);
+				PlaySoundNoSource(clip, GetGuiSoundVol() * volumeMultiplier, type, pitch, pan);
 			}
-			else if (!IsPlaying(temp))
+			else if (!IsPlaying(clip))
 			{
-				PlaySoundNoSource(temp, GetSoundVol() * volumeMultiplier, type, pitch, pan);
+				PlaySoundNoSource(clip, GetSoundVol() * volumeMultiplier, type, pitch, pan);
 			}
-			StartCoroutine(UnloadSound(temp));
+			StartCoroutine(UnloadSound(clip));
 
-			return temp.length;
+			return clip.length;
 		}
 		else
 		{
@@ -613,8 +613,8 @@ public sealed class SoundManager : MonoBehaviour {
 	
 	public AudioSource PlayLoopingSoundFromResources(string path, SoundType type)
 	{
-		AudioClip temp = Resources.Load(path, typeof(AudioClip)) as AudioClip;
-		if (temp == null)
+		AudioClip clip = Resources.Load(path, typeof(AudioClip)) as AudioClip;
+		if (clip == null)
 		{
 			Debug.LogError("Could not find looping sound at path " + path);
 			return null;			
@@ -622,11 +622,11 @@ public sealed class SoundManager : MonoBehaviour {
 		
 		if (type == SoundType.GUISounds)
 		{
-			return PlaySoundLoopingNoSource(temp, type, false);			
+			return PlaySoundLoopingNoSource(clip, type, false);			
 		}
 		else
 		{
-			return PlaySoundLoopingNoSource(temp, type, false);	
+			return PlaySoundLoopingNoSource(clip, type, false);	
 		}
 	}
 	
