@@ -166,7 +166,7 @@ public class RingGroup : CommonBehaviour{
 			}
 		}
 		
-		int prizeWheelMultiplier = (int)KeychainPrefs.GetInt("SpinPrizeGemMultiplier.multiplier", 1);
+		int prizeWheelMultiplier = KeychainPrefs.GetInt("SpinPrizeGemMultiplier.multiplier", 1);
 		foreach(Ring r in rings) {
 			Mesh meshToSet = null;
 			float val = UnityEngine.Random.value;
