@@ -29,8 +29,8 @@ public class GnomeHop : CommonBehaviour {
 	
 	private IEnumerator HopRoutine(){
 		hopping = true;
-		int randomIndex = Random.Range(10, 15);
-		for(int i = 0; i < randomIndex; i++){
+		int hopSteps = Random.Range(10, 15);
+		for(int i = 0; i < hopSteps; i++){
 			transform.localPosition += Vector3.Scale(new Vector3(0, 0.04f, 0), transform.up);
 			if(!chaser) {
 				yield return new WaitForSeconds(0.025f);
@@ -39,7 +39,7 @@ public class GnomeHop : CommonBehaviour {
 			}
 		}
 		
-		for(int i = 0; i < randomIndex; i++){
+		for(int i = 0; i < hopSteps; i++){
 			transform.localPosition -= Vector3.Scale(new Vector3(0, 0.04f, 0), transform.up);
 			if(!chaser) {
 				yield return new WaitForSeconds(0.025f);
