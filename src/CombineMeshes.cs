@@ -11,7 +11,7 @@ using UnityEngine;
 [RequireComponent(typeof(MeshFilter))]
 public class CombineMeshes : MonoBehaviour {
   void Awake () {
-    MeshFilter childFilter = GetComponent<MeshFilter>();
+    MeshFilter ownFilter = GetComponent<MeshFilter>();
     // Set the position and rotation to 0
     transform.position = Vector3.zero;
     transform.rotation = Quaternion.identity;
@@ -29,6 +29,6 @@ public class CombineMeshes : MonoBehaviour {
     //Create a new mesh with the combiner and set it to the attached mesh filter
     GetComponent<MeshFilter>().mesh.CombineMeshes(combine);
     gameObject.active = true;
-    childFilter.transform.localPosition = Vector3.zero;
+    ownFilter.transform.localPosition = Vector3.zero;
   }
 }
