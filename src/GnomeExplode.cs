@@ -30,7 +30,7 @@ public class GnomeExplode : CommonBehaviour, TileStateController
 
 	private void SlowUpdate(){
 		if(renderer.enabled){
-			if((Singleton<PlayerController>.GetInstance.transform.position - this.transform.position).sqrMagnitude > 400) {
+			if((Singleton<PlayerController>.GetInstance.transform.position - transform.position).sqrMagnitude > 400) {
 				return;
 			}
 			if(!checkedForSound){

@@ -31,6 +31,6 @@ public class TvRenderTexture : MonoBehaviour
 	
 	public void SetTex(RenderTexture tex)
 	{
-		this.gameObject.renderer.material.mainTexture = tex;
+		gameObject.renderer.material.mainTexture = tex;
 	}
 }
