@@ -44,10 +44,10 @@ public class TruckAds : MonoBehaviour {
 		{
 			// Don't show any ads
 			CancelInvoke("AdsFadeWithTruck");
-			Color temp = new Color(1f, 1f, 1f, 1f);
+			Color opaqueWhite = new Color(1f, 1f, 1f, 1f);
 			foreach(Renderer ad in ads)
 			{
-				ad.material.color = temp;
+				ad.material.color = opaqueWhite;
 			}
 		}
 

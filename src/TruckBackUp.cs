@@ -46,14 +46,14 @@ public class TruckBackUp : MonoBehaviour, TileStateController {
 		collider.enabled = true;
 		foreach (Transform wheel in wheels)
 		{
-			Quaternion temp = wheel.rotation;
+			Quaternion wheelRotation = wheel.rotation;
 			if (transform.parent.rotation.eulerAngles.y % 180 == 0)
 			{
-				temp.eulerAngles = new Vector3(0, transform.parent.rotation.eulerAngles.y - 90, 0);
+				wheelRotation.eulerAngles = new Vector3(0, transform.parent.rotation.eulerAngles.y - 90, 0);
 			}
 			else 
 			{
-				temp.eulerAngles = new Vector3(0, transform.parent.rotation.eulerAngles.y + 90, 0);
+				wheelRotation.eulerAngles = new Vector3(0, transform.parent.rotation.eulerAngles.y + 90, 0);
 			}
 		}
 	}
