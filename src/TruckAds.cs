@@ -1,5 +1,5 @@
-using UnityEngine;   // Vector3, Renderer, Texture2D, Transform, MonoBehaviour, Random, Time, WaitForSeconds, Color
-using System.Collections;  // IEnumerator
+using UnityEngine;
+using System.Collections;
 
 public class TruckAds : MonoBehaviour {
 	
